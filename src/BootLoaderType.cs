@@ -1,0 +1,8 @@
+/// <summary>
+/// Loading stages; reordering changes each member's underlying integer value.
+/// </summary>
+public enum BootLoaderType
+{
+    BOOT,
+    GAME
+}

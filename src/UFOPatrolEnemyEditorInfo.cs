@@ -1,0 +1,38 @@
+using UnityEngine;
+
+#if UNITY_EDITOR
+using UnityEditor;
+#endif
+
+[ExecuteInEditMode]
+[SelectionBase]
+public class UFOPatrolEnemyEditorInfo : LevelObjectEditorInfo
+{
+	public float meetTimeOffset;
+	public float DestPosX;
+	public float DestPosY;
+	
+#region Serialize
+	public override void Load (string[] properties)
+	{
+		if (properties != null && properties.Length > 0)
+		{
+			meetTimeOffset = float.Parse(properties[0]);
+			DestPosX = float.Parse(properties[1]);
+			DestPosY = float.Parse(properties[2]);
+		}
+	}
+
+	public override void Save (out string[] properties)
+	{
+		properties = new string[3];
+
+		properties[0] = meetTimeOffset.ToString();
+		properties[1] = DestPosX.ToString();
+		properties[2] = DestPosY.ToString();
+	}
+#endregion
+
+	private void OnGUI() {
+	}
+}
