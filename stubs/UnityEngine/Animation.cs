@@ -1,0 +1,166 @@
+// Stand-in for Unity's Animator: a minimal state machine over a RuntimeAnimatorController read from JSON, firing its animation events.
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Reflection;
+using System.Text;
+using System.Text.Json;
+
+namespace UnityEngine
+{
+    public struct AnimatorStateInfo
+    {
+        public int shortNameHash { get; internal set; }
+        public float normalizedTime { get; internal set; }
+        public float length { get; internal set; }
+    }
+
+    // The clips are art and not kept, so a clip is blank (length 0).
+    public class AnimationClip : Object
+    {
+        public float length { get { return 0f; } }
+        public float frameRate { get; set; } = 60f;
+
+        public void SampleAnimation(GameObject go, float time) { }
+    }
+
+    // Data: {"states":[{"name":"Show","length":1.5,"events":[{"time":1.5,"method":"Finish","parameter":""}]}]}.
+    // The first state is the default one.
+    public class RuntimeAnimatorController : Object
+    {
+        internal class Event { public float time; public string method, parameter; }
+
+        internal class State { public string name; public int hash; public float length; public Event[] events; }
+
+        internal List<State> m_States = new List<State>();
+
+        public static RuntimeAnimatorController FromJson(string json)
+        {
+            var c = new RuntimeAnimatorController();
+            using (JsonDocument doc = JsonDocument.Parse(json))
+            {
+                if (!doc.RootElement.TryGetProperty("states", out JsonElement states)) return c;
+                foreach (JsonElement s in states.EnumerateArray())
+                {
+                    var st = new State { name = s.GetProperty("name").GetString(), events = new Event[0] };
+                    st.hash = Animator.StringToHash(st.name);
+                    if (s.TryGetProperty("length", out JsonElement l)) st.length = l.GetSingle();
+                    if (s.TryGetProperty("events", out JsonElement evs))
+                    {
+                        var list = new List<Event>();
+                        foreach (JsonElement e in evs.EnumerateArray())
+                        {
+                            var ev = new Event { method = e.GetProperty("method").GetString() };
+                            if (e.TryGetProperty("time", out JsonElement t)) ev.time = t.GetSingle();
+                            if (e.TryGetProperty("parameter", out JsonElement p))
+                                ev.parameter = p.ValueKind == JsonValueKind.String ? p.GetString() : p.GetRawText();
+                            list.Add(ev);
+                        }
+                        list.Sort((a, b) => a.time.CompareTo(b.time));
+                        st.events = list.ToArray();
+                    }
+                    c.m_States.Add(st);
+                }
+            }
+            return c;
+        }
+
+        internal State Find(int hash) { return m_States.Find(s => s.hash == hash); }
+    }
+
+    public class Animator : Behaviour
+    {
+        [SerializeField] RuntimeAnimatorController m_Controller;
+        readonly Dictionary<string, bool> m_Bools = new Dictionary<string, bool>();
+        readonly HashSet<string> m_Triggers = new HashSet<string>();
+        RuntimeAnimatorController.State m_State;
+        int m_Hash, m_Plays;
+        float m_Time;
+        bool m_Entered;
+
+        public RuntimeAnimatorController runtimeAnimatorController
+        {
+            get { return m_Controller; }
+            set { m_Controller = value; m_Hash = 0; m_State = null; }
+        }
+
+        public static int StringToHash(string name) { byte[] b = Encoding.UTF8.GetBytes(name); return (int)Texture2D.Crc32(b, 0, b.Length); }
+
+        public void Play(string stateName, int layer = -1, float normalizedTime = float.NegativeInfinity)
+        {
+            Play(StringToHash(stateName), layer, normalizedTime);
+        }
+
+        // One layer only; the state is current at once.
+        public void Play(int stateNameHash, int layer = -1, float normalizedTime = float.NegativeInfinity)
+        {
+            m_Hash = stateNameHash;
+            m_State = m_Controller != null ? m_Controller.Find(stateNameHash) : null;
+            m_Time = m_State != null && !float.IsNegativeInfinity(normalizedTime) ? normalizedTime * m_State.length : 0f;
+            m_Entered = true;
+            m_Plays++;
+        }
+
+        // The rule here: a trigger moves to the state named like it when the controller has that state,
+        // or when there is no controller (every state then ends at once); otherwise it is only stored.
+        public void SetTrigger(string name)
+        {
+            int hash = StringToHash(name);
+            if (m_Controller == null || m_Controller.Find(hash) != null) { m_Triggers.Remove(name); Play(hash, 0, 0f); }
+            else m_Triggers.Add(name);
+        }
+
+        public void ResetTrigger(string name) { m_Triggers.Remove(name); }
+        public void SetBool(string name, bool value) { m_Bools[name] = value; }
+        public bool GetBool(string name) { return m_Bools.TryGetValue(name, out bool v) && v; }
+
+        // A state without a length (or unknown to the controller) has ended at once.
+        public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
+        {
+            float length = m_State != null ? m_State.length : 0f;
+            return new AnimatorStateInfo { shortNameHash = m_Hash, length = length, normalizedTime = length > 0f ? m_Time / length : 1f };
+        }
+
+        // Time moves with the scaled clock; events passed on the way are sent, those at the start time included on entry.
+        void Update()
+        {
+            if (m_Hash == 0 && m_Controller != null && m_Controller.m_States.Count > 0) Play(m_Controller.m_States[0].hash, 0, 0f);
+            if (m_State == null) return;
+            float from = m_Time;
+            bool entered = m_Entered;
+            m_Time += Time.deltaTime;
+            m_Entered = false;
+            int plays = m_Plays;
+            foreach (RuntimeAnimatorController.Event e in m_State.events)
+            {
+                if (e.time < from || (e.time == from && !entered) || e.time > m_Time) continue;
+                Send(gameObject, e.method, e.parameter);
+                if (plays != m_Plays || !this) return;
+            }
+        }
+
+        // Calls the named method on the object's scripts, as Unity's animation events and camera messages do.
+        internal static void Send(GameObject go, string method, string parameter)
+        {
+            foreach (MonoBehaviour c in go.GetComponents<MonoBehaviour>())
+                for (Type t = c.GetType(); t != typeof(MonoBehaviour); t = t.BaseType)
+                {
+                    MethodInfo m = Array.Find(t.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly),
+                        x => x.Name == method && x.GetParameters().Length <= 1);
+                    if (m == null) continue;
+                    ParameterInfo[] ps = m.GetParameters();
+                    object[] args = ps.Length == 0 ? null : new[] { Convert(parameter, ps[0].ParameterType) };
+                    m.Invoke(c, BindingFlags.DoNotWrapExceptions, null, args, null);
+                    break;
+                }
+        }
+
+        static object Convert(string s, Type type)
+        {
+            if (type == typeof(string)) return s ?? string.Empty;
+            if (type == typeof(int)) return string.IsNullOrEmpty(s) ? 0 : int.Parse(s, CultureInfo.InvariantCulture);
+            if (type == typeof(float)) return string.IsNullOrEmpty(s) ? 0f : float.Parse(s, CultureInfo.InvariantCulture);
+            return type.IsValueType ? Activator.CreateInstance(type) : null;
+        }
+    }
+}
