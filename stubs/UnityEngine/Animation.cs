@@ -139,20 +139,28 @@ namespace UnityEngine
             }
         }
 
+        static readonly Dictionary<(Type, string), MethodInfo> s_Methods = new Dictionary<(Type, string), MethodInfo>();
+
         // Calls the named method on the object's scripts, as Unity's animation events and camera messages do.
         internal static void Send(GameObject go, string method, string parameter)
         {
             foreach (MonoBehaviour c in go.GetComponents<MonoBehaviour>())
-                for (Type t = c.GetType(); t != typeof(MonoBehaviour); t = t.BaseType)
-                {
-                    MethodInfo m = Array.Find(t.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly),
-                        x => x.Name == method && x.GetParameters().Length <= 1);
-                    if (m == null) continue;
-                    ParameterInfo[] ps = m.GetParameters();
-                    object[] args = ps.Length == 0 ? null : new[] { Convert(parameter, ps[0].ParameterType) };
-                    m.Invoke(c, BindingFlags.DoNotWrapExceptions, null, args, null);
-                    break;
-                }
+            {
+                MethodInfo m = Find(c.GetType(), method);
+                if (m == null) continue;
+                ParameterInfo[] ps = m.GetParameters();
+                object[] args = ps.Length == 0 ? null : new[] { Convert(parameter, ps[0].ParameterType) };
+                m.Invoke(c, BindingFlags.DoNotWrapExceptions, null, args, null);
+            }
+        }
+
+        static MethodInfo Find(Type type, string method)
+        {
+            if (s_Methods.TryGetValue((type, method), out MethodInfo m)) return m;
+            for (Type t = type; m == null && t != typeof(MonoBehaviour); t = t.BaseType)
+                m = Array.Find(t.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly),
+                    x => x.Name == method && x.GetParameters().Length <= 1);
+            return s_Methods[(type, method)] = m;
         }
 
         static object Convert(string s, Type type)
