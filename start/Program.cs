@@ -1,0 +1,28 @@
+using System;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+
+namespace Start
+{
+    // The start: does Unity's part. It builds the first scene, runs frames and reads one command a line.
+    public static class Program
+    {
+        public static int Main(string[] args)
+        {
+            Scenes.Register();
+            SceneManager.LoadScene(args.Length > 0 ? args[0] : "boot", LoadSceneMode.Additive);
+            UnityHost.Step();
+
+            string line;
+            while ((line = Console.ReadLine()) != null)
+            {
+                if (!Commands.Run(line, Console.Out) || UnityHost.QuitRequested)
+                {
+                    return 0;
+                }
+            }
+            UnityHost.ApplicationQuit();
+            return 0;
+        }
+    }
+}
