@@ -4,7 +4,7 @@ using RALNELIO;
 using UnityEngine;
 using Xunit;
 
-namespace Game.Tests.Physics
+namespace Tests.Physics
 {
     public class AABBTreeTests
     {

@@ -1,7 +1,7 @@
 using RALNELIO;
 using UnityEngine;
 
-namespace Game.Tests.Physics
+namespace Tests.Physics
 {
     // Builds bodies the way LevelObject and Player do, with Game's settings and category bits.
     static class PhysicsWorld

@@ -4,7 +4,7 @@ using UnityEngine;
 using Xunit;
 using static Game.Tests.Physics.PhysicsWorld;
 
-namespace Game.Tests.Physics
+namespace Tests.Physics
 {
     public class WorldTests
     {
