@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using RALNELIO;
 using UnityEngine;
 using Xunit;
-using static Game.Tests.Physics.PhysicsWorld;
+using static Tests.Physics.PhysicsWorld;
 
 namespace Tests.Physics
 {
