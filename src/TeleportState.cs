@@ -1,0 +1,6 @@
+public enum TeleportState
+{
+    SCALEUP,
+    HOLD,
+    SCALEDOWN
+}

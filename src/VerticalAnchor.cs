@@ -1,0 +1,5 @@
+public enum VerticalAnchor
+{
+    TOP,
+    BOTTOM
+}
