@@ -27,6 +27,7 @@ namespace RALNELIO {
 		private List<Shape> shapes = null;
 		private int numShapes = 0;
 		private AABB aabb = null;
+		public const int BODY_CATEGORY_PLAYER = (int)Game.PhysicsGroup.PLAYER, BODY_CATEGORY_ENEMY = (int)Game.PhysicsGroup.ENEMY;
 		private int category;
 		private int mask;
 		private int sensorMask = 0;
@@ -354,6 +355,7 @@ namespace RALNELIO {
 		public void SetCategory(int value) {
 			category = value;
 		}
+		public void SetCategory(uint value) { category = (int)value; }
 
 		public void SetCategoryId(int id) {
 			// Replaces the whole category with a single bit, unlike SetMaskId which ORs into the
@@ -384,6 +386,7 @@ namespace RALNELIO {
 		public void SetMask(int value) {
 			mask = value;
 		}
+		public void SetMask(uint value) { mask = (int)value; }
 
 		public void AddMask(int value) {
 			mask |= value;
