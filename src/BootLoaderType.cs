@@ -4,5 +4,6 @@
 public enum BootLoaderType
 {
     BOOT,
+    TITLE = BOOT,
     GAME
 }

@@ -411,7 +411,7 @@ public class MenuMain : MenuScene
     /// </summary>
     public void OnFullScreenAdOnScreen()
     {
-        if (GartaNix.Singleton<LoopWrapper>.Instance.GetAdTypeOnScreen() != AdType.Banner)
+        if (GartaNix.Singleton<LoopWrapper>.Instance.GetAdTypeOnScreen() != LoopWrapper.AdType.BANNER)
         {
             canShowBanner = false;
             GartaNix.Singleton<LoopWrapper>.Instance.HideBanner();

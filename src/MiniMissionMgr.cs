@@ -1,7 +1,7 @@
 using System;
 using System.Linq;
 using System.Text;
-using TrackingEvents;
+using static TrackingEvents;
 using UnityEngine;
 using UnityEngine.Serialization;
 using GartaNix;

@@ -49,6 +49,7 @@ namespace GartaNix
 		public enum Gender
 		{
 			UNSPECIFIED = 0,
+			UNKNOWN = UNSPECIFIED,
 			DECLINED = 1,
 			MALE = 2,
 			FEMALE = 3
@@ -100,6 +101,7 @@ namespace GartaNix
 	    /// </summary>
 	    public enum SocialResultCode {
 			SUCCESSFUL,
+			SUCCESS = SUCCESSFUL, Success = SUCCESSFUL,
 			FAILED,
 			NOT_LOGGED_IN
 		}
@@ -191,6 +193,7 @@ namespace GartaNix
 	    public enum LBResultCode
 	    {
 	        SUCCESS,
+	        OK = SUCCESS,
 	        FAIL_EMPTY_RESULT,
 	        FAIL_NO_LEADERBOARD,
 	        FAIL_PARSE_RESPONSE_ERROR,
@@ -347,6 +350,7 @@ public class TrackingEvents
 
 	public enum TRACKING_ITEM_NAME
 	{
+		NONE = 0,
 		TRACKING_ITEM_NAME_REVIVE = 305811,
 		TRACKING_ITEM_NAME_BOBOIBOY_EARTH = 304332,
 		TRACKING_ITEM_NAME_BOBOIBOY_FIRE = 304330,

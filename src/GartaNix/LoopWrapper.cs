@@ -320,7 +320,7 @@ namespace GartaNix
         }
         public enum COMPLIANT_TYPE
         {
-            UNCHECKED, GDPR_FALSE, COPPA_FALSE, TRUE
+            UNCHECKED, NOT_SET = UNCHECKED, GDPR_FALSE, COPPA_FALSE, TRUE
         }
 
         private void Start_UserProfile()
