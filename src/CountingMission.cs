@@ -12,6 +12,8 @@ public class CountingMission : MiniMissionBase
 
     protected int serial;
 
+    public enum STATUS { NOT_COMPLETED = 0, COMPLETED = 1 }
+
     /// <summary>
     /// Only the difference between targetCount and startCount is kept; the target is then reckoned
     /// from the record value at the time counting restarts.

@@ -51,12 +51,12 @@ public class DialogPopup : PopupScene
     /// <summary>
     /// Replaces all three callbacks, so an earlier action not passed again is cleared.
     /// </summary>
-    public void SetAction(System.Action actionConfirm, System.Action actionCancel, System.Action actionOK)
+    public void SetAction(System.Action actionConfirm = null, System.Action actionCancel = null, System.Action closeAction = null)
     {
         Debug.Log("set common popup action");
         m_confirmCallback = actionConfirm;
         m_cancelCallback = actionCancel;
-        m_okCallback = actionOK;
+        m_okCallback = closeAction;
     }
 
     public void OnButtonOKPress()

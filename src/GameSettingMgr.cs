@@ -132,7 +132,7 @@ internal class GameSettingMgr
 
             // The UI is only refreshed when the IGP flag actually changed and no popup or menu is
             // showing.
-            if (oldIGP != IsEnableIGP() && UIManager.Instance.GetTopMenuType() == UIManager.ShowPopupType.HIDE_ALL)
+            if (oldIGP != IsEnableIGP() && UIManager.Instance.GetTopMenuType() == MenuScene.MenuType.NONE)
             {
                 UIManager.Instance.RefreshUI();
             }

@@ -324,7 +324,7 @@ public class HUDMgr : UIElement
     {
         // Index 0 is the active character shown in the main icon; indices 1 and 2 fill the two
         // extra slots, and further names are not shown.
-        List<string> stack = Game.Instance.GetPlayerNameStack();
+        Stack<string> stack = Game.Instance.GetPlayerNameStack();
         string[] names = stack.ToArray();
         if (names.Length > 0)
             SetCharacterIcon(names[0]);

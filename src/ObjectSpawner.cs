@@ -1264,7 +1264,7 @@ public class ObjectSpawner : MonoBehaviour {
     if (player == null) {
       return null;
     }
-    player.Init(gameObject, objectData.definition, objectData.minBound, objectData.maxBound, position);
+    player.Init(gameObject, objectData.definition, objectData.minBound, objectData.maxBound, position, 0f, Vector2.one, 0);
     if (objectData.animationExtraInfo != null) {
       player.InitAnimationExtraInfo(objectData.animationExtraInfo);
     }

@@ -4,7 +4,7 @@ public class PlayEnvironmentSoundCommand : SoundCommand
     string ambienceName;
     float volume;
 
-    public PlayEnvironmentSoundCommand(string musicName, string ambienceName, float volume = 1)
+    public PlayEnvironmentSoundCommand(string musicName, string ambienceName = null, float volume = 1)
     {
         this.musicName = musicName;
         this.ambienceName = ambienceName;

@@ -56,10 +56,10 @@ public class ProbeShip : MonoBehaviour
 		{
 			yield return null;
 		}
-		AudioSource startAudioSource = SoundMgr.Instance.PlaySFX_GameObject(SoundDefine.GAMEOBJECT.PROBE_START, isLoop : false, useUnloadHandler : false);
+		AudioSource startAudioSource = SoundMgr.Instance.PlaySFX_GameObject(SoundDefine.GAMEOBJECT.PROBE_START, false, false);
 		// The loop starts only after the start clip has finished.
 		yield return new WaitForSeconds(startAudioSource.clip.length);
-		loopAudioSource = SoundMgr.Instance.PlaySFX_GameObject(SoundDefine.GAMEOBJECT.PROBE_LOOP, isLoop : true, useUnloadHandler : false);
+		loopAudioSource = SoundMgr.Instance.PlaySFX_GameObject(SoundDefine.GAMEOBJECT.PROBE_LOOP, true, false);
 		playSoundCoroutine = null;
 	}
 
