@@ -11,7 +11,6 @@ public class CountingMission : MiniMissionBase
     protected string descriptionID;
 
     protected int serial;
-
     public enum STATUS { NOT_COMPLETED = 0, COMPLETED = 1 }
 
     /// <summary>
