@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using UnityEngine.UI;
 using System;
 using GartaNix;
-using Heart.Data;
 
 /// <summary>
 /// Achievement menu: builds one AchievementItem per entry of AchievementMgr.AchievementData on

@@ -1,5 +1,4 @@
 using UnityEngine;
-using Heart;
 using UnityEngine.UI;
 
 /// <summary>

@@ -1,6 +1,4 @@
-using Heart.Data;
 using GartaNix;
-using Singleton;
 using System;
 using UnityEngine;
 using UnityEngine.UI;

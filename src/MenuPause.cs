@@ -1,5 +1,4 @@
 using GartaNix;
-using Templerun.Scripts.Utils;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -1,6 +1,5 @@
 using System;
 using GartaNix;
-using Templerun.Scripts.Utils;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -1,6 +1,5 @@
 using System.Collections;
 using GartaNix;
-using Templerun.Scripts.Utils;
 using UnityEngine;
 using UnityEngine.UI;
 

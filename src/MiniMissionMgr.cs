@@ -3,7 +3,6 @@ using System.Linq;
 using System.Text;
 using static TrackingEvents;
 using UnityEngine;
-using UnityEngine.Serialization;
 using GartaNix;
 
 /// <summary>

@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
+using Nito.Collections;
 
 public class ObjectSpawner : MonoBehaviour {
   private const int REGISTER_SPAWN_PER_FRAME = 20;
