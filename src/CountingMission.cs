@@ -11,6 +11,7 @@ public class CountingMission : MiniMissionBase
     protected string descriptionID;
 
     protected int serial;
+    public enum STATUS { NOT_COMPLETED = 0, COMPLETED = 1 }
 
     /// <summary>
     /// Only the difference between targetCount and startCount is kept; the target is then reckoned

@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
+using Nito.Collections;
 
 public class ObjectSpawner : MonoBehaviour {
   private const int REGISTER_SPAWN_PER_FRAME = 20;
@@ -1264,7 +1265,7 @@ public class ObjectSpawner : MonoBehaviour {
     if (player == null) {
       return null;
     }
-    player.Init(gameObject, objectData.definition, objectData.minBound, objectData.maxBound, position);
+    player.Init(gameObject, objectData.definition, objectData.minBound, objectData.maxBound, position, 0f, Vector2.one, 0);
     if (objectData.animationExtraInfo != null) {
       player.InitAnimationExtraInfo(objectData.animationExtraInfo);
     }
