@@ -1,9 +1,8 @@
 using System;
 using System.Linq;
 using System.Text;
-using TrackingEvents;
+using static TrackingEvents;
 using UnityEngine;
-using UnityEngine.Serialization;
 using GartaNix;
 
 /// <summary>
