@@ -102,9 +102,13 @@ namespace Start
         static void GameScene()
         {
             UI();
-            Add<Camera>("MainCamera", null);
             Add<Camera>("UICamera", null);
-            Add<GameCamera>("GameCamera", null, c => c.gameObject.AddComponent<Camera>());
+            Add<GameCamera>("GameCamera", null, c =>
+            {
+                Add<Camera>("MainCamera", c.transform).gameObject.AddComponent<CameraBlit>();
+                new GameObject("LeftBound").transform.SetParent(c.transform);
+                new GameObject("RightBound").transform.SetParent(c.transform);
+            });
             new GameObject("Environment");
             Add<SectionSpawner>("SectionSpawner", null);
             Add<ObjectSpawner>("ObjectSpawner", null);

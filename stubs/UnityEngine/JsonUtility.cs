@@ -52,8 +52,31 @@ namespace UnityEngine
             if (t.IsArray) return Serializable(t.GetElementType());
             if (t.IsGenericType) return t.GetGenericTypeDefinition() == typeof(List<>) && Serializable(t.GetGenericArguments()[0]);
             if (t.IsPrimitive || t.IsEnum || t == typeof(string)) return true;
+            if (typeof(ScriptableObject).IsAssignableFrom(t)) return true;
             if (typeof(Object).IsAssignableFrom(t) || typeof(Delegate).IsAssignableFrom(t)) return false;
             return t.IsSerializable || (t.IsValueType && t.Assembly == typeof(Object).Assembly);
+        }
+
+        // A ScriptableObject asset (or one given inline) names its class in "m_Script", as Unity's asset files do.
+        internal static Type ScriptType(JsonElement e, Type type)
+        {
+            if (!e.TryGetProperty("m_Script", out JsonElement name)) return type;
+            foreach (Assembly a in AppDomain.CurrentDomain.GetAssemblies())
+            {
+                Type t = a.IsDynamic ? null : a.GetType(name.GetString());
+                if (t != null && type.IsAssignableFrom(t)) return t;
+            }
+            return type;
+        }
+
+        internal static Object ReadAsset(string json, Type type)
+        {
+            using (JsonDocument doc = JsonDocument.Parse(json, new JsonDocumentOptions { AllowTrailingCommas = true, CommentHandling = JsonCommentHandling.Skip }))
+            {
+                var asset = (Object)Object.New(ScriptType(doc.RootElement, type));
+                ReadFields(doc.RootElement, asset);
+                return asset;
+            }
         }
 
         static void ReadFields(JsonElement e, object obj)
@@ -86,7 +109,7 @@ namespace UnityEngine
                 return a;
             }
             if (v.ValueKind != JsonValueKind.Object) return current;
-            object obj = current ?? Object.New(type);
+            object obj = typeof(ScriptableObject).IsAssignableFrom(type) ? Object.New(ScriptType(v, type)) : current ?? Object.New(type);
             ReadFields(v, obj);
             return obj;
         }

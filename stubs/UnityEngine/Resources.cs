@@ -94,11 +94,7 @@ namespace UnityEngine
                 if (text == null) return null;
                 if (type == typeof(TextAsset)) asset = new TextAsset { m_Text = text };
                 else if (type == typeof(RuntimeAnimatorController)) asset = RuntimeAnimatorController.FromJson(text);
-                else
-                {
-                    asset = (Object)Activator.CreateInstance(type, true);
-                    JsonUtility.FromJsonOverwrite(text, asset);
-                }
+                else asset = JsonUtility.ReadAsset(text, type);
             }
             else if (type.IsAbstract || !typeof(Object).IsAssignableFrom(type)) return null;
             else asset = (Object)Object.New(type);
@@ -136,6 +132,7 @@ namespace UnityEngine
             GameObject go = PrefabObject(LastSegment(path), null, ui);
             Type t = GameType(go.name);
             if (t != null) Fill(go.AddComponent(t), ui, 0);
+            Describe(go, path, ui);
             var controller = Load<RuntimeAnimatorController>(path);
             if (controller != null)
             {
@@ -144,6 +141,28 @@ namespace UnityEngine
                     if (a.runtimeAnimatorController == null) a.runtimeAnimatorController = controller;
             }
             return go;
+        }
+
+        // The parts of a prefab that the code finds by name or type, from "<path>.prefab": one line a node,
+        // "child/path: Component Component" (an empty path is the root); the components are game or engine types.
+        static void Describe(GameObject go, string path, bool ui)
+        {
+            string file = Path.Combine(Root, path + ".prefab");
+            if (!File.Exists(file)) return;
+            foreach (string line in File.ReadAllLines(file))
+            {
+                int colon = line.IndexOf(':');
+                if (colon < 0) continue;
+                Transform node = go.transform;
+                foreach (string part in line.Substring(0, colon).Split('/', StringSplitOptions.RemoveEmptyEntries))
+                    node = node.Find(part) ?? PrefabObject(part, node, ui).transform;
+                foreach (string name in line.Substring(colon + 1).Split(' ', StringSplitOptions.RemoveEmptyEntries))
+                {
+                    Type ct = GameType(name) ?? typeof(Object).Assembly.GetType("UnityEngine." + name);
+                    Component c = node.gameObject.GetComponent(ct) ?? node.gameObject.AddComponent(ct);
+                    if (ct.Assembly != typeof(Object).Assembly) Fill(c, ui, 0);
+                }
+            }
         }
 
         static GameObject PrefabObject(string name, Transform parent, bool ui)
