@@ -11,6 +11,7 @@ namespace Start
         {
             UnityHost.RegisterScene("boot", Boot);
             UnityHost.RegisterScene("game", GameScene);
+            TestScenes.Register();
         }
 
         // A GameObject holding T, created inactive so the fields are set before it wakes, as Unity loads a scene.
