@@ -153,16 +153,32 @@ namespace UnityEngine
             {
                 int colon = line.IndexOf(':');
                 if (colon < 0) continue;
+                string[] at = line.Substring(0, colon).Split('#');
                 Transform node = go.transform;
-                foreach (string part in line.Substring(0, colon).Split('/', StringSplitOptions.RemoveEmptyEntries))
+                foreach (string part in at[0].Split('/', StringSplitOptions.RemoveEmptyEntries))
                     node = node.Find(part) ?? PrefabObject(part, node, ui).transform;
-                foreach (string name in line.Substring(colon + 1).Split(' ', StringSplitOptions.RemoveEmptyEntries))
+                string[] names = line.Substring(colon + 1).Split(' ', StringSplitOptions.RemoveEmptyEntries);
+                if (at.Length > 1)
                 {
-                    Type ct = GameType(name) ?? typeof(Object).Assembly.GetType("UnityEngine." + name);
+                    // "node#field: N Type" fills the array field with N children holding Type.
+                    Array items = Array.CreateInstance(ComponentType(names[1]), int.Parse(names[0]));
+                    for (int i = 0; i < items.Length; i++) items.SetValue(PrefabObject(at[1] + i, node, ui).AddComponent(ComponentType(names[1])), i);
+                    foreach (Component owner in node.gameObject.GetComponents<Component>())
+                        owner.GetType().GetField(at[1], BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)?.SetValue(owner, items);
+                    continue;
+                }
+                foreach (string name in names)
+                {
+                    Type ct = ComponentType(name);
                     Component c = node.gameObject.GetComponent(ct) ?? node.gameObject.AddComponent(ct);
                     if (ct.Assembly != typeof(Object).Assembly) Fill(c, ui, 0);
                 }
             }
+        }
+
+        static Type ComponentType(string name)
+        {
+            return GameType(name) ?? typeof(Object).Assembly.GetType("UnityEngine." + name) ?? typeof(Object).Assembly.GetType("UnityEngine.UI." + name);
         }
 
         static GameObject PrefabObject(string name, Transform parent, bool ui)
