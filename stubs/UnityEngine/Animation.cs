@@ -121,6 +121,9 @@ namespace UnityEngine
             return new AnimatorStateInfo { shortNameHash = m_Hash, length = length, normalizedTime = length > 0f ? m_Time / length : 1f };
         }
 
+        // Unity rebinds a disabled animator: it starts again from the default state when enabled.
+        void OnDisable() { m_Hash = 0; m_State = null; }
+
         // Time moves with the scaled clock; events passed on the way are sent, those at the start time included on entry.
         void Update()
         {
