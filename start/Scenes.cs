@@ -81,6 +81,7 @@ namespace Start
                     Menu(MenuScene.MenuType.MENU_ARCHIVEMENT, "MenuArchivement"), Menu(MenuScene.MenuType.MENU_CHARACTER, "MenuCharacter"),
                     Menu(MenuScene.MenuType.MENU_DAILY_REWARD, "MenuDailyReward"), Menu(MenuScene.MenuType.MENU_AGE_GATE, "MenuAgeGate"),
                     Menu(MenuScene.MenuType.MENU_CHEAT, "MenuCheat"),
+                    Menu(MenuScene.MenuType.MENU_RESUME, "MenuResume"),
                 };
                 ui.popupInfos = new[]
                 {
