@@ -7,7 +7,7 @@ public class TestDragonBones : MonoBehaviour
 
     private void Start()
     {
-        animator = new DragonBonesWrapper();
+        animator = new DragonBonesWrapper(null);
         // Parenting to this transform makes the character follow this object.
         animator.SetParent(transform);
         animator.SetAnim("Run", -1);
