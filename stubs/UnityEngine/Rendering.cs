@@ -1,4 +1,4 @@
-// Stand-in for Unity's rendering types: renderers, materials, meshes, cameras and textures as plain holders; Texture2D keeps real pixels and writes PNG.
+// Stand-in for Unity's rendering types: renderers, materials, meshes, cameras, textures and shader globals as plain holders; Texture2D keeps real pixels and writes PNG.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -29,7 +29,10 @@ namespace UnityEngine
     {
         public static int globalMaximumLOD { get; set; } = int.MaxValue;
 
-        public static void SetGlobalVector(string name, Vector4 value) { }
+        static readonly Dictionary<string, Vector4> s_Vectors = new Dictionary<string, Vector4>();
+
+        public static void SetGlobalVector(string name, Vector4 value) { s_Vectors[name] = value; }
+        public static Vector4 GetGlobalVector(string name) { s_Vectors.TryGetValue(name, out Vector4 v); return v; }
     }
 
     public class Font : Object { }
