@@ -26,6 +26,7 @@ namespace Start
                 case "seconds": UnityHost.Run(Mathf.RoundToInt(float.Parse(arg, CultureInfo.InvariantCulture) / UnityHost.FrameTime)); break;
                 case "tap": Tap(); break;
                 case "swipe": Swipe(arg); break;
+                case "axis": UnityHost.SetAxis(arg.Split(' ')[0], float.Parse(arg.Split(' ')[1], CultureInfo.InvariantCulture)); break;
                 case "key": UnityHost.PressKey((KeyCode)Enum.Parse(typeof(KeyCode), arg)); UnityHost.Run(2); break;
                 case "press": Press(arg); UnityHost.Run(2); break;
                 case "set": Set(arg); UnityHost.Run(2); break;

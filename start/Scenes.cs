@@ -15,7 +15,7 @@ namespace Start
         }
 
         // A GameObject holding T, created inactive so the fields are set before it wakes, as Unity loads a scene.
-        static T Add<T>(string name, Transform parent, Action<T> setup = null) where T : Component
+        internal static T Add<T>(string name, Transform parent, Action<T> setup = null) where T : Component
         {
             GameObject go = new GameObject(name);
             go.SetActive(false);
