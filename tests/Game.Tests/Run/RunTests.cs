@@ -1,0 +1,143 @@
+using System;
+using System.IO;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+// Not "Tests.Run": that namespace would hide the physics tests' Run helper.
+namespace Tests.Runs
+{
+    public class RunTests : DataFolderTest
+    {
+        static void Run(string command)
+        {
+            Start.Commands.Run(command, TextWriter.Null);
+        }
+
+        static string Screen()
+        {
+            var output = new StringWriter();
+            Start.Commands.PrintScreen(output);
+            return output.ToString();
+        }
+
+        static float PlayerX { get { return Game.Instance.GetPlayerPosition().x; } }
+
+        static MenuScene.MenuType TopMenu { get { return UIManager.Instance.GetTopMenuType(); } }
+
+        static void RunUntil(Func<bool> done, float seconds = 60f)
+        {
+            for (int frames = Mathf.RoundToInt(seconds / UnityHost.FrameTime); frames > 0 && !done(); frames--)
+            {
+                UnityHost.Step();
+            }
+            Assert.True(done());
+        }
+
+        // The x of the nearest active object of one of those names ahead of the player, or infinity.
+        static float Ahead(params string[] names)
+        {
+            return UnityHost.RootObjects.SelectMany(root => root.GetComponentsInChildren<Transform>())
+                .Where(t => names.Contains(t.name) && t.position.x > PlayerX)
+                .Select(t => t.position.x).DefaultIfEmpty(float.PositiveInfinity).Min();
+        }
+
+        // Waits until the menu is on top and open, as a player waits to press its buttons.
+        static void WaitForMenu(MenuScene.MenuType type)
+        {
+            RunUntil(() => TopMenu == type);
+            Run("seconds 1");
+        }
+
+        // Waits for the next rock, taps before it and returns its x.
+        static float JumpNextRock()
+        {
+            RunUntil(() => Ahead("Rock") - PlayerX < 6.5f);
+            float rock = Ahead("Rock");
+            Run("tap");
+            return rock;
+        }
+
+        // A new player on the main menu, with the first tutorial behind them.
+        static void StartOnTheMainMenu()
+        {
+            UnityHost.Reset();
+            PlayerPrefs.SetInt("IsCompletedStepTutorial", (int)Game.TutorialStep.BASIC_TUTORIAL);
+            Start.Scenes.Register();
+            SceneManager.LoadScene("boot", LoadSceneMode.Additive);
+            Run("seconds 20");
+            // The services remember the age gate's answer for the rest of the process.
+            if (TopMenu == MenuScene.MenuType.MENU_AGE_GATE)
+            {
+                Run("set MenuAgeGate.m_inputAge 30");
+                Run("set MenuAgeGate.m_genderMale true");
+                Run("press MenuAgeGate.OnAgeValueEndEdit");
+                Run("press MenuAgeGate.OnAcceptPressed");
+            }
+            WaitForMenu(MenuScene.MenuType.MENU_MAIN);
+        }
+
+        [Fact]
+        public void PlaysARunFromThePlayButtonToTheResultAndAgain()
+        {
+            StartOnTheMainMenu();
+            int startMedals = GameSave.Instance.MedalAmount;
+            Run("press MenuMain.OnPlayPressed");
+            RunUntil(() => Game.Instance.GetNormalRunDistance() > 100f);
+            Assert.True(GameSave.Instance.MedalAmount > startMedals);
+            Assert.Contains(((int)Game.Instance.GetNormalRunDistance()).ToString(), Screen());
+
+            // A tap jumps the rock ahead; a swipe down once over it lands at once.
+            float rock = JumpNextRock();
+            RunUntil(() => PlayerX > rock + 1.5f, 1f);
+            Assert.True(Game.Instance.GetPlayerPosition().y > 2f);
+            Run("swipe down");
+            Assert.Equal(0f, Game.Instance.GetPlayerPosition().y, 1);
+            rock = JumpNextRock();
+            RunUntil(() => PlayerX > rock + 1f, 1f);
+
+            // Death offers a revive, by an ad first.
+            WaitForMenu(MenuScene.MenuType.MENU_REVIVE);
+            Run("press MenuRevive.OnWatchVideoButtonPress");
+            RunUntil(() => Game.Instance.GetReviveNumber() == 1);
+            RunUntil(() => Game.Instance.GetPlayerPosition().y < 0.1f);
+
+            // A dash with a full bar kills the enemy ahead and pays its reward.
+            RunUntil(() => Ahead("Adudu", "AduduMoving", "Pirate", "MegaProbe") - PlayerX < 12f);
+            int medals = GameSave.Instance.MedalAmount;
+            int kills = Singleton<RunRecord>.Instance.Get(RecordElement.ENEMY_KILL_BY_DASH);
+            Run("swipe right");
+            Run("seconds 1");
+            Assert.True(Singleton<RunRecord>.Instance.Get(RecordElement.ENEMY_KILL_BY_DASH) > kills);
+            Assert.True(GameSave.Instance.MedalAmount > medals);
+
+            // The next revive is for medals at the game's cost, refused when the player has too few.
+            WaitForMenu(MenuScene.MenuType.MENU_REVIVE);
+            int cost = ((MenuRevive)UIManager.Instance.GetTopMenu()).medalsNeedToRevive;
+            Assert.Equal(1000, cost);
+            GameSave.Instance.MedalAmount = cost - 1;
+            Start.Commands.Press("MenuRevive.OnContinousButtonPress");
+            Run("frames 2");
+            Assert.Equal(cost - 1, GameSave.Instance.MedalAmount);
+            Assert.Contains("NOT ENOUGH MEDALS", Screen());
+            Run("press DialogPopup.OnButtonOKPress");
+            Run("seconds 0.5");
+            GameSave.Instance.MedalAmount = cost + 5;
+            Start.Commands.Press("MenuRevive.OnContinousButtonPress");
+            Assert.Equal(5, GameSave.Instance.MedalAmount);
+            RunUntil(() => Game.Instance.GetReviveNumber() == 2);
+
+            // The last death and a skip show the result; replay starts a new run.
+            WaitForMenu(MenuScene.MenuType.MENU_REVIVE);
+            int distance = (int)Game.Instance.GetNormalRunDistance();
+            Run("press MenuRevive.OnSkipButtonPressed");
+            WaitForMenu(MenuScene.MenuType.MENU_RESULT);
+            Assert.Contains(distance + " m", Screen());
+            Run("press MenuResult.OnReplayButtonPressed");
+            RunUntil(() => Game.Instance.IsPlaying() && Game.Instance.GetNormalRunDistance() > 10f);
+            Assert.True(Game.Instance.GetNormalRunDistance() < distance);
+            UnityHost.Reset();
+        }
+    }
+}
