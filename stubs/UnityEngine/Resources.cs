@@ -1,6 +1,7 @@
 // Stand-in for UnityEngine.Resources, TextAsset and ScriptableObject: data files under Resources/ and placeholder prefabs.
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Reflection;
 
@@ -151,12 +152,22 @@ namespace UnityEngine
             if (!File.Exists(file)) return;
             foreach (string line in File.ReadAllLines(file))
             {
-                int colon = line.IndexOf(':');
-                if (colon < 0) continue;
-                string[] at = line.Substring(0, colon).Split('#');
+                int colon = line.IndexOf(':'), equals = line.IndexOf('=');
+                if (colon < 0 && equals < 0) continue;
+                string[] at = line.Substring(0, colon < 0 ? equals : colon).Split('#');
                 Transform node = go.transform;
                 foreach (string part in at[0].Split('/', StringSplitOptions.RemoveEmptyEntries))
                     node = node.Find(part) ?? PrefabObject(part, node, ui).transform;
+                if (colon < 0)
+                {
+                    // "node#field=value" sets a plain field of the node's components, as the inspector does.
+                    foreach (Component owner in node.gameObject.GetComponents<Component>())
+                    {
+                        FieldInfo f = owner.GetType().GetField(at[1], BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+                        if (f != null) f.SetValue(owner, Convert.ChangeType(line.Substring(equals + 1).Trim(), f.FieldType, CultureInfo.InvariantCulture));
+                    }
+                    continue;
+                }
                 string[] names = line.Substring(colon + 1).Split(' ', StringSplitOptions.RemoveEmptyEntries);
                 if (at.Length > 1)
                 {
