@@ -6,7 +6,7 @@ namespace RALNELIO {
 	/// toward the receiver, hitOffset is the contact point less the receiver's position, and shape
 	/// is the receiver's own shape.
 	/// </summary>
-	public class CollisionInfo {
+	public struct CollisionInfo {
 		public Body other;
 		public Shape shape;
 		public Vector2 normal;

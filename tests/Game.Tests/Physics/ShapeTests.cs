@@ -86,12 +86,12 @@ namespace Tests.Physics
             slope.Init(Vector2.zero, 30f * Mathf.Deg2Rad, Vector2.one);
             slopeWorld.RefreshBody(slope);
             Body sled = AddBox(slopeWorld, new Vector2(0f, 3f), new Vector2(0.5f, 0.5f), false, PLAYER, ENVIRONMENT);
-            CollisionInfo hit = null;
+            CollisionInfo? hit = null;
             sled.SetCollisionNotifyCallback(info => hit = info);
             Run(slopeWorld, 30);
             Assert.NotNull(hit);
-            Assert.Equal(-0.5f, hit.normal.x, 2);
-            Assert.Equal(0.866f, hit.normal.y, 2);
+            Assert.Equal(-0.5f, hit.Value.normal.x, 2);
+            Assert.Equal(0.866f, hit.Value.normal.y, 2);
         }
 
         [Fact]
