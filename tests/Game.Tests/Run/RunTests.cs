@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
@@ -59,15 +60,32 @@ namespace Tests.Runs
             return rock;
         }
 
-        // A new player on the main menu, with the first tutorial behind them.
+        // The end of a process: no object left, the game's singletons and the age gate's answer fresh for the next start.
+        static void EndProcess()
+        {
+            // The outside services keep their callbacks to this process's wrapper, which would write its profile into the next one.
+            GartaNix.LoopWrapper.Instance.WriteAgeToSaveFile(0);
+            UnityHost.Reset();
+            foreach (Type type in typeof(Game).Assembly.GetTypes())
+            {
+                if (type.BaseType != null && type.BaseType.IsGenericType && !type.BaseType.ContainsGenericParameters && type.BaseType.GetGenericTypeDefinition() == typeof(Singleton<>))
+                {
+                    type.BaseType.GetField("instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+                }
+            }
+            Type coppa = typeof(GartaNix.LoopWrapper).Assembly.GetType("GartaNix.Coppa");
+            coppa.GetField("coppaStatus", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, Enum.ToObject(coppa.GetNestedType("COPPA_FLOW"), 0));
+        }
+
+        // A new player on the main menu of a new process, with the first tutorial behind them.
         static void StartOnTheMainMenu()
         {
-            UnityHost.Reset();
+            EndProcess();
             PlayerPrefs.SetInt("IsCompletedStepTutorial", (int)Game.TutorialStep.BASIC_TUTORIAL);
             Start.Scenes.Register();
             SceneManager.LoadScene("boot", LoadSceneMode.Additive);
             Run("seconds 20");
-            // The services remember the age gate's answer for the rest of the process.
+            // An earlier test's wrapper may have answered it already in this process.
             if (TopMenu == MenuScene.MenuType.MENU_AGE_GATE)
             {
                 Run("set MenuAgeGate.m_inputAge 30");
@@ -137,7 +155,24 @@ namespace Tests.Runs
             Run("press MenuResult.OnReplayButtonPressed");
             RunUntil(() => Game.Instance.IsPlaying() && Game.Instance.GetNormalRunDistance() > 10f);
             Assert.True(Game.Instance.GetNormalRunDistance() < distance);
-            UnityHost.Reset();
+            EndProcess();
+        }
+
+        [Fact]
+        public void AfterThreeRevivesTheNextDeathEndsTheRun()
+        {
+            StartOnTheMainMenu();
+            Run("press MenuMain.OnPlayPressed");
+            for (int revives = 1; revives <= 3; revives++)
+            {
+                WaitForMenu(MenuScene.MenuType.MENU_REVIVE);
+                Run(revives == 1 ? "press MenuRevive.OnWatchVideoButtonPress" : "press MenuRevive.OnContinousButtonPress");
+                RunUntil(() => Game.Instance.GetReviveNumber() == revives);
+                RunUntil(() => TopMenu == MenuScene.MenuType.NONE);
+            }
+            RunUntil(() => TopMenu != MenuScene.MenuType.NONE);
+            Assert.Equal(MenuScene.MenuType.MENU_RESULT, TopMenu);
+            EndProcess();
         }
     }
 }
