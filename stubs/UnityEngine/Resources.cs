@@ -152,12 +152,23 @@ namespace UnityEngine
             foreach (string line in File.ReadAllLines(file))
             {
                 int colon = line.IndexOf(':');
+                if (colon < 0) colon = line.IndexOf('=');
                 if (colon < 0) continue;
                 string[] at = line.Substring(0, colon).Split('#');
                 Transform node = go.transform;
                 foreach (string part in at[0].Split('/', StringSplitOptions.RemoveEmptyEntries))
                     node = node.Find(part) ?? PrefabObject(part, node, ui).transform;
                 string[] names = line.Substring(colon + 1).Split(' ', StringSplitOptions.RemoveEmptyEntries);
+                if (line[colon] == '=')
+                {
+                    // "node#field = value" sets a value the inspector holds (enum, string, number, bool).
+                    foreach (Component owner in node.gameObject.GetComponents<Component>())
+                    {
+                        FieldInfo f = owner.GetType().GetField(at[1].Trim(), BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+                        if (f != null) f.SetValue(owner, f.FieldType.IsEnum ? Enum.Parse(f.FieldType, names[0]) : Convert.ChangeType(names[0], f.FieldType, System.Globalization.CultureInfo.InvariantCulture));
+                    }
+                    continue;
+                }
                 if (at.Length > 1)
                 {
                     // "node#field: N Type" fills the array field with N children holding Type; "node#field: N" with N blank values.
