@@ -32,6 +32,20 @@ namespace Tests.Economy
         }
 
         [Fact]
+        public void AMissionCountsFromTheRecordItStartedAt()
+        {
+            Game.EnableRecord = true;
+            RunRecord.Instance.Add(RecordElement.DOUBLE_JUMP, 7);
+            var mission = new CountingMission(RecordElement.DOUBLE_JUMP, 3, "MS_DOUBLE_JUMP", 5, 150, "Jump");
+            RunRecord.Instance.Add(RecordElement.DOUBLE_JUMP, 4);
+            Assert.Equal((int)CountingMission.STATUS.NOT_COMPLETED, mission.Update());
+            RunRecord.Instance.Add(RecordElement.DOUBLE_JUMP, 1);
+            Game.EnableRecord = false;
+            Assert.Equal((int)CountingMission.STATUS.COMPLETED, mission.Update());
+            Assert.Equal("5 / 5", mission.GetProcessString());
+        }
+
+        [Fact]
         public void SkippingAMissionCostsFiveHundredMedalsAndIsRefusedBelow()
         {
             MainMenu.Do("press MenuMain.OnArchivementButtonClick", "seconds 1", "press MenuArchivement.ShowMission", "seconds 1");
