@@ -4,14 +4,8 @@ using Xunit;
 namespace Tests.Economy
 {
     // J10 and J11: achievements and mini missions claimed on the achievement screen, and the rate prompt.
-    [Collection("Main menu")]
-    public class AchievementTests
+    public class AchievementTests : MainMenuTest
     {
-        public AchievementTests()
-        {
-            MainMenu.Ensure();
-        }
-
         [Fact]
         public void AReachedTierPaysOnceAndTheNextTierIsShown()
         {
@@ -19,15 +13,15 @@ namespace Tests.Economy
             Game.EnableRecord = true;
             RunRecord.Instance.Set(RecordElement.DISTANCE_BEST, 1200);
             Game.EnableRecord = false;
-            MainMenu.Do("press MenuMain.OnArchivementButtonClick", "seconds 1");
+            Do("press MenuMain.OnArchivementButtonClick", "seconds 1");
             int medals = GameSave.Instance.MedalAmount;
-            MainMenu.Do("press AchievementItem.Claim", "seconds 1");
+            Do("press AchievementItem.Claim", "seconds 1");
             Assert.Equal(medals + 100, GameSave.Instance.MedalAmount);
-            Assert.Contains("Reach a best run of 1,000 m", MainMenu.Screen());
+            Assert.Contains("Reach a best run of 1,000 m", Screen());
 
-            MainMenu.Do("press AchievementItem.Claim", "seconds 1", "press AchievementItem.Claim", "seconds 1");
+            Do("press AchievementItem.Claim", "seconds 1", "press AchievementItem.Claim", "seconds 1");
             Assert.Equal(medals + 300, GameSave.Instance.MedalAmount);
-            Assert.Contains("Reach a best run of 2,000 m", MainMenu.Screen());
+            Assert.Contains("Reach a best run of 2,000 m", Screen());
             Assert.StartsWith("2,", GameSave.Instance.GetAchievementSave());
         }
 
@@ -48,17 +42,17 @@ namespace Tests.Economy
         [Fact]
         public void SkippingAMissionCostsFiveHundredMedalsAndIsRefusedBelow()
         {
-            MainMenu.Do("press MenuMain.OnArchivementButtonClick", "seconds 1", "press MenuArchivement.ShowMission", "seconds 1");
+            Do("press MenuMain.OnArchivementButtonClick", "seconds 1", "press MenuArchivement.ShowMission", "seconds 1");
             MiniMissionBase first = MiniMissionMgr.Instance.Missions[0];
             GameSave.Instance.MedalAmount = 700;
-            MainMenu.Do("press MissionElementMenu.OnSkipOrClaimPressed", "seconds 1");
+            Do("press MissionElementMenu.OnSkipOrClaimPressed", "seconds 1");
             Assert.Equal(200, GameSave.Instance.MedalAmount);
             Assert.NotSame(first, MiniMissionMgr.Instance.Missions[0]);
-            Assert.Contains(MiniMissionMgr.Instance.Missions[0].GetDescription(), MainMenu.Screen());
+            Assert.Contains(MiniMissionMgr.Instance.Missions[0].GetDescription(), Screen());
 
-            MainMenu.Do("press MissionElementMenu.OnSkipOrClaimPressed", "seconds 1");
+            Do("press MissionElementMenu.OnSkipOrClaimPressed", "seconds 1");
             Assert.Equal(200, GameSave.Instance.MedalAmount);
-            Assert.Contains("NOT ENOUGH MEDALS", MainMenu.Screen());
+            Assert.Contains("NOT ENOUGH MEDALS", Screen());
         }
 
         [Fact]
@@ -69,16 +63,16 @@ namespace Tests.Economy
                 mission.SetCompelete();
             }
             int medals = GameSave.Instance.MedalAmount + MiniMissionMgr.Instance.Missions.Sum(m => m.GetReward());
-            MainMenu.Do("press MenuMain.OnArchivementButtonClick", "seconds 1", "press MenuArchivement.ShowMission", "seconds 1");
-            MissionElementMenu[] rows = MainMenu.Find<MissionBox>().GetComponentsInChildren<MissionElementMenu>();
+            Do("press MenuMain.OnArchivementButtonClick", "seconds 1", "press MenuArchivement.ShowMission", "seconds 1");
+            MissionElementMenu[] rows = Find<MissionBox>().GetComponentsInChildren<MissionElementMenu>();
             for (int i = 0; i < 3; i++)
             {
-                Assert.DoesNotContain("open store review", MainMenu.Errors.ToString());
+                Assert.DoesNotContain("open store review", Errors.ToString());
                 rows[i].OnSkipOrClaimPressed();
-                MainMenu.Do("seconds 1");
+                Do("seconds 1");
             }
             Assert.Equal(medals, GameSave.Instance.MedalAmount);
-            Assert.Contains("open store review", MainMenu.Errors.ToString());
+            Assert.Contains("open store review", Errors.ToString());
         }
     }
 }

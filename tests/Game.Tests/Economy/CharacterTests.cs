@@ -3,32 +3,26 @@ using Xunit;
 namespace Tests.Economy
 {
     // J5: the main menu's carousel and the three ways to unlock a character.
-    [Collection("Main menu")]
-    public class CharacterTests
+    public class CharacterTests : MainMenuTest
     {
-        public CharacterTests()
-        {
-            MainMenu.Ensure();
-        }
-
         static void Show(string name)
         {
-            for (int i = 0; i < 4 && !MainMenu.Screen().Contains("\n" + name + "\n"); i++)
+            for (int i = 0; i < 4 && !Screen().Contains("\n" + name + "\n"); i++)
             {
-                MainMenu.Do("swipe left");
+                Do("swipe left");
             }
-            Assert.Contains("\n" + name + "\n", MainMenu.Screen());
+            Assert.Contains("\n" + name + "\n", Screen());
         }
 
         [Fact]
         public void SwipesGoRoundTheFourCharacters()
         {
             Show("LIGHTNING");
-            MainMenu.Do("swipe right");
-            Assert.Contains("\nFANG\n", MainMenu.Screen());
-            MainMenu.Do("swipe left", "swipe left", "press MenuMain.OnCharacterZoneClick");
-            Assert.Contains("\nEARTH\n", MainMenu.Screen());
-            Assert.DoesNotContain("Exception", MainMenu.Errors.ToString());
+            Do("swipe right");
+            Assert.Contains("\nFANG\n", Screen());
+            Do("swipe left", "swipe left", "press MenuMain.OnCharacterZoneClick");
+            Assert.Contains("\nEARTH\n", Screen());
+            NoExceptions();
         }
 
         [Fact]
@@ -36,33 +30,33 @@ namespace Tests.Economy
         {
             Show("EARTH");
             GameSave.Instance.MedalAmount = 0;
-            MainMenu.Do("press MenuMain.OnBuyButtonPressed", "seconds 1");
-            Assert.Contains("NOT ENOUGH MEDALS", MainMenu.Screen());
+            Do("press MenuMain.OnBuyButtonPressed", "seconds 1");
+            Assert.Contains("NOT ENOUGH MEDALS", Screen());
             Assert.False(GameSave.Instance.IsCharacterUnlocked("BBBEarth"));
 
-            MainMenu.Do("press DialogPopup.OnButtonOKPress", "seconds 1");
+            Do("press DialogPopup.OnButtonOKPress", "seconds 1");
             GameSave.Instance.MedalAmount = 10;
-            MainMenu.Do("press MenuMain.OnBuyButtonPressed");
+            Do("press MenuMain.OnBuyButtonPressed");
             Assert.True(GameSave.Instance.IsCharacterUnlocked("BBBEarth"));
             Assert.Equal(9, GameSave.Instance.MedalAmount);
-            Assert.Contains("PLAY", MainMenu.Screen());
+            Assert.Contains("PLAY", Screen());
         }
 
         [Fact]
         public void TheClaimComesOnlyAfterAsManyAdsAsTheCharacterAsks()
         {
             Show("YAYA");
-            MenuMain menu = MainMenu.Find<MenuMain>();
+            MenuMain menu = Find<MenuMain>();
             for (int i = 1; i <= 3; i++)
             {
                 Assert.False(menu.claimUCButton.gameObject.activeSelf);
-                MainMenu.Do("press MenuMain.OnWatchAdsUCButtonPressed", "seconds 1");
+                Do("press MenuMain.OnWatchAdsUCButtonPressed", "seconds 1");
                 Assert.Equal(i, GameSave.Instance.GetAdsWatched("Yaya"));
             }
             Assert.True(menu.claimUCButton.gameObject.activeSelf);
             Assert.False(GameSave.Instance.IsCharacterUnlocked("Yaya"));
 
-            MainMenu.Do("press MenuMain.OnClaimUCButtonPressed");
+            Do("press MenuMain.OnClaimUCButtonPressed");
             Assert.True(GameSave.Instance.IsCharacterUnlocked("Yaya"));
         }
 
@@ -70,9 +64,9 @@ namespace Tests.Economy
         public void SharingAfterSignInUnlocksTheShareCharacter()
         {
             Show("FANG");
-            MainMenu.Do("press MenuMain.OnShareButtonPressed", "seconds 1");
+            Do("press MenuMain.OnShareButtonPressed", "seconds 1");
             Assert.True(GameSave.Instance.IsCharacterUnlocked("Fang"));
-            Assert.Contains("PLAY", MainMenu.Screen());
+            Assert.Contains("PLAY", Screen());
         }
     }
 }

@@ -1,19 +1,12 @@
 using System;
 using atlas;
-using GartaNix;
 using Xunit;
 
 namespace Tests.Economy
 {
     // J6: the daily reward, the free reward and the ad-reward energy of the main menu.
-    [Collection("Main menu")]
-    public class RewardTests
+    public class RewardTests : MainMenuTest
     {
-        public RewardTests()
-        {
-            MainMenu.Ensure();
-        }
-
         // As a later start finds it once the saved time has passed.
         static void TimePassed(string key)
         {
@@ -26,30 +19,28 @@ namespace Tests.Economy
         public void TheDailyRewardPaysItsDayThenWaitsADay()
         {
             TimePassed("DailyRewardTime");
-            DailyRewardMgr.Instance.ResetAll();
             int medals = GameSave.Instance.MedalAmount;
-            MainMenu.Do("press MenuMain.OnDailyRewardPressed", "seconds 1");
-            MenuDailyReward menu = MainMenu.Find<MenuDailyReward>();
+            Do("press MenuMain.OnDailyRewardPressed", "seconds 1");
+            MenuDailyReward menu = Find<MenuDailyReward>();
             Assert.True(menu.buttconClaim.gameObject.activeSelf);
 
-            MainMenu.Do("press MenuDailyReward.OnClaimButtonPressed", "seconds 2");
-            Assert.Contains("200 medals", MainMenu.Screen());
+            Do("press MenuDailyReward.OnClaimButtonPressed", "seconds 2");
+            Assert.Contains("200 medals", Screen());
             Assert.Equal(medals + 200, GameSave.Instance.MedalAmount);
             Assert.Equal(1, GameSave.Instance.GetDailyRewardCount());
             Assert.False(DailyRewardMgr.Instance.IsRewardReady());
             Assert.InRange(DailyRewardMgr.Instance.GetRemainTimeSpan().TotalHours, 23.9, 24);
 
-            MainMenu.Do("press DialogPopup.OnButtonOKPress", "seconds 1", "press MenuDailyReward.OnBackPressed", "seconds 1", "press MenuMain.OnDailyRewardPressed", "seconds 1");
-            Assert.False(MainMenu.Find<MenuDailyReward>().buttconClaim.gameObject.activeSelf);
-            Assert.Contains("23:59:", MainMenu.Screen());
-            Assert.DoesNotContain("Exception", MainMenu.Errors.ToString());
+            Do("press DialogPopup.OnButtonOKPress", "seconds 1", "press MenuDailyReward.OnBackPressed", "seconds 1", "press MenuMain.OnDailyRewardPressed", "seconds 1");
+            Assert.False(Find<MenuDailyReward>().buttconClaim.gameObject.activeSelf);
+            Assert.Contains("23:59:", Screen());
+            NoExceptions();
         }
 
         [Fact]
         public void TheDaysGoInWeeksOfFiveAndWrapToTheLastWeek()
         {
             DailyRewardMgr rewards = DailyRewardMgr.Instance;
-            rewards.ResetAll();
             for (int i = 0; i < 5; i++)
             {
                 rewards.GotReward();
@@ -70,13 +61,13 @@ namespace Tests.Economy
         {
             TimePassed("FreeRewardTime");
             int before = GameSave.Instance.MedalAmount + GameSave.Instance.BoosterHelicopterAmount + GameSave.Instance.BoosterDoubleMedalsAmount;
-            MainMenu.Do("press MenuMain.OnClaimFreeReward", "seconds 1");
+            Do("press MenuMain.OnClaimFreeReward", "seconds 1");
             int after = GameSave.Instance.MedalAmount + GameSave.Instance.BoosterHelicopterAmount + GameSave.Instance.BoosterDoubleMedalsAmount;
             Assert.Contains(after - before, new[] { 1, 100, 200, 300 });
             int[] timers = { 5, 15, 30 };
             Assert.InRange(FreeRewardMgr.Instance.GetRemainSeconds(), timers[FreeRewardMgr.Instance.CurrentTimerIndex] * 60 - 10, timers[FreeRewardMgr.Instance.CurrentTimerIndex] * 60);
 
-            MainMenu.Do("press DialogPopup.OnButtonOKPress", "seconds 1", "press MenuMain.OnClaimFreeReward", "seconds 1");
+            Do("press DialogPopup.OnButtonOKPress", "seconds 1", "press MenuMain.OnClaimFreeReward", "seconds 1");
             Assert.Equal(after, GameSave.Instance.MedalAmount + GameSave.Instance.BoosterHelicopterAmount + GameSave.Instance.BoosterDoubleMedalsAmount);
         }
 
@@ -84,8 +75,8 @@ namespace Tests.Economy
         public void AnEnergyAdPaysItsRewardOnTheMainMenu()
         {
             int medals = GameSave.Instance.MedalAmount;
-            MainMenu.Do("press MenuMain.OnWatchAdsButtonPressed", "seconds 2");
-            Assert.Contains(AdsManager.REWARD_AMOUNT + " medals", MainMenu.Screen());
+            Do("press MenuMain.OnWatchAdsButtonPressed", "seconds 2");
+            Assert.Contains(AdsManager.REWARD_AMOUNT + " medals", Screen());
             Assert.Equal(medals + AdsManager.REWARD_AMOUNT, GameSave.Instance.MedalAmount);
         }
     }
