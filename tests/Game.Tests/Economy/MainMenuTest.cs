@@ -10,8 +10,9 @@ namespace Tests.Economy
 {
     // Each test starts the game as a new process would, in its own data folder, and goes to the main menu as a
     // new player; what the engine reports goes to Errors.
-    public abstract class MainMenuTest : DataFolderTest
+    public abstract class MainMenuTest : DataFolderTest, IDisposable
     {
+        private readonly TextWriter m_oldError = Console.Error;
         protected readonly StringWriter Errors = new StringWriter();
 
         protected MainMenuTest()
@@ -23,6 +24,12 @@ namespace Tests.Economy
             SceneManager.LoadScene("boot", LoadSceneMode.Additive);
             Do("seconds 20", "set MenuAgeGate.m_inputAge 30", "set MenuAgeGate.m_genderMale true", "press MenuAgeGate.OnAgeValueEndEdit", "press MenuAgeGate.OnAcceptPressed", "seconds 8");
             Assert.Equal(MenuScene.MenuType.MENU_MAIN, UIManager.Instance.GetTopMenuType());
+        }
+
+        void IDisposable.Dispose()
+        {
+            Console.SetError(m_oldError);
+            Dispose();
         }
 
         // The game's statics as a process starts them: its singletons, the Singleton<T> instances (the wrapper's
