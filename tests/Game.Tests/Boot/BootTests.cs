@@ -22,6 +22,7 @@ namespace Tests.Boot
         [Fact]
         public void BootsThroughTheAgeGateToTheMainMenu()
         {
+            Tests.Economy.MainMenuTest.NewProcess();
             UnityHost.Reset();
             Start.Scenes.Register();
             SceneManager.LoadScene("boot", LoadSceneMode.Additive);
