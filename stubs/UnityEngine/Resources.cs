@@ -144,7 +144,7 @@ namespace UnityEngine
         }
 
         // The parts of a prefab that the code finds by name or type, from "<path>.prefab": one line a node,
-        // "child/path: Component Component" (an empty path is the root); the components are game or engine types.
+        // "child/path: Component Component" (an empty path is the root); the components are game or engine types, or "inactive".
         static void Describe(GameObject go, string path, bool ui)
         {
             string file = Path.Combine(Root, path + ".prefab");
@@ -160,15 +160,22 @@ namespace UnityEngine
                 string[] names = line.Substring(colon + 1).Split(' ', StringSplitOptions.RemoveEmptyEntries);
                 if (at.Length > 1)
                 {
-                    // "node#field: N Type" fills the array field with N children holding Type.
-                    Array items = Array.CreateInstance(ComponentType(names[1]), int.Parse(names[0]));
-                    for (int i = 0; i < items.Length; i++) items.SetValue(PrefabObject(at[1] + i, node, ui).AddComponent(ComponentType(names[1])), i);
+                    // "node#field: N Type" fills the array field with N children holding Type; "node#field: N" with N blank values.
                     foreach (Component owner in node.gameObject.GetComponents<Component>())
-                        owner.GetType().GetField(at[1], BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)?.SetValue(owner, items);
+                    {
+                        FieldInfo f = owner.GetType().GetField(at[1], BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+                        if (f == null) continue;
+                        Array items = Array.CreateInstance(f.FieldType.GetElementType(), int.Parse(names[0]));
+                        for (int i = 0; i < items.Length; i++)
+                            items.SetValue(names.Length > 1 ? PrefabObject(at[1] + i, node, ui).AddComponent(ComponentType(names[1])) : Activator.CreateInstance(items.GetType().GetElementType()), i);
+                        f.SetValue(owner, items);
+                    }
                     continue;
                 }
                 foreach (string name in names)
                 {
+                    // "inactive" starts the node inactive, as a hidden part of the prefab.
+                    if (name == "inactive") { node.gameObject.m_ActiveSelf = false; continue; }
                     Type ct = ComponentType(name);
                     Component c = node.gameObject.GetComponent(ct) ?? node.gameObject.AddComponent(ct);
                     if (ct.Assembly != typeof(Object).Assembly) Fill(c, ui, 0);
