@@ -141,6 +141,10 @@ namespace GartaNix
             {
                 ProcessLeaderboardResponse(leaderboardItem);
             }
+            else if (ev is Action answer)
+            {
+                answer();
+            }
         }
 
         [AOT.MonoPInvokeCallback(typeof(Bridge.CallbackDelegate_BridgeInit))]
@@ -919,12 +923,13 @@ namespace GartaNix
 
         public void GetAssetURL(string assetName, Action<int, string> callback)
         {
-            Gaia.IrisGetAssetURL(assetName, callback.Invoke);
+            // The answers reach the game on a later Update, as the SDK's do.
+            Gaia.IrisGetAssetURL(assetName, delegate (int errorCode, string assetUrl) { m_eventQueue.Enqueue((Action)(() => callback(errorCode, assetUrl))); });
         }
 
         public void GetIrisAsset(string url, Action<string> callback)
         {
-            Gaia.IrisGetAsset(url, delegate (int errorCode, string asset) { callback(asset); });
+            Gaia.IrisGetAsset(url, delegate (int errorCode, string asset) { m_eventQueue.Enqueue((Action)(() => callback(asset))); });
         }
 
         private static void ShowPage(string page)
