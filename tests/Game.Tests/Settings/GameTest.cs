@@ -17,9 +17,11 @@ namespace Tests.Settings
             Console.SetError(Errors);
         }
 
+        // Ends the game as its process would end, so the tests after it find no menu or callback of it.
         void IDisposable.Dispose()
         {
             Console.SetError(m_oldError);
+            Reset();
             Dispose();
         }
 
@@ -30,6 +32,14 @@ namespace Tests.Settings
 
         // A new process: its statics fresh, the boot scene loaded and run past the logo and splash.
         protected void Launch()
+        {
+            Reset();
+            Start.Scenes.Register();
+            SceneManager.LoadScene("boot", LoadSceneMode.Additive);
+            Run("seconds 20");
+        }
+
+        private static void Reset()
         {
             UnityHost.Reset();
             // The game's statics live as long as the process; a new start has its singletons and states fresh.
@@ -46,9 +56,6 @@ namespace Tests.Settings
             typeof(NewVersionScreen).GetField("status", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, NewVersionScreen.NVSStatus.START);
             Type coppa = typeof(GartaNix.LoopWrapper).Assembly.GetType("GartaNix.Coppa");
             coppa.GetField("coppaStatus", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, Enum.ToObject(coppa.GetNestedType("COPPA_FLOW"), 0));
-            Start.Scenes.Register();
-            SceneManager.LoadScene("boot", LoadSceneMode.Additive);
-            Run("seconds 20");
         }
 
         protected static string Run(params string[] commands)
