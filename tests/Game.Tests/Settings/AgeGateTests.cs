@@ -7,6 +7,17 @@ namespace Tests.Settings
 {
     public class AgeGateTests : GameTest
     {
+        // The stand-in's country is the machine's region, which follows the culture; the game keeps it from the age gate on.
+        private void LaunchIn(string culture)
+        {
+            CultureInfo old = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo(culture);
+            CultureInfo.CurrentCulture.ClearCachedData();
+            Launch();
+            CultureInfo.CurrentCulture = old;
+            CultureInfo.CurrentCulture.ClearCachedData();
+        }
+
         [Theory]
         [InlineData(null, true)]
         [InlineData("abc", true)]
@@ -44,47 +55,36 @@ namespace Tests.Settings
         [InlineData("th-TH", 8, "[MENU_MAIN]", true, 0)]
         public void OutcomeFollowsAgeAndCountry(string culture, int age, string menu, bool leaderboard, int reportedAge)
         {
-            CultureInfo old = CultureInfo.CurrentCulture;
-            CultureInfo.CurrentCulture = new CultureInfo(culture);
-            CultureInfo.CurrentCulture.ClearCachedData();
-            try
-            {
-                Launch();
-                EnterAge(age.ToString());
-                Assert.Contains(menu, Screen());
-                Assert.Equal(leaderboard, GameObject.Find("ButtonLeaderboard") != null);
-                Assert.Contains("187101 user_age=" + reportedAge + " user_gender=212301", File.ReadAllText(DataFile("tracking.log")));
-            }
-            finally
-            {
-                CultureInfo.CurrentCulture = old;
-                CultureInfo.CurrentCulture.ClearCachedData();
-            }
+            LaunchIn(culture);
+            EnterAge(age.ToString());
+            Assert.Contains(menu, Screen());
+            Assert.Equal(leaderboard, GameObject.Find("ButtonLeaderboard") != null);
+            Assert.Contains("187101 user_age=" + reportedAge + " user_gender=212301", File.ReadAllText(DataFile("tracking.log")));
+        }
+
+        [Fact]
+        public void CoppaPlayerHasNoSocialButtonsInTheOptions()
+        {
+            LaunchIn("en-US");
+            EnterAge("10");
+            Run("press MenuMain.OnOptionsButtonClick", "seconds 2");
+            Assert.Contains("[MENU_OPTIONS]", Screen());
+            Assert.Null(GameObject.Find("m_fbButton"));
+            Assert.Null(GameObject.Find("m_likeButton"));
         }
 
         [Fact]
         public void BlockedPlayerStaysOnTheGateAfterARestart()
         {
-            CultureInfo old = CultureInfo.CurrentCulture;
-            CultureInfo.CurrentCulture = new CultureInfo("it-IT");
-            CultureInfo.CurrentCulture.ClearCachedData();
-            try
-            {
-                Launch();
-                EnterAge("14");
-                Assert.Contains("You are not old enough to play this game.", Screen());
-                Run("pause");
+            LaunchIn("it-IT");
+            EnterAge("14");
+            Assert.Contains("You are not old enough to play this game.", Screen());
+            Run("pause");
 
-                Launch();
-                string screen = Screen();
-                Assert.Contains("[MENU_AGE_GATE]", screen);
-                Assert.Contains("You are not old enough to play this game.", screen);
-            }
-            finally
-            {
-                CultureInfo.CurrentCulture = old;
-                CultureInfo.CurrentCulture.ClearCachedData();
-            }
+            Launch();
+            string screen = Screen();
+            Assert.Contains("[MENU_AGE_GATE]", screen);
+            Assert.Contains("You are not old enough to play this game.", screen);
         }
 
         [Fact]
