@@ -23,6 +23,7 @@ namespace Tests.Boot
         public void BootsThroughTheAgeGateToTheMainMenu()
         {
             UnityHost.Reset();
+            Tests.Economy.MainMenuTest.NewProcess();
             Start.Scenes.Register();
             SceneManager.LoadScene("boot", LoadSceneMode.Additive);
             Run("seconds 25");

@@ -34,7 +34,7 @@ namespace Tests.Economy
 
         // The game's statics as a process starts them: its singletons, the Singleton<T> instances (the wrapper's
         // too) and the flags kept across menus; the SDK bindings keep theirs, as the native side does.
-        static void NewProcess()
+        internal static void NewProcess()
         {
             Type[] types = typeof(Game).Assembly.GetTypes().Where(t => !t.ContainsGenericParameters).ToArray();
             foreach (Type t in types.Where(t => t.Namespace == null))

@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Reflection;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 
@@ -42,20 +41,7 @@ namespace Tests.Settings
         private static void Reset()
         {
             UnityHost.Reset();
-            // The game's statics live as long as the process; a new start has its singletons and states fresh.
-            foreach (Type type in typeof(Game).Assembly.GetTypes())
-            {
-                for (Type b = type.BaseType; b != null; b = b.BaseType)
-                {
-                    if (b.IsGenericType && !b.ContainsGenericParameters && b.GetGenericTypeDefinition() == typeof(Singleton<>))
-                    {
-                        b.GetField("instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
-                    }
-                }
-            }
-            typeof(NewVersionScreen).GetField("status", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, NewVersionScreen.NVSStatus.START);
-            Type coppa = typeof(GartaNix.LoopWrapper).Assembly.GetType("GartaNix.Coppa");
-            coppa.GetField("coppaStatus", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, Enum.ToObject(coppa.GetNestedType("COPPA_FLOW"), 0));
+            Tests.Economy.MainMenuTest.NewProcess();
         }
 
         protected static string Run(params string[] commands)
