@@ -24,7 +24,6 @@ namespace Tests.Boot
         {
             Tests.Economy.MainMenuTest.NewProcess();
             UnityHost.Reset();
-            Tests.Economy.MainMenuTest.NewProcess();
             Start.Scenes.Register();
             SceneManager.LoadScene("boot", LoadSceneMode.Additive);
             Run("seconds 25");
