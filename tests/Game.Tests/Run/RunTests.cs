@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
@@ -9,8 +8,22 @@ using Xunit;
 // Not "Tests.Run": that namespace would hide the physics tests' Run helper.
 namespace Tests.Runs
 {
-    public class RunTests : DataFolderTest
+    public class RunTests : DataFolderTest, IDisposable
     {
+        private readonly TextWriter m_oldError = Console.Error;
+        private readonly StringWriter m_errors = new StringWriter();
+
+        public RunTests()
+        {
+            Console.SetError(m_errors);
+        }
+
+        void IDisposable.Dispose()
+        {
+            Console.SetError(m_oldError);
+            Dispose();
+        }
+
         static void Run(string command)
         {
             Start.Commands.Run(command, TextWriter.Null);
@@ -60,39 +73,19 @@ namespace Tests.Runs
             return rock;
         }
 
-        // The end of a process: no object left, the game's singletons and the age gate's answer fresh for the next start.
-        static void EndProcess()
-        {
-            // The outside services keep their callbacks to this process's wrapper, which would write its profile into the next one.
-            GartaNix.LoopWrapper.Instance.WriteAgeToSaveFile(0);
-            UnityHost.Reset();
-            foreach (Type type in typeof(Game).Assembly.GetTypes())
-            {
-                if (type.BaseType != null && type.BaseType.IsGenericType && !type.BaseType.ContainsGenericParameters && type.BaseType.GetGenericTypeDefinition() == typeof(Singleton<>))
-                {
-                    type.BaseType.GetField("instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
-                }
-            }
-            Type coppa = typeof(GartaNix.LoopWrapper).Assembly.GetType("GartaNix.Coppa");
-            coppa.GetField("coppaStatus", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, Enum.ToObject(coppa.GetNestedType("COPPA_FLOW"), 0));
-        }
-
         // A new player on the main menu of a new process, with the first tutorial behind them.
         static void StartOnTheMainMenu()
         {
-            EndProcess();
+            Tests.Economy.MainMenuTest.NewProcess();
+            UnityHost.Reset();
             PlayerPrefs.SetInt("IsCompletedStepTutorial", (int)Game.TutorialStep.BASIC_TUTORIAL);
             Start.Scenes.Register();
             SceneManager.LoadScene("boot", LoadSceneMode.Additive);
             Run("seconds 20");
-            // An earlier test's wrapper may have answered it already in this process.
-            if (TopMenu == MenuScene.MenuType.MENU_AGE_GATE)
-            {
-                Run("set MenuAgeGate.m_inputAge 30");
-                Run("set MenuAgeGate.m_genderMale true");
-                Run("press MenuAgeGate.OnAgeValueEndEdit");
-                Run("press MenuAgeGate.OnAcceptPressed");
-            }
+            Run("set MenuAgeGate.m_inputAge 30");
+            Run("set MenuAgeGate.m_genderMale true");
+            Run("press MenuAgeGate.OnAgeValueEndEdit");
+            Run("press MenuAgeGate.OnAcceptPressed");
             WaitForMenu(MenuScene.MenuType.MENU_MAIN);
         }
 
@@ -155,7 +148,8 @@ namespace Tests.Runs
             Run("press MenuResult.OnReplayButtonPressed");
             RunUntil(() => Game.Instance.IsPlaying() && Game.Instance.GetNormalRunDistance() > 10f);
             Assert.True(Game.Instance.GetNormalRunDistance() < distance);
-            EndProcess();
+            Assert.DoesNotContain("Exception", m_errors.ToString());
+            UnityHost.Reset();
         }
 
         [Fact]
@@ -172,7 +166,8 @@ namespace Tests.Runs
             }
             RunUntil(() => TopMenu != MenuScene.MenuType.NONE);
             Assert.Equal(MenuScene.MenuType.MENU_RESULT, TopMenu);
-            EndProcess();
+            Assert.DoesNotContain("Exception", m_errors.ToString());
+            UnityHost.Reset();
         }
     }
 }
