@@ -16,9 +16,16 @@ namespace Start
             string line;
             while ((line = Console.ReadLine()) != null)
             {
-                if (!Commands.Run(line, Console.Out) || UnityHost.QuitRequested)
+                try
                 {
-                    return 0;
+                    if (!Commands.Run(line, Console.Out) || UnityHost.QuitRequested)
+                    {
+                        return 0;
+                    }
+                }
+                catch (Exception e)
+                {
+                    Console.Error.WriteLine(line + ": " + e.Message);
                 }
             }
             UnityHost.ApplicationQuit();
