@@ -74,9 +74,7 @@ internal class RandomGenerator : SectionGenerator
 
     public override void Init(SectionGeneratorDef def)
     {
-        // Random and sequence generators both read a sequence definition; any other definition
-        // type leaves this null.
-        SequenceSectionGeneratorDef sectionGeneratorDef = def as SequenceSectionGeneratorDef;
+        RandomSectionGeneratorDef sectionGeneratorDef = def as RandomSectionGeneratorDef;
         sectionNames = sectionGeneratorDef.sectionNames;
         numSections = sectionNames.Length;
     }

@@ -24,7 +24,7 @@ namespace Tests.Runs
             Dispose();
         }
 
-        static void Run(string command)
+        internal static void Run(string command)
         {
             Start.Commands.Run(command, TextWriter.Null);
         }
@@ -40,7 +40,7 @@ namespace Tests.Runs
 
         static MenuScene.MenuType TopMenu { get { return UIManager.Instance.GetTopMenuType(); } }
 
-        static void RunUntil(Func<bool> done, float seconds = 60f)
+        internal static void RunUntil(Func<bool> done, float seconds = 60f)
         {
             for (int frames = Mathf.RoundToInt(seconds / UnityHost.FrameTime); frames > 0 && !done(); frames--)
             {
@@ -58,7 +58,7 @@ namespace Tests.Runs
         }
 
         // Waits until the menu is on top and open, as a player waits to press its buttons.
-        static void WaitForMenu(MenuScene.MenuType type)
+        internal static void WaitForMenu(MenuScene.MenuType type)
         {
             RunUntil(() => TopMenu == type);
             Run("seconds 1");
@@ -74,7 +74,7 @@ namespace Tests.Runs
         }
 
         // A new player on the main menu of a new process, with the first tutorial behind them.
-        static void StartOnTheMainMenu()
+        internal static void StartOnTheMainMenu()
         {
             Tests.Economy.MainMenuTest.NewProcess();
             UnityHost.Reset();

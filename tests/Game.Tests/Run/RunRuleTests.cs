@@ -1,0 +1,213 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+using Xunit;
+
+namespace Tests.Runs
+{
+    // The rules a run rests on, each in the game started as for RunTests.
+    public class RunRuleTests : DataFolderTest, IDisposable
+    {
+        public RunRuleTests()
+        {
+            RunTests.StartOnTheMainMenu();
+        }
+
+        void IDisposable.Dispose()
+        {
+            UnityHost.Reset();
+            Dispose();
+        }
+
+        static T Field<T>(object owner, string name)
+        {
+            return (T)owner.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(owner);
+        }
+
+        static Player ThePlayer { get { return Field<Player>(Game.Instance, "player"); } }
+
+        static SectionGenerator Generator(string name)
+        {
+            SectionGenerator generator = SectionGenerator.Create(Resources.Load<SectionGeneratorDef>("SectionGenerators/" + name));
+            generator.Reset();
+            return generator;
+        }
+
+        // The next sections of a generator, running the start callback of each as the section starts.
+        static List<string> Sections(SectionGenerator generator, int count, List<bool> cages = null)
+        {
+            var names = new List<string>();
+            for (int i = 0; i < count; i++)
+            {
+                Action start;
+                names.Add(generator.Next(out start));
+                if (cages != null && names.Last().StartsWith("C_"))
+                {
+                    start();
+                    cages.Add(Field<bool>(ObjectSpawner.Instance, "enableCage"));
+                }
+            }
+            return names;
+        }
+
+        [Fact]
+        public void TheDatabaseGeneratorFollowsTheDifficultyRowsOfTheDeadCountBand()
+        {
+            // No deaths: DifficultyByTime1 (difficulty 2, 2, 2 then 3), types of the loop "1,2,1,2", a wow and a
+            // portal after each row marked Portal; the first cage is dropped before the cage tutorial.
+            SectionGenerator generator = Generator("Main");
+            var cages = new List<bool>();
+            Assert.Equal(new[] { "C_Medals", "C_Rock", "C_Medals", "W_Bonus", "P_Portal", "C_Hole", "C_Enemy", "C_Hole", "W_Bonus", "P_Portal", "C_Enemy", "C_Hole" },
+                Sections(generator, 12, cages));
+            Assert.Equal(new[] { false, false, false, true, false, true, false, false }, cages);
+
+            // Three deaths: DifficultyByTime2 (difficulty 3 and a portal from its second row) and the segments
+            // that need three deaths.
+            Singleton<RunRecord>.Instance.Set(RecordElement.TRY_AGAIN_TIME, 3);
+            var seen = new HashSet<string>();
+            for (int i = 0; i < 50 && !seen.Contains("C_BigEnemy"); i++)
+            {
+                generator.Reset();
+                List<string> names = Sections(generator, 6);
+                Assert.Contains(names[0], new[] { "C_Medals", "C_Rock" });
+                Assert.Contains(names[1], new[] { "C_Enemy", "C_Hole", "C_BigEnemy" });
+                Assert.Equal(new[] { "W_Bonus", "P_Portal" }, names.Skip(2).Take(2));
+                seen.UnionWith(names);
+            }
+            Assert.Contains("C_BigEnemy", seen);
+        }
+
+        [Fact]
+        public void TheSequenceAndRandomGeneratorsGiveTheirListedSections()
+        {
+            SectionGenerator intro = Generator("Intro");
+            Assert.Equal(new[] { "Intro_01", "Intro_02", null }, Sections(intro, 3));
+            intro.Reset();
+            Assert.Equal("Intro_01", Sections(intro, 1)[0]);
+
+            List<string> mixed = Sections(Generator("Mixed"), 60);
+            Assert.Equal(new[] { "C_Enemy", "C_Hole", "C_Medals", "C_Rock" }, mixed.Distinct().OrderBy(n => n, StringComparer.Ordinal));
+        }
+
+        [Fact]
+        public void AnUnspawnedObjectIsReusedNotCreatedAgain()
+        {
+            Vector2 ahead = new Vector2(Game.Instance.GetPlayerPosition().x + 30f, 0f);
+            LevelObject first = ObjectSpawner.Instance.SpawnLevelObject("Teleporter", ahead);
+            GameObject firstObject = first.GetGameObject();
+            LevelObject second = ObjectSpawner.Instance.SpawnLevelObject("Teleporter", ahead);
+            GameObject secondObject = second.GetGameObject();
+            Assert.NotSame(firstObject, secondObject);
+
+            // Both unspawned: the next one is one of them, taken back out of the pool.
+            first.MarkUnspawn();
+            second.MarkUnspawn();
+            RunTests.Run("frames 1");
+            int created = ObjectSpawner.Instance.GetPrefab("Teleporter", "LevelObjects/Prefabs", false).pool.GetNumCreated();
+            LevelObject again = ObjectSpawner.Instance.SpawnLevelObject("Teleporter", ahead);
+            Assert.Contains(again.GetGameObject(), new[] { firstObject, secondObject });
+            Assert.Equal(created, ObjectSpawner.Instance.GetPrefab("Teleporter", "LevelObjects/Prefabs", false).pool.GetNumCreated());
+        }
+
+        static int Spawned(string name)
+        {
+            return ObjectSpawner.Instance.GetStaticLevelObjectList().Concat(ObjectSpawner.Instance.GetDynamicLevelObjectList())
+                .Count(o => o.GetGameObject() != null && o.GetGameObject().name == name);
+        }
+
+        // What one kill of the enemy spawns: medals, big medals, power-ups.
+        static int[] Kill(string enemy)
+        {
+            string[] names = { "Energy", "BigEnergy", "AirStrikeCaller", "FrenzyBooster" };
+            int[] before = names.Select(Spawned).ToArray();
+            Game.Instance.NotifyEnemyKill(new Vector2(Game.Instance.GetPlayerPosition().x + 20f, 1f), enemy);
+            return names.Select((n, i) => Spawned(n) - before[i]).ToArray();
+        }
+
+        [Fact]
+        public void AKillPaysTheRewardBandsOfItsEnemy()
+        {
+            var bigMedals = new HashSet<int>();
+            var powerUps = new HashSet<string>();
+            for (int i = 0; i < 40; i++)
+            {
+                int[] moving = Kill("AduduMoving");
+                Assert.InRange(moving[0], 4, 6);
+                Assert.Equal(0, moving.Skip(1).Sum());
+
+                // MegaProbe: 2 or 3 big medals and either an air strike or a frenzy.
+                int[] mega = Kill("MegaProbe");
+                Assert.Equal(0, mega[0]);
+                Assert.InRange(mega[1], 2, 3);
+                Assert.Equal(1, mega[2] + mega[3]);
+                bigMedals.Add(mega[1]);
+                powerUps.Add(mega[2] == 1 ? "AirStrike" : "Frenzy");
+            }
+            Assert.Equal(2, bigMedals.Count);
+            Assert.Equal(2, powerUps.Count);
+            // An enemy with no row in Database/Objects pays nothing.
+            Assert.Equal(0, Kill("Probe").Sum());
+        }
+
+        [Fact]
+        public void TheReviveCostIsTheRemotePriceOfEachReviveElseTheDefault()
+        {
+            // The campaign config delivered again as the SDK does, now with a price for the second revive only;
+            // the first revive is by an ad.
+            string config = Field<string>(Singleton<GartaNix.LoopWrapper>.Instance, "m_gameCampaignConfig").Trim();
+            typeof(GartaNix.LoopWrapper).GetMethod("OnGameCampaign", BindingFlags.Static | BindingFlags.NonPublic)
+                .Invoke(null, new object[] { 0, "{\"REVIVE_ENERGY_COST_2\": 300, " + config.Substring(1) });
+            RunTests.Run("press MenuMain.OnPlayPressed");
+            RunTests.WaitForMenu(MenuScene.MenuType.MENU_REVIVE);
+            RunTests.Run("press MenuRevive.OnWatchVideoButtonPress");
+            RunTests.RunUntil(() => UIManager.Instance.GetTopMenuType() == MenuScene.MenuType.NONE);
+            foreach (int cost in new[] { 300, 1000 })
+            {
+                RunTests.WaitForMenu(MenuScene.MenuType.MENU_REVIVE);
+                Assert.Equal(cost, ((MenuRevive)UIManager.Instance.GetTopMenu()).medalsNeedToRevive);
+                int medals = GameSave.Instance.MedalAmount;
+                RunTests.Run("press MenuRevive.OnContinousButtonPress");
+                Assert.Equal(medals - cost, GameSave.Instance.MedalAmount);
+                RunTests.RunUntil(() => UIManager.Instance.GetTopMenuType() == MenuScene.MenuType.NONE);
+            }
+        }
+
+        // Steps until the player falls; the height it fell from.
+        static float Top()
+        {
+            float y = Game.Instance.GetPlayerPosition().y;
+            for (int i = 0; i < 60 && Game.Instance.GetPlayerPosition().y >= y; i++)
+            {
+                y = Game.Instance.GetPlayerPosition().y;
+                UnityHost.Step();
+            }
+            return y;
+        }
+
+        [Fact]
+        public void ATapInTheAirJumpsOnceMoreAndADashNeedsAFullBar()
+        {
+            RunTests.Run("press MenuMain.OnPlayPressed");
+            RunTests.RunUntil(() => Game.Instance.GetNormalRunDistance() > 5f && Game.Instance.GetPlayerPosition().y < 0.1f);
+            Player player = ThePlayer;
+            player.SetDashValue(0f);
+            RunTests.Run("swipe right");
+            Assert.False(player.IsDashing());
+
+            // A jump, an air jump at its top that goes higher, then no third.
+            RunTests.Run("tap");
+            float top = Top();
+            RunTests.Run("tap");
+            float airTop = Top();
+            Assert.True(airTop > top + 1f);
+            RunTests.Run("tap");
+            Assert.True(Top() < airTop);
+
+            player.SetDashValue(1000f);
+            RunTests.Run("swipe right");
+            Assert.True(player.IsDashing());
+        }
+    }
+}
