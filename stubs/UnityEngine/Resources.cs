@@ -221,7 +221,8 @@ namespace UnityEngine
                     else if (typeof(Component).IsAssignableFrom(ft))
                     {
                         if (depth > 2) continue;
-                        Component child = PrefabObject(f.Name, c.transform, ui).AddComponent(ft);
+                        // An Animator field takes the node's own Animator, which gets its animation events.
+                        Component child = ft == typeof(Animator) && c.GetComponent<Animator>() != null ? c.GetComponent<Animator>() : PrefabObject(f.Name, c.transform, ui).AddComponent(ft);
                         if (child.GetType().Assembly != typeof(Object).Assembly) Fill(child, ui, depth + 1);
                         v = child;
                     }
