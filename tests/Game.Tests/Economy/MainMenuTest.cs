@@ -26,9 +26,11 @@ namespace Tests.Economy
             Assert.Equal(MenuScene.MenuType.MENU_MAIN, UIManager.Instance.GetTopMenuType());
         }
 
+        // Ends the game as its process would end, so the next test's new process destroys nothing of it.
         void IDisposable.Dispose()
         {
             Console.SetError(m_oldError);
+            UnityHost.Reset();
             Dispose();
         }
 

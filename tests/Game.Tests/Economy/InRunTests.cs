@@ -1,0 +1,82 @@
+using System;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+namespace Tests.Economy
+{
+    // J5 and J11 as a run meets them: the chosen character plays, missions progress and show on the HUD.
+    public class InRunTests : MainMenuTest
+    {
+        static MenuScene.MenuType TopMenu { get { return UIManager.Instance.GetTopMenuType(); } }
+
+        static void RunUntil(Func<bool> done)
+        {
+            for (int frames = 3000; frames > 0 && !done(); frames--)
+            {
+                UnityHost.Step();
+            }
+            Assert.True(done());
+        }
+
+        // The same player in a new process, with the first tutorial behind them.
+        static void ReturnAfterTutorial()
+        {
+            PlayerPrefs.SetInt("IsCompletedStepTutorial", (int)Game.TutorialStep.BASIC_TUTORIAL);
+            Do("pause");
+            UnityHost.Reset();
+            NewProcess();
+            Start.Scenes.Register();
+            SceneManager.LoadScene("boot", LoadSceneMode.Additive);
+            Do("seconds 20");
+            Assert.Equal(MenuScene.MenuType.MENU_MAIN, TopMenu);
+        }
+
+        static void Revive(string button)
+        {
+            RunUntil(() => TopMenu == MenuScene.MenuType.MENU_REVIVE);
+            Do("seconds 1", "press MenuRevive." + button);
+            RunUntil(() => TopMenu == MenuScene.MenuType.NONE);
+        }
+
+        [Fact]
+        public void TheCharacterUnlockedOnTheMenuPlaysTheNextRun()
+        {
+            ReturnAfterTutorial();
+            for (int i = 0; i < 4 && !Screen().Contains("\nEARTH\n"); i++)
+            {
+                Do("swipe left");
+            }
+            Do("press MenuMain.OnBuyButtonPressed", "seconds 1", "press MenuMain.OnPlayPressed", "seconds 3");
+            Assert.True(Game.Instance.IsPlaying());
+            Assert.Equal("BBBEarth", Game.Instance.GetPlayerName());
+            Assert.Equal(Game.Instance.GetPlayerPosition().x, GameObject.Find("BBBEarth").transform.position.x, 2);
+            NoExceptions();
+        }
+
+        [Fact]
+        public void AMissionDoneDuringTheRunShowsOnTheHudAndIsClaimedAfter()
+        {
+            ReturnAfterTutorial();
+            MiniMissionBase run500 = MiniMissionMgr.Instance.Missions[0];
+            Assert.Equal("Run 500 m", run500.GetDescription());
+            Do("press MenuMain.OnPlayPressed");
+            Revive("OnWatchVideoButtonPress");
+            Revive("OnContinousButtonPress");
+            Revive("OnContinousButtonPress");
+            RunUntil(() => run500.IsCompleted());
+            RunUntil(() => Screen().Contains("\nRun 500 m\n"));
+            Assert.Equal(MenuScene.MenuType.NONE, TopMenu);
+
+            RunUntil(() => TopMenu == MenuScene.MenuType.MENU_RESULT);
+            Do("seconds 1", "press MenuResult.OnHomeButtonPressed");
+            RunUntil(() => TopMenu == MenuScene.MenuType.MENU_MAIN);
+            Do("seconds 1", "press MenuMain.OnArchivementButtonClick", "seconds 1", "press MenuArchivement.ShowMission", "seconds 1");
+            int medals = GameSave.Instance.MedalAmount;
+            Do("press MissionElementMenu.OnSkipOrClaimPressed", "seconds 1");
+            Assert.Equal(medals + run500.GetReward(), GameSave.Instance.MedalAmount);
+            Assert.NotSame(run500, MiniMissionMgr.Instance.Missions[0]);
+            NoExceptions();
+        }
+    }
+}

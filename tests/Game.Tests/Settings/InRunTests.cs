@@ -1,0 +1,125 @@
+using System;
+using System.IO;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+namespace Tests.Settings
+{
+    // The services as a run meets them: settings from the pause menu, the score and friend targets, tracking.
+    public class InRunTests : GameTest
+    {
+        static MenuScene.MenuType TopMenu { get { return UIManager.Instance.GetTopMenuType(); } }
+
+        static float Distance { get { return Game.Instance.GetNormalRunDistance(); } }
+
+        static void RunUntil(Func<bool> done)
+        {
+            for (int frames = 3000; frames > 0 && !done(); frames--)
+            {
+                UnityHost.Step();
+            }
+            Assert.True(done());
+        }
+
+        // A player back on the main menu with the first tutorial behind them.
+        void LaunchAfterTutorial()
+        {
+            LaunchToMainMenu();
+            PlayerPrefs.SetInt("IsCompletedStepTutorial", (int)Game.TutorialStep.BASIC_TUTORIAL);
+            Run("pause");
+            Launch();
+        }
+
+        // Waits for the revive offer, skips it and goes home from the result; returns the run's distance.
+        static int EndTheRun()
+        {
+            RunUntil(() => TopMenu == MenuScene.MenuType.MENU_REVIVE);
+            Run("seconds 1", "press MenuRevive.OnSkipButtonPressed");
+            RunUntil(() => TopMenu == MenuScene.MenuType.MENU_RESULT);
+            int distance = (int)Distance;
+            Run("seconds 1", "press MenuResult.OnHomeButtonPressed");
+            RunUntil(() => TopMenu == MenuScene.MenuType.MENU_MAIN);
+            Run("seconds 1");
+            return distance;
+        }
+
+        [Fact]
+        public void SettingsFromThePauseMenuKeepTheVolumeAndGoBackToTheRun()
+        {
+            LaunchAfterTutorial();
+            Run("press MenuMain.OnPlayPressed", "seconds 3", "key Escape", "seconds 1");
+            Assert.Equal(MenuScene.MenuType.MENU_PAUSE, TopMenu);
+            float distance = Distance;
+
+            Run("press MenuPause.OnSettingsPressed", "seconds 1", "set MenuSoundOption.musicSlider 0.3");
+            Assert.Contains("[MENU_OPTIONS]", Screen());
+            Run("press MenuSoundOption.OnBackPressed", "seconds 1");
+            Assert.Equal(MenuScene.MenuType.MENU_PAUSE, TopMenu);
+            Assert.Equal(distance, Distance);
+
+            Run("press MenuPause.OnResumeButtonClick", "seconds 5");
+            Assert.True(Distance > distance);
+            Assert.Contains("\"MusicVolume\":0.3", File.ReadAllText(DataFile("playerprefs.json")));
+            Assert.DoesNotContain("Exception", Errors.ToString());
+        }
+
+        [Fact]
+        public void TheRunsDistanceIsListedOnTheLeaderboard()
+        {
+            File.WriteAllText(DataFile("leaderboard_YOUR_LEADERBOARD_ID.json"), "[{\"credential\":\"p:bo\",\"display_name\":\"Bo\",\"score\":90}]");
+            LaunchAfterTutorial();
+            Run("press MenuMain.OnPlayPressed");
+            int distance = EndTheRun();
+
+            Run("press MenuMain.OnLeaderboardButtonClick", "seconds 2");
+            Assert.Contains("\n1\n" + GartaNix.LoopWrapper.Instance.Username + "\n" + distance + "\n2\nBo\n90\n", Screen());
+        }
+
+        [Fact]
+        public void AFriendsScoreAheadShowsItsDistanceDuringTheRun()
+        {
+            File.WriteAllText(DataFile("leaderboard_YOUR_LEADERBOARD_ID.json"),
+                "[{\"credential\":\"facebook:111\",\"display_name\":\"Anna\",\"score\":60},{\"credential\":\"facebook:222\",\"display_name\":\"Bo\",\"score\":150}]");
+            // Their avatars as downloaded on an earlier day: a PNG header of 4 x 4 pixels.
+            byte[] avatar = new byte[24] { 0x89, 0x50, 0x4E, 0x47, 13, 10, 26, 10, 0, 0, 0, 13, 73, 72, 68, 82, 0, 0, 0, 4, 0, 0, 0, 4 };
+            File.WriteAllBytes(DataFile("111"), avatar);
+            File.WriteAllBytes(DataFile("222"), avatar);
+            LaunchAfterTutorial();
+            Run("press MenuMain.OnOptionsButtonClick", "seconds 1", "press MenuSoundOption.OnFacebookButtonClick", "seconds 1", "press MenuSoundOption.OnHomeButtonPressed", "seconds 1");
+
+            Run("press MenuMain.OnPlayPressed");
+            FriendTargetPanel panel = UnityHost.RootObjects.SelectMany(root => root.GetComponentsInChildren<FriendTargetPanel>(true)).Single();
+            RunUntil(() => panel.gameObject.activeSelf);
+            Assert.True(Distance > 60f && Distance < 150f);
+            Assert.Equal(Mathf.FloorToInt(150f - Distance).ToString(), panel.distanceText.text);
+            Assert.Contains("\n" + panel.distanceText.text + "\n", Screen());
+
+            RunUntil(() => Distance > 150f);
+            Run("frames 1");
+            Assert.False(panel.gameObject.activeSelf);
+        }
+
+        [Fact]
+        public void ARunLogsItsTutorialTheMedalsSpentOnAReviveTheMissionAndTheProgression()
+        {
+            LaunchAfterTutorial();
+            File.Delete(DataFile("tracking.log"));
+            Run("press MenuMain.OnPlayPressed");
+            RunUntil(() => TopMenu == MenuScene.MenuType.MENU_REVIVE);
+            Run("seconds 1", "press MenuRevive.OnWatchVideoButtonPress");
+            RunUntil(() => TopMenu == MenuScene.MenuType.NONE);
+            RunUntil(() => TopMenu == MenuScene.MenuType.MENU_REVIVE);
+            Run("seconds 1", "press MenuRevive.OnContinousButtonPress");
+            RunUntil(() => TopMenu == MenuScene.MenuType.NONE);
+            EndTheRun();
+
+            string log = File.ReadAllText(DataFile("tracking.log"));
+            Assert.Contains("51833 tutorial_progress=304341 tutorial_action=52244\n51833 tutorial_progress=304341 tutorial_action=52245\n", log);
+            Assert.Contains("51908 item_name=305811 item_number=1 price=1000 ", log);
+            Assert.Matches("51906 character_selected=304331 progress_index=[0-9]+ result=111514 result_param=111516 ", log);
+            Assert.Matches("\n51835 progress_index=[0-9]+\n", log);
+            Assert.DoesNotContain("Exception", Errors.ToString());
+        }
+    }
+}
