@@ -1,33 +1,15 @@
-using System.IO;
-using UnityEngine;
-using UnityEngine.SceneManagement;
 using Xunit;
 
 namespace Tests.Boot
 {
-    public class BootTests : DataFolderTest
+    public class BootTests : GameTest
     {
-        static void Run(string command)
-        {
-            Start.Commands.Run(command, TextWriter.Null);
-        }
-
-        static string Screen()
-        {
-            var output = new StringWriter();
-            Start.Commands.PrintScreen(output);
-            return output.ToString();
-        }
-
         [Fact]
         public void BootsThroughTheAgeGateToTheMainMenu()
         {
-            Tests.Economy.MainMenuTest.NewProcess();
-            UnityHost.Reset();
-            Start.Scenes.Register();
-            SceneManager.LoadScene("boot", LoadSceneMode.Additive);
-            Run("seconds 25");
-            Assert.Equal(MenuScene.MenuType.MENU_AGE_GATE, UIManager.Instance.GetTopMenuType());
+            Launch();
+            Run("seconds 5");
+            Assert.Equal(MenuScene.MenuType.MENU_AGE_GATE, TopMenu);
 
             Run("set MenuAgeGate.m_inputAge 30");
             Run("set MenuAgeGate.m_genderMale true");
@@ -35,11 +17,11 @@ namespace Tests.Boot
             Run("press MenuAgeGate.OnAcceptPressed");
             Run("seconds 5");
 
-            Assert.Equal(MenuScene.MenuType.MENU_MAIN, UIManager.Instance.GetTopMenuType());
+            Assert.Equal(MenuScene.MenuType.MENU_MAIN, TopMenu);
             string screen = Screen();
             Assert.Contains("PLAY", screen);
             Assert.Contains("3,000", screen);
-            UnityHost.Reset();
+            NoExceptions();
         }
     }
 }

@@ -13,13 +13,13 @@ namespace Tests.Economy
             Game.EnableRecord = true;
             RunRecord.Instance.Set(RecordElement.DISTANCE_BEST, 1200);
             Game.EnableRecord = false;
-            Do("press MenuMain.OnArchivementButtonClick", "seconds 1");
+            Run("press MenuMain.OnArchivementButtonClick", "seconds 1");
             int medals = GameSave.Instance.MedalAmount;
-            Do("press AchievementItem.Claim", "seconds 1");
+            Run("press AchievementItem.Claim", "seconds 1");
             Assert.Equal(medals + 100, GameSave.Instance.MedalAmount);
             Assert.Contains("Reach a best run of 1,000 m", Screen());
 
-            Do("press AchievementItem.Claim", "seconds 1", "press AchievementItem.Claim", "seconds 1");
+            Run("press AchievementItem.Claim", "seconds 1", "press AchievementItem.Claim", "seconds 1");
             Assert.Equal(medals + 300, GameSave.Instance.MedalAmount);
             Assert.Contains("Reach a best run of 2,000 m", Screen());
             Assert.StartsWith("2,", GameSave.Instance.GetAchievementSave());
@@ -42,15 +42,15 @@ namespace Tests.Economy
         [Fact]
         public void SkippingAMissionCostsFiveHundredMedalsAndIsRefusedBelow()
         {
-            Do("press MenuMain.OnArchivementButtonClick", "seconds 1", "press MenuArchivement.ShowMission", "seconds 1");
+            Run("press MenuMain.OnArchivementButtonClick", "seconds 1", "press MenuArchivement.ShowMission", "seconds 1");
             MiniMissionBase first = MiniMissionMgr.Instance.Missions[0];
             GameSave.Instance.MedalAmount = 700;
-            Do("press MissionElementMenu.OnSkipOrClaimPressed", "seconds 1");
+            Run("press MissionElementMenu.OnSkipOrClaimPressed", "seconds 1");
             Assert.Equal(200, GameSave.Instance.MedalAmount);
             Assert.NotSame(first, MiniMissionMgr.Instance.Missions[0]);
             Assert.Contains(MiniMissionMgr.Instance.Missions[0].GetDescription(), Screen());
 
-            Do("press MissionElementMenu.OnSkipOrClaimPressed", "seconds 1");
+            Run("press MissionElementMenu.OnSkipOrClaimPressed", "seconds 1");
             Assert.Equal(200, GameSave.Instance.MedalAmount);
             Assert.Contains("NOT ENOUGH MEDALS", Screen());
         }
@@ -63,13 +63,13 @@ namespace Tests.Economy
                 mission.SetCompelete();
             }
             int medals = GameSave.Instance.MedalAmount + MiniMissionMgr.Instance.Missions.Sum(m => m.GetReward());
-            Do("press MenuMain.OnArchivementButtonClick", "seconds 1", "press MenuArchivement.ShowMission", "seconds 1");
+            Run("press MenuMain.OnArchivementButtonClick", "seconds 1", "press MenuArchivement.ShowMission", "seconds 1");
             MissionElementMenu[] rows = Find<MissionBox>().GetComponentsInChildren<MissionElementMenu>();
             for (int i = 0; i < 3; i++)
             {
                 Assert.DoesNotContain("open store review", Errors.ToString());
                 rows[i].OnSkipOrClaimPressed();
-                Do("seconds 1");
+                Run("seconds 1");
             }
             Assert.Equal(medals, GameSave.Instance.MedalAmount);
             Assert.Contains("open store review", Errors.ToString());

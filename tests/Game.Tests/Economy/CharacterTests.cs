@@ -9,7 +9,7 @@ namespace Tests.Economy
         {
             for (int i = 0; i < 4 && !Screen().Contains("\n" + name + "\n"); i++)
             {
-                Do("swipe left");
+                Run("swipe left");
             }
             Assert.Contains("\n" + name + "\n", Screen());
         }
@@ -18,9 +18,9 @@ namespace Tests.Economy
         public void SwipesGoRoundTheFourCharacters()
         {
             Show("LIGHTNING");
-            Do("swipe right");
+            Run("swipe right");
             Assert.Contains("\nFANG\n", Screen());
-            Do("swipe left", "swipe left", "press MenuMain.OnCharacterZoneClick");
+            Run("swipe left", "swipe left", "press MenuMain.OnCharacterZoneClick");
             Assert.Contains("\nEARTH\n", Screen());
             NoExceptions();
         }
@@ -30,13 +30,13 @@ namespace Tests.Economy
         {
             Show("EARTH");
             GameSave.Instance.MedalAmount = 0;
-            Do("press MenuMain.OnBuyButtonPressed", "seconds 1");
+            Run("press MenuMain.OnBuyButtonPressed", "seconds 1");
             Assert.Contains("NOT ENOUGH MEDALS", Screen());
             Assert.False(GameSave.Instance.IsCharacterUnlocked("BBBEarth"));
 
-            Do("press DialogPopup.OnButtonOKPress", "seconds 1");
+            Run("press DialogPopup.OnButtonOKPress", "seconds 1");
             GameSave.Instance.MedalAmount = 10;
-            Do("press MenuMain.OnBuyButtonPressed");
+            Run("press MenuMain.OnBuyButtonPressed");
             Assert.True(GameSave.Instance.IsCharacterUnlocked("BBBEarth"));
             Assert.Equal(9, GameSave.Instance.MedalAmount);
             Assert.Contains("PLAY", Screen());
@@ -50,13 +50,13 @@ namespace Tests.Economy
             for (int i = 1; i <= 3; i++)
             {
                 Assert.False(menu.claimUCButton.gameObject.activeSelf);
-                Do("press MenuMain.OnWatchAdsUCButtonPressed", "seconds 1");
+                Run("press MenuMain.OnWatchAdsUCButtonPressed", "seconds 1");
                 Assert.Equal(i, GameSave.Instance.GetAdsWatched("Yaya"));
             }
             Assert.True(menu.claimUCButton.gameObject.activeSelf);
             Assert.False(GameSave.Instance.IsCharacterUnlocked("Yaya"));
 
-            Do("press MenuMain.OnClaimUCButtonPressed");
+            Run("press MenuMain.OnClaimUCButtonPressed");
             Assert.True(GameSave.Instance.IsCharacterUnlocked("Yaya"));
         }
 
@@ -64,7 +64,7 @@ namespace Tests.Economy
         public void SharingAfterSignInUnlocksTheShareCharacter()
         {
             Show("FANG");
-            Do("press MenuMain.OnShareButtonPressed", "seconds 1");
+            Run("press MenuMain.OnShareButtonPressed", "seconds 1");
             Assert.True(GameSave.Instance.IsCharacterUnlocked("Fang"));
             Assert.Contains("PLAY", Screen());
         }

@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using Xunit;
 
 namespace Tests.Economy
@@ -8,34 +7,19 @@ namespace Tests.Economy
     // J5 and J11 as a run meets them: the chosen character plays, missions progress and show on the HUD.
     public class InRunTests : MainMenuTest
     {
-        static MenuScene.MenuType TopMenu { get { return UIManager.Instance.GetTopMenuType(); } }
-
-        static void RunUntil(Func<bool> done)
-        {
-            for (int frames = 3000; frames > 0 && !done(); frames--)
-            {
-                UnityHost.Step();
-            }
-            Assert.True(done());
-        }
-
         // The same player in a new process, with the first tutorial behind them.
         static void ReturnAfterTutorial()
         {
             PlayerPrefs.SetInt("IsCompletedStepTutorial", (int)Game.TutorialStep.BASIC_TUTORIAL);
-            Do("pause");
-            UnityHost.Reset();
-            NewProcess();
-            Start.Scenes.Register();
-            SceneManager.LoadScene("boot", LoadSceneMode.Additive);
-            Do("seconds 20");
+            Run("pause");
+            Launch();
             Assert.Equal(MenuScene.MenuType.MENU_MAIN, TopMenu);
         }
 
         static void Revive(string button)
         {
             RunUntil(() => TopMenu == MenuScene.MenuType.MENU_REVIVE);
-            Do("seconds 1", "press MenuRevive." + button);
+            Run("seconds 1", "press MenuRevive." + button);
             RunUntil(() => TopMenu == MenuScene.MenuType.NONE);
         }
 
@@ -45,9 +29,9 @@ namespace Tests.Economy
             ReturnAfterTutorial();
             for (int i = 0; i < 4 && !Screen().Contains("\nEARTH\n"); i++)
             {
-                Do("swipe left");
+                Run("swipe left");
             }
-            Do("press MenuMain.OnBuyButtonPressed", "seconds 1", "press MenuMain.OnPlayPressed", "seconds 3");
+            Run("press MenuMain.OnBuyButtonPressed", "seconds 1", "press MenuMain.OnPlayPressed", "seconds 3");
             Assert.True(Game.Instance.IsPlaying());
             Assert.Equal("BBBEarth", Game.Instance.GetPlayerName());
             Assert.Equal(Game.Instance.GetPlayerPosition().x, GameObject.Find("BBBEarth").transform.position.x, 2);
@@ -60,7 +44,7 @@ namespace Tests.Economy
             ReturnAfterTutorial();
             MiniMissionBase run500 = MiniMissionMgr.Instance.Missions[0];
             Assert.Equal("Run 500 m", run500.GetDescription());
-            Do("press MenuMain.OnPlayPressed");
+            Run("press MenuMain.OnPlayPressed");
             Revive("OnWatchVideoButtonPress");
             Revive("OnContinousButtonPress");
             Revive("OnContinousButtonPress");
@@ -69,11 +53,11 @@ namespace Tests.Economy
             Assert.Equal(MenuScene.MenuType.NONE, TopMenu);
 
             RunUntil(() => TopMenu == MenuScene.MenuType.MENU_RESULT);
-            Do("seconds 1", "press MenuResult.OnHomeButtonPressed");
+            Run("seconds 1", "press MenuResult.OnHomeButtonPressed");
             RunUntil(() => TopMenu == MenuScene.MenuType.MENU_MAIN);
-            Do("seconds 1", "press MenuMain.OnArchivementButtonClick", "seconds 1", "press MenuArchivement.ShowMission", "seconds 1");
+            Run("seconds 1", "press MenuMain.OnArchivementButtonClick", "seconds 1", "press MenuArchivement.ShowMission", "seconds 1");
             int medals = GameSave.Instance.MedalAmount;
-            Do("press MissionElementMenu.OnSkipOrClaimPressed", "seconds 1");
+            Run("press MissionElementMenu.OnSkipOrClaimPressed", "seconds 1");
             Assert.Equal(medals + run500.GetReward(), GameSave.Instance.MedalAmount);
             Assert.NotSame(run500, MiniMissionMgr.Instance.Missions[0]);
             NoExceptions();

@@ -20,18 +20,18 @@ namespace Tests.Economy
         {
             TimePassed("DailyRewardTime");
             int medals = GameSave.Instance.MedalAmount;
-            Do("press MenuMain.OnDailyRewardPressed", "seconds 1");
+            Run("press MenuMain.OnDailyRewardPressed", "seconds 1");
             MenuDailyReward menu = Find<MenuDailyReward>();
             Assert.True(menu.buttconClaim.gameObject.activeSelf);
 
-            Do("press MenuDailyReward.OnClaimButtonPressed", "seconds 2");
+            Run("press MenuDailyReward.OnClaimButtonPressed", "seconds 2");
             Assert.Contains("200 medals", Screen());
             Assert.Equal(medals + 200, GameSave.Instance.MedalAmount);
             Assert.Equal(1, GameSave.Instance.GetDailyRewardCount());
             Assert.False(DailyRewardMgr.Instance.IsRewardReady());
             Assert.InRange(DailyRewardMgr.Instance.GetRemainTimeSpan().TotalHours, 23.9, 24);
 
-            Do("press DialogPopup.OnButtonOKPress", "seconds 1", "press MenuDailyReward.OnBackPressed", "seconds 1", "press MenuMain.OnDailyRewardPressed", "seconds 1");
+            Run("press DialogPopup.OnButtonOKPress", "seconds 1", "press MenuDailyReward.OnBackPressed", "seconds 1", "press MenuMain.OnDailyRewardPressed", "seconds 1");
             Assert.False(Find<MenuDailyReward>().buttconClaim.gameObject.activeSelf);
             Assert.Contains("23:59:", Screen());
             NoExceptions();
@@ -61,13 +61,13 @@ namespace Tests.Economy
         {
             TimePassed("FreeRewardTime");
             int before = GameSave.Instance.MedalAmount + GameSave.Instance.BoosterHelicopterAmount + GameSave.Instance.BoosterDoubleMedalsAmount;
-            Do("press MenuMain.OnClaimFreeReward", "seconds 1");
+            Run("press MenuMain.OnClaimFreeReward", "seconds 1");
             int after = GameSave.Instance.MedalAmount + GameSave.Instance.BoosterHelicopterAmount + GameSave.Instance.BoosterDoubleMedalsAmount;
             Assert.Contains(after - before, new[] { 1, 100, 200, 300 });
             int[] timers = { 5, 15, 30 };
             Assert.InRange(FreeRewardMgr.Instance.GetRemainSeconds(), timers[FreeRewardMgr.Instance.CurrentTimerIndex] * 60 - 10, timers[FreeRewardMgr.Instance.CurrentTimerIndex] * 60);
 
-            Do("press DialogPopup.OnButtonOKPress", "seconds 1", "press MenuMain.OnClaimFreeReward", "seconds 1");
+            Run("press DialogPopup.OnButtonOKPress", "seconds 1", "press MenuMain.OnClaimFreeReward", "seconds 1");
             Assert.Equal(after, GameSave.Instance.MedalAmount + GameSave.Instance.BoosterHelicopterAmount + GameSave.Instance.BoosterDoubleMedalsAmount);
         }
 
@@ -75,7 +75,7 @@ namespace Tests.Economy
         public void AnEnergyAdPaysItsRewardOnTheMainMenu()
         {
             int medals = GameSave.Instance.MedalAmount;
-            Do("press MenuMain.OnWatchAdsButtonPressed", "seconds 2");
+            Run("press MenuMain.OnWatchAdsButtonPressed", "seconds 2");
             Assert.Contains(AdsManager.REWARD_AMOUNT + " medals", Screen());
             Assert.Equal(medals + AdsManager.REWARD_AMOUNT, GameSave.Instance.MedalAmount);
         }

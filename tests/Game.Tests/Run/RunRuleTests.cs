@@ -8,17 +8,11 @@ using Xunit;
 namespace Tests.Runs
 {
     // The rules a run rests on, each in the game started as for RunTests.
-    public class RunRuleTests : DataFolderTest, IDisposable
+    public class RunRuleTests : GameTest
     {
         public RunRuleTests()
         {
             RunTests.StartOnTheMainMenu();
-        }
-
-        void IDisposable.Dispose()
-        {
-            UnityHost.Reset();
-            Dispose();
         }
 
         static T Field<T>(object owner, string name)
@@ -104,7 +98,7 @@ namespace Tests.Runs
             // Both unspawned: the next one is one of them, taken back out of the pool.
             first.MarkUnspawn();
             second.MarkUnspawn();
-            RunTests.Run("frames 1");
+            Run("frames 1");
             int created = ObjectSpawner.Instance.GetPrefab("Teleporter", "LevelObjects/Prefabs", false).pool.GetNumCreated();
             LevelObject again = ObjectSpawner.Instance.SpawnLevelObject("Teleporter", ahead);
             Assert.Contains(again.GetGameObject(), new[] { firstObject, secondObject });
@@ -159,18 +153,18 @@ namespace Tests.Runs
             string config = Field<string>(Singleton<GartaNix.LoopWrapper>.Instance, "m_gameCampaignConfig").Trim();
             typeof(GartaNix.LoopWrapper).GetMethod("OnGameCampaign", BindingFlags.Static | BindingFlags.NonPublic)
                 .Invoke(null, new object[] { 0, "{\"REVIVE_ENERGY_COST_2\": 300, " + config.Substring(1) });
-            RunTests.Run("press MenuMain.OnPlayPressed");
-            RunTests.WaitForMenu(MenuScene.MenuType.MENU_REVIVE);
-            RunTests.Run("press MenuRevive.OnWatchVideoButtonPress");
-            RunTests.RunUntil(() => UIManager.Instance.GetTopMenuType() == MenuScene.MenuType.NONE);
+            Run("press MenuMain.OnPlayPressed");
+            WaitForMenu(MenuScene.MenuType.MENU_REVIVE);
+            Run("press MenuRevive.OnWatchVideoButtonPress");
+            RunUntil(() => UIManager.Instance.GetTopMenuType() == MenuScene.MenuType.NONE);
             foreach (int cost in new[] { 300, 1000 })
             {
-                RunTests.WaitForMenu(MenuScene.MenuType.MENU_REVIVE);
+                WaitForMenu(MenuScene.MenuType.MENU_REVIVE);
                 Assert.Equal(cost, ((MenuRevive)UIManager.Instance.GetTopMenu()).medalsNeedToRevive);
                 int medals = GameSave.Instance.MedalAmount;
-                RunTests.Run("press MenuRevive.OnContinousButtonPress");
+                Run("press MenuRevive.OnContinousButtonPress");
                 Assert.Equal(medals - cost, GameSave.Instance.MedalAmount);
-                RunTests.RunUntil(() => UIManager.Instance.GetTopMenuType() == MenuScene.MenuType.NONE);
+                RunUntil(() => UIManager.Instance.GetTopMenuType() == MenuScene.MenuType.NONE);
             }
         }
 
@@ -189,24 +183,24 @@ namespace Tests.Runs
         [Fact]
         public void ATapInTheAirJumpsOnceMoreAndADashNeedsAFullBar()
         {
-            RunTests.Run("press MenuMain.OnPlayPressed");
-            RunTests.RunUntil(() => Game.Instance.GetNormalRunDistance() > 5f && Game.Instance.GetPlayerPosition().y < 0.1f);
+            Run("press MenuMain.OnPlayPressed");
+            RunUntil(() => Game.Instance.GetNormalRunDistance() > 5f && Game.Instance.GetPlayerPosition().y < 0.1f);
             Player player = ThePlayer;
             player.SetDashValue(0f);
-            RunTests.Run("swipe right");
+            Run("swipe right");
             Assert.False(player.IsDashing());
 
             // A jump, an air jump at its top that goes higher, then no third.
-            RunTests.Run("tap");
+            Run("tap");
             float top = Top();
-            RunTests.Run("tap");
+            Run("tap");
             float airTop = Top();
             Assert.True(airTop > top + 1f);
-            RunTests.Run("tap");
+            Run("tap");
             Assert.True(Top() < airTop);
 
             player.SetDashValue(1000f);
-            RunTests.Run("swipe right");
+            Run("swipe right");
             Assert.True(player.IsDashing());
         }
     }

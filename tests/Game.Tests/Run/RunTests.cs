@@ -1,53 +1,14 @@
 using System;
-using System.IO;
 using System.Linq;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using Xunit;
 
 // Not "Tests.Run": that namespace would hide the physics tests' Run helper.
 namespace Tests.Runs
 {
-    public class RunTests : DataFolderTest, IDisposable
+    public class RunTests : GameTest
     {
-        private readonly TextWriter m_oldError = Console.Error;
-        private readonly StringWriter m_errors = new StringWriter();
-
-        public RunTests()
-        {
-            Console.SetError(m_errors);
-        }
-
-        void IDisposable.Dispose()
-        {
-            Console.SetError(m_oldError);
-            Dispose();
-        }
-
-        internal static void Run(string command)
-        {
-            Start.Commands.Run(command, TextWriter.Null);
-        }
-
-        static string Screen()
-        {
-            var output = new StringWriter();
-            Start.Commands.PrintScreen(output);
-            return output.ToString();
-        }
-
         static float PlayerX { get { return Game.Instance.GetPlayerPosition().x; } }
-
-        static MenuScene.MenuType TopMenu { get { return UIManager.Instance.GetTopMenuType(); } }
-
-        internal static void RunUntil(Func<bool> done, float seconds = 60f)
-        {
-            for (int frames = Mathf.RoundToInt(seconds / UnityHost.FrameTime); frames > 0 && !done(); frames--)
-            {
-                UnityHost.Step();
-            }
-            Assert.True(done());
-        }
 
         // The x of the nearest active object of one of those names ahead of the player, or infinity.
         static float Ahead(params string[] names)
@@ -55,13 +16,6 @@ namespace Tests.Runs
             return UnityHost.RootObjects.SelectMany(root => root.GetComponentsInChildren<Transform>())
                 .Where(t => names.Contains(t.name) && t.position.x > PlayerX)
                 .Select(t => t.position.x).DefaultIfEmpty(float.PositiveInfinity).Min();
-        }
-
-        // Waits until the menu is on top and open, as a player waits to press its buttons.
-        internal static void WaitForMenu(MenuScene.MenuType type)
-        {
-            RunUntil(() => TopMenu == type);
-            Run("seconds 1");
         }
 
         // Waits for the next rock, taps before it and returns its x.
@@ -76,16 +30,9 @@ namespace Tests.Runs
         // A new player on the main menu of a new process, with the first tutorial behind them.
         internal static void StartOnTheMainMenu()
         {
-            Tests.Economy.MainMenuTest.NewProcess();
-            UnityHost.Reset();
+            Reset();
             PlayerPrefs.SetInt("IsCompletedStepTutorial", (int)Game.TutorialStep.BASIC_TUTORIAL);
-            Start.Scenes.Register();
-            SceneManager.LoadScene("boot", LoadSceneMode.Additive);
-            Run("seconds 20");
-            Run("set MenuAgeGate.m_inputAge 30");
-            Run("set MenuAgeGate.m_genderMale true");
-            Run("press MenuAgeGate.OnAgeValueEndEdit");
-            Run("press MenuAgeGate.OnAcceptPressed");
+            LaunchToMainMenu();
             WaitForMenu(MenuScene.MenuType.MENU_MAIN);
         }
 
@@ -148,8 +95,7 @@ namespace Tests.Runs
             Run("press MenuResult.OnReplayButtonPressed");
             RunUntil(() => Game.Instance.IsPlaying() && Game.Instance.GetNormalRunDistance() > 10f);
             Assert.True(Game.Instance.GetNormalRunDistance() < distance);
-            Assert.DoesNotContain("Exception", m_errors.ToString());
-            UnityHost.Reset();
+            NoExceptions();
         }
 
         [Fact]
@@ -166,8 +112,7 @@ namespace Tests.Runs
             }
             RunUntil(() => TopMenu != MenuScene.MenuType.NONE);
             Assert.Equal(MenuScene.MenuType.MENU_RESULT, TopMenu);
-            Assert.DoesNotContain("Exception", m_errors.ToString());
-            UnityHost.Reset();
+            NoExceptions();
         }
     }
 }

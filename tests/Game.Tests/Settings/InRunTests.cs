@@ -9,18 +9,7 @@ namespace Tests.Settings
     // The services as a run meets them: settings from the pause menu, the score and friend targets, tracking.
     public class InRunTests : GameTest
     {
-        static MenuScene.MenuType TopMenu { get { return UIManager.Instance.GetTopMenuType(); } }
-
         static float Distance { get { return Game.Instance.GetNormalRunDistance(); } }
-
-        static void RunUntil(Func<bool> done)
-        {
-            for (int frames = 3000; frames > 0 && !done(); frames--)
-            {
-                UnityHost.Step();
-            }
-            Assert.True(done());
-        }
 
         // A player back on the main menu with the first tutorial behind them.
         void LaunchAfterTutorial()

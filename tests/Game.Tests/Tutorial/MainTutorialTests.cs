@@ -3,7 +3,7 @@ using Xunit;
 
 namespace Tests.Tutorial
 {
-    public class MainTutorialTests : Tests.Settings.GameTest
+    public class MainTutorialTests : GameTest
     {
         const string JumpPrompt = "Tap to jump.";
 
@@ -13,10 +13,7 @@ namespace Tests.Tutorial
         // player nor ends the step.
         static void HeldAt(string prompt, string lockedGesture)
         {
-            for (int frames = 300; frames > 0 && !Screen().Contains(prompt); frames--)
-            {
-                UnityHost.Step();
-            }
+            RunUntil(() => Screen().Contains(prompt), 10f);
             Vector2 at = Player;
             Run(lockedGesture, "seconds 2");
             Assert.Equal(at, Player);

@@ -7,7 +7,7 @@ using Xunit;
 
 namespace Tests.Tutorial
 {
-    public class ScriptParserTests : Tests.Settings.GameTest
+    public class ScriptParserTests : GameTest
     {
         static List<Command> Parse(string text)
         {
