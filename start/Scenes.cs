@@ -101,9 +101,9 @@ namespace Start
             return new UIManager.PopupInfo { type = type, name = "UI/" + name };
         }
 
+        // The game's objects; its menus stay on the boot scene's UIManager, which BootLoader uses from the start.
         static void GameScene()
         {
-            UI();
             Add<Camera>("UICamera", null);
             Add<GameCamera>("GameCamera", null, c =>
             {

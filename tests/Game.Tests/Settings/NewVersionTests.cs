@@ -50,6 +50,8 @@ namespace Tests.Settings
             LaunchWithUpdateStatus("2");
             Assert.Contains("NEW VERSION\nThis version is too old. Please update the game to keep playing.", Screen());
 
+            // Back is locked until the story has played.
+            RunUntil(() => !GameSave.Instance.ShouldWatchIntroStory);
             Run("press DialogPopup.OnButtonOKPress", "seconds 1", "key Escape", "seconds 1");
             Assert.Contains("This version is too old.", Screen());
             Assert.Contains("[GartaNix] open store update", Errors.ToString());
