@@ -157,7 +157,12 @@ namespace UnityEngine
                 string[] at = line.Substring(0, colon).Split('#');
                 Transform node = go.transform;
                 foreach (string part in at[0].Split('/', StringSplitOptions.RemoveEmptyEntries))
-                    node = node.Find(part) ?? PrefabObject(part, node, ui).transform;
+                {
+                    // A field's placeholder named in a child path moves under that node.
+                    Transform child = node.Find(part) ?? go.transform.Find(part);
+                    if (child != null) child.SetParent(node, false);
+                    node = child ?? PrefabObject(part, node, ui).transform;
+                }
                 string[] names = line.Substring(colon + 1).Split(' ', StringSplitOptions.RemoveEmptyEntries);
                 if (line[colon] == '=')
                 {

@@ -71,6 +71,7 @@ namespace Tests.Settings
             Assert.Contains("[MENU_OPTIONS]", Screen());
             Assert.Null(GameObject.Find("m_fbButton"));
             Assert.Null(GameObject.Find("m_likeButton"));
+            Assert.DoesNotContain("LOG IN", Screen());
         }
 
         [Fact]

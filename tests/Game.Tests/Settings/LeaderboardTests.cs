@@ -40,6 +40,7 @@ namespace Tests.Settings
             Assert.Contains("\n1\n", Screen());
             Assert.Contains("700", Screen());
             Assert.Null(GameObject.Find("loginContainer"));
+            Assert.DoesNotContain("race your friends", Screen());
         }
     }
 }
