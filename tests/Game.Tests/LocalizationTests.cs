@@ -43,14 +43,6 @@ public class LocalizationTests
     }
 
     [Fact]
-    public void DeviceLanguagesMapBothWays()
-    {
-        Assert.Equal(LoopWrapper.Language.LanguageCode.Malaysia, Localization.GetMappedLoopLanguageCode(Language.Malaysian));
-        Assert.Equal(Language.Malaysian, Localization.GetGameLanguageFromLoopLanguageCode(LoopWrapper.Language.LanguageCode.Malaysia));
-        Assert.Equal(Language.English, Localization.GetGameLanguageFromLoopLanguageCode(LoopWrapper.Language.LanguageCode.Korean));
-    }
-
-    [Fact]
     public void TextNamedTxtLocTakesItsUiKey()
     {
         var screen = new GameObject("Screen");

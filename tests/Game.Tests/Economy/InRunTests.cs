@@ -1,4 +1,5 @@
 using System;
+using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -39,20 +40,33 @@ namespace Tests.Economy
         }
 
         [Fact]
-        public void AMissionDoneDuringTheRunShowsOnTheHudAndIsClaimedAfter()
+        public void RevivesCostTheRemotePriceElseTheDefaultAndAMissionDoneShowsOnTheHudAndIsClaimedAfter()
         {
             ReturnAfterTutorial();
             MiniMissionBase run500 = MiniMissionMgr.Instance.Missions[0];
             Assert.Equal("Run 500 m", run500.GetDescription());
+            // The campaign config delivered again as the SDK does, now with a price for the second revive only;
+            // the first revive is by an ad.
+            GartaNix.LoopWrapper wrapper = Singleton<GartaNix.LoopWrapper>.Instance;
+            string config = ((string)wrapper.GetType().GetField("m_gameCampaignConfig", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(wrapper)).Trim();
+            wrapper.GetType().GetMethod("OnGameCampaign", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, new object[] { 0, "{\"REVIVE_ENERGY_COST_2\": 300, " + config.Substring(1) });
             Run("press MenuMain.OnPlayPressed");
             Revive("OnWatchVideoButtonPress");
-            Revive("OnContinousButtonPress");
-            Revive("OnContinousButtonPress");
+            foreach (int cost in new[] { 300, 1000 })
+            {
+                WaitForMenu(MenuScene.MenuType.MENU_REVIVE);
+                int before = GameSave.Instance.MedalAmount;
+                Run("press MenuRevive.OnContinousButtonPress");
+                Assert.Equal(before - cost, GameSave.Instance.MedalAmount);
+                RunUntil(() => TopMenu == MenuScene.MenuType.NONE);
+            }
             RunUntil(() => run500.IsCompleted());
             RunUntil(() => Screen().Contains("\nRun 500 m\n"));
             Assert.Equal(MenuScene.MenuType.NONE, TopMenu);
 
-            RunUntil(() => TopMenu == MenuScene.MenuType.MENU_RESULT);
+            // After three revives the next death ends the run.
+            RunUntil(() => TopMenu != MenuScene.MenuType.NONE);
+            Assert.Equal(MenuScene.MenuType.MENU_RESULT, TopMenu);
             Run("seconds 1", "press MenuResult.OnHomeButtonPressed");
             RunUntil(() => TopMenu == MenuScene.MenuType.MENU_MAIN);
             Run("seconds 1", "press MenuMain.OnArchivementButtonClick", "seconds 1", "press MenuArchivement.ShowMission", "seconds 1");

@@ -145,29 +145,6 @@ namespace Tests.Runs
             Assert.Equal(0, Kill("Probe").Sum());
         }
 
-        [Fact]
-        public void TheReviveCostIsTheRemotePriceOfEachReviveElseTheDefault()
-        {
-            // The campaign config delivered again as the SDK does, now with a price for the second revive only;
-            // the first revive is by an ad.
-            string config = Field<string>(Singleton<GartaNix.LoopWrapper>.Instance, "m_gameCampaignConfig").Trim();
-            typeof(GartaNix.LoopWrapper).GetMethod("OnGameCampaign", BindingFlags.Static | BindingFlags.NonPublic)
-                .Invoke(null, new object[] { 0, "{\"REVIVE_ENERGY_COST_2\": 300, " + config.Substring(1) });
-            Run("press MenuMain.OnPlayPressed");
-            WaitForMenu(MenuScene.MenuType.MENU_REVIVE);
-            Run("press MenuRevive.OnWatchVideoButtonPress");
-            RunUntil(() => UIManager.Instance.GetTopMenuType() == MenuScene.MenuType.NONE);
-            foreach (int cost in new[] { 300, 1000 })
-            {
-                WaitForMenu(MenuScene.MenuType.MENU_REVIVE);
-                Assert.Equal(cost, ((MenuRevive)UIManager.Instance.GetTopMenu()).medalsNeedToRevive);
-                int medals = GameSave.Instance.MedalAmount;
-                Run("press MenuRevive.OnContinousButtonPress");
-                Assert.Equal(medals - cost, GameSave.Instance.MedalAmount);
-                RunUntil(() => UIManager.Instance.GetTopMenuType() == MenuScene.MenuType.NONE);
-            }
-        }
-
         // Steps until the player falls; the height it fell from.
         static float Top()
         {

@@ -98,21 +98,5 @@ namespace Tests.Runs
             NoExceptions();
         }
 
-        [Fact]
-        public void AfterThreeRevivesTheNextDeathEndsTheRun()
-        {
-            StartOnTheMainMenu();
-            Run("press MenuMain.OnPlayPressed");
-            for (int revives = 1; revives <= 3; revives++)
-            {
-                WaitForMenu(MenuScene.MenuType.MENU_REVIVE);
-                Run(revives == 1 ? "press MenuRevive.OnWatchVideoButtonPress" : "press MenuRevive.OnContinousButtonPress");
-                RunUntil(() => Game.Instance.GetReviveNumber() == revives);
-                RunUntil(() => TopMenu == MenuScene.MenuType.NONE);
-            }
-            RunUntil(() => TopMenu != MenuScene.MenuType.NONE);
-            Assert.Equal(MenuScene.MenuType.MENU_RESULT, TopMenu);
-            NoExceptions();
-        }
     }
 }

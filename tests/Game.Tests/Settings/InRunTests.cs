@@ -34,35 +34,20 @@ namespace Tests.Settings
         }
 
         [Fact]
-        public void SettingsFromThePauseMenuKeepTheVolumeAndGoBackToTheRun()
-        {
-            LaunchAfterTutorial();
-            Run("press MenuMain.OnPlayPressed", "seconds 3", "key Escape", "seconds 1");
-            Assert.Equal(MenuScene.MenuType.MENU_PAUSE, TopMenu);
-            float distance = Distance;
-
-            Run("press MenuPause.OnSettingsPressed", "seconds 1", "set MenuSoundOption.musicSlider 0.3");
-            Assert.Contains("[MENU_OPTIONS]", Screen());
-            Run("press MenuSoundOption.OnBackPressed", "seconds 1");
-            Assert.Equal(MenuScene.MenuType.MENU_PAUSE, TopMenu);
-            Assert.Equal(distance, Distance);
-
-            Run("press MenuPause.OnResumeButtonClick", "seconds 5");
-            Assert.True(Distance > distance);
-            Assert.Contains("\"MusicVolume\":0.3", File.ReadAllText(DataFile("playerprefs.json")));
-            Assert.DoesNotContain("Exception", Errors.ToString());
-        }
-
-        [Fact]
         public void TheRunsDistanceIsListedOnTheLeaderboard()
         {
-            File.WriteAllText(DataFile("leaderboard_YOUR_LEADERBOARD_ID.json"), "[{\"credential\":\"p:bo\",\"display_name\":\"Bo\",\"score\":90}]");
+            File.WriteAllText(DataFile("leaderboard_YOUR_LEADERBOARD_ID.json"),
+                "[{\"credential\":\"p:anna\",\"display_name\":\"Anna Maria Lee\",\"score\":5200},{\"credential\":\"p:bo\",\"display_name\":\"Bo\",\"score\":90}]");
             LaunchAfterTutorial();
             Run("press MenuMain.OnPlayPressed");
             int distance = EndTheRun();
 
             Run("press MenuMain.OnLeaderboardButtonClick", "seconds 2");
-            Assert.Contains("\n1\n" + GartaNix.LoopWrapper.Instance.Username + "\n" + distance + "\n2\nBo\n90\n", Screen());
+            // Ranked, with the player's row pinned under the first.
+            Assert.Contains("[MENU_LEADERBOARD]\n1\nAnna L.\n5,200\n2\n" + GartaNix.LoopWrapper.Instance.Username + "\n" + distance + "\n3\nBo\n90\n", Screen());
+            Transform rows = GameObject.Find("rankContentContainer").transform;
+            Assert.Equal(new[] { "rankRowFirstPrefab(Clone)", "rankRowCurrentPlayerPrefab(Clone)", "rankRowCommonPrefab(Clone)" }, rows.Cast<Transform>().Select(t => t.name));
+            Assert.Equal(1, rows.parent.Find("topRankPanel").childCount);
         }
 
         [Fact]

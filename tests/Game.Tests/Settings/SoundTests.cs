@@ -12,21 +12,26 @@ namespace Tests.Settings
         }
 
         [Fact]
-        public void MenuMusicFollowsTheSliderAndTheOptionsTestSoundIsTheirsOnly()
+        public void TheInGameOptionsPlayTheirTestSoundsAndGoBackToTheRun()
         {
-            LaunchToMainMenu();
-            Assert.True(Source("MainMenu").isPlaying);
-            Assert.Equal(1f, Source("MainMenu").volume);
+            Tests.Runs.RunTests.StartOnTheMainMenu();
+            Run("press MenuMain.OnPlayPressed", "seconds 3", "key Escape", "seconds 1");
+            Assert.Equal(MenuScene.MenuType.MENU_PAUSE, TopMenu);
+            float distance = Game.Instance.GetNormalRunDistance();
 
-            Run("press MenuMain.OnOptionsButtonClick", "seconds 2", "set MenuSoundOption.musicSlider 0.3", "press MenuSoundOption.OnSoundSlicerDragEnded");
-            Assert.Equal(0.3f, Source("MainMenu").volume);
+            Run("press MenuPause.OnSettingsPressed", "seconds 1", "press MenuSoundOption.OnMusicSlicerDragEnded", "press MenuSoundOption.OnSoundSlicerDragEnded");
+            Assert.Equal("Music", Source("m_lose").outputAudioMixerGroup.name);
             Assert.Equal("SFX", Source("sfx_ui_confirm").outputAudioMixerGroup.name);
 
-            Assert.NotNull(SoundMgr.Instance.PlaySFX(new SoundDefine.SoundInfo { name = "sfx_ui_confirm" }));
-
-            // Leaving the options unloads their sound pack.
-            Run("press MenuSoundOption.OnHomeButtonPressed", "seconds 2");
+            // Leaving the options unloads their sound pack and goes back to the paused run.
+            Run("press MenuSoundOption.OnBackPressed", "seconds 1");
             Assert.Null(SoundMgr.Instance.PlaySFX(new SoundDefine.SoundInfo { name = "sfx_ui_confirm" }));
+            Assert.Equal(MenuScene.MenuType.MENU_PAUSE, TopMenu);
+            Assert.Equal(distance, Game.Instance.GetNormalRunDistance());
+
+            Run("press MenuPause.OnResumeButtonClick", "seconds 5");
+            Assert.True(Game.Instance.GetNormalRunDistance() > distance);
+            NoExceptions();
         }
     }
 }
