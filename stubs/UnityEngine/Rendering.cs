@@ -262,7 +262,15 @@ namespace UnityEngine
 
     public static class SystemInfo
     {
-        public static string deviceModel { get { return "Stand-in"; } }
+        // GAME_DEVICE_MODEL, else "Stand-in".
+        public static string deviceModel
+        {
+            get
+            {
+                string model = Environment.GetEnvironmentVariable("GAME_DEVICE_MODEL");
+                return string.IsNullOrEmpty(model) ? "Stand-in" : model;
+            }
+        }
     }
 
     public static class Handheld
