@@ -98,5 +98,44 @@ namespace Tests.Runs
             NoExceptions();
         }
 
+        [Fact]
+        public void ASlamFromADoubleJumpLandsWithItsImpactAndTheRunGoesOn()
+        {
+            StartOnTheMainMenu();
+            Run("press MenuMain.OnPlayPressed");
+            RunUntil(() => Game.Instance.GetNormalRunDistance() > 20f);
+            Run("tap", "frames 6", "tap", "frames 12", "swipe down");
+            RunUntil(() => UnityHost.RootObjects.Any(root => root.GetComponentsInChildren<Transform>().Any(t => t.name == "ImpactBBB")), 1f);
+            RunUntil(() => Game.Instance.GetNormalRunDistance() > 100f, 10f);
+            NoExceptions();
+        }
+
+        [Fact]
+        public void TheMeleeAttackKillsAnEnemyBeforeThePlayerReachesIt()
+        {
+            StartOnTheMainMenu();
+            Run("press MenuMain.OnPlayPressed");
+            float rock = JumpNextRock();
+            RunUntil(() => PlayerX > rock);
+            JumpNextRock();
+            WaitForMenu(MenuScene.MenuType.MENU_REVIVE);
+            Run("press MenuRevive.OnWatchVideoButtonPress");
+
+            // A touch kills an enemy too, but only when the player is within 0.9 of it.
+            float gap = 0f;
+            RunUntil(() =>
+            {
+                bool killed = Singleton<RunRecord>.Instance.Get(RecordElement.ENEMY_KILL) > 0;
+                if (!killed)
+                {
+                    gap = Ahead("Adudu", "AduduMoving", "Pirate", "MegaProbe") - PlayerX;
+                }
+                return killed;
+            });
+            Assert.True(gap > 1.5f);
+            Assert.Equal(0, Singleton<RunRecord>.Instance.Get(RecordElement.ENEMY_KILL_BY_DASH));
+            NoExceptions();
+        }
+
     }
 }
