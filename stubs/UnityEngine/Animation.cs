@@ -73,15 +73,21 @@ namespace UnityEngine
         [SerializeField] RuntimeAnimatorController m_Controller;
         readonly Dictionary<string, bool> m_Bools = new Dictionary<string, bool>();
         readonly HashSet<string> m_Triggers = new HashSet<string>();
-        RuntimeAnimatorController.State m_State;
-        int m_Hash, m_Plays;
-        float m_Time;
-        bool m_Entered;
+        // Each layer plays its own state.
+        class Layer { public RuntimeAnimatorController.State state; public int hash; public float time; public bool entered; }
+        readonly List<Layer> m_Layers = new List<Layer> { new Layer() };
+        int m_Plays;
 
         public RuntimeAnimatorController runtimeAnimatorController
         {
             get { return m_Controller; }
-            set { m_Controller = value; m_Hash = 0; m_State = null; }
+            set { m_Controller = value; m_Layers.Clear(); }
+        }
+
+        Layer At(int layer)
+        {
+            while (m_Layers.Count <= Math.Max(layer, 0)) m_Layers.Add(new Layer());
+            return m_Layers[Math.Max(layer, 0)];
         }
 
         public static int StringToHash(string name) { byte[] b = Encoding.UTF8.GetBytes(name); return (int)Texture2D.Crc32(b, 0, b.Length); }
@@ -91,13 +97,14 @@ namespace UnityEngine
             Play(StringToHash(stateName), layer, normalizedTime);
         }
 
-        // One layer only; the state is current at once.
+        // The state is current at once; layer -1 is the first layer.
         public void Play(int stateNameHash, int layer = -1, float normalizedTime = float.NegativeInfinity)
         {
-            m_Hash = stateNameHash;
-            m_State = m_Controller != null ? m_Controller.Find(stateNameHash) : null;
-            m_Time = m_State != null && !float.IsNegativeInfinity(normalizedTime) ? normalizedTime * m_State.length : 0f;
-            m_Entered = true;
+            Layer l = At(layer);
+            l.hash = stateNameHash;
+            l.state = m_Controller != null ? m_Controller.Find(stateNameHash) : null;
+            l.time = l.state != null && !float.IsNegativeInfinity(normalizedTime) ? normalizedTime * l.state.length : 0f;
+            l.entered = true;
             m_Plays++;
         }
 
@@ -117,28 +124,32 @@ namespace UnityEngine
         // A state without a length (or unknown to the controller) has ended at once.
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
         {
-            float length = m_State != null ? m_State.length : 0f;
-            return new AnimatorStateInfo { shortNameHash = m_Hash, length = length, normalizedTime = length > 0f ? m_Time / length : 1f };
+            Layer l = At(layerIndex);
+            float length = l.state != null ? l.state.length : 0f;
+            return new AnimatorStateInfo { shortNameHash = l.hash, length = length, normalizedTime = length > 0f ? l.time / length : 1f };
         }
 
         // Unity rebinds a disabled animator: it starts again from the default state when enabled.
-        void OnDisable() { m_Hash = 0; m_State = null; }
+        void OnDisable() { m_Layers.Clear(); }
 
         // Time moves with the scaled clock; events passed on the way are sent, those at the start time included on entry.
         void Update()
         {
-            if (m_Hash == 0 && m_Controller != null && m_Controller.m_States.Count > 0) Play(m_Controller.m_States[0].hash, 0, 0f);
-            if (m_State == null) return;
-            float from = m_Time;
-            bool entered = m_Entered;
-            m_Time += Time.deltaTime;
-            m_Entered = false;
+            if (At(0).hash == 0 && m_Controller != null && m_Controller.m_States.Count > 0) Play(m_Controller.m_States[0].hash, 0, 0f);
             int plays = m_Plays;
-            foreach (RuntimeAnimatorController.Event e in m_State.events)
+            foreach (Layer l in m_Layers.ToArray())
             {
-                if (e.time < from || (e.time == from && !entered) || e.time > m_Time) continue;
-                Send(gameObject, e.method, e.parameter);
-                if (plays != m_Plays || !this) return;
+                if (l.state == null) continue;
+                float from = l.time;
+                bool entered = l.entered;
+                l.time += Time.deltaTime;
+                l.entered = false;
+                foreach (RuntimeAnimatorController.Event e in l.state.events)
+                {
+                    if (e.time < from || (e.time == from && !entered) || e.time > l.time) continue;
+                    Send(gameObject, e.method, e.parameter);
+                    if (plays != m_Plays || !this) return;
+                }
             }
         }
 
