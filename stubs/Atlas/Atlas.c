@@ -1,8 +1,9 @@
 /* Stands in for the native online library "Atlas" (libAtlas.so): bridge lifecycle, CRM pointcuts and config, GLAds. */
 #include <stdio.h>
+#include <stdlib.h>
 #include <string.h>
 
-/* ResponseValue and BridgeStatus, as in stubs/Atlas/ResponseValue.cs */
+/* ResponseValue and BridgeStatus, as in stubs/Atlas/Bridge.Types.cs */
 enum { SUCCESS = 0, BRIDGE_NOT_CREATED = 1, CALLBACK_IS_NULL = 2, CALLBACK_SAVED = 3 };
 enum { CREATED = 1, INITIALIZED = 2, PAUSED = 4, ONLINE = 8 };
 /* CRM.ActionType values the stand-in sends */
@@ -23,6 +24,13 @@ static music_cb s_music;
 static pointcut_cb s_pointcut;
 static config_cb s_config;
 
+/* An environment variable's number, 0 when unset. */
+static int setting(const char *name)
+{
+    const char *value = getenv(name);
+    return value ? atoi(value) : 0;
+}
+
 static int saved(void)
 {
     return (s_status & CREATED) ? SUCCESS : BRIDGE_NOT_CREATED;
@@ -30,8 +38,8 @@ static int saved(void)
 
 int ATLAS_CreateFromJson(const char *settings)
 {
-    /* The network is up from the start. */
-    s_status = CREATED | ONLINE;
+    /* The network is up from the start, unless GAME_OFFLINE says it is down. */
+    s_status = setting("GAME_OFFLINE") ? CREATED : CREATED | ONLINE;
     if (s_log)
         s_log("Atlas stand-in created");
     return SUCCESS;
@@ -88,12 +96,18 @@ void ATLAS_ShowCannotGoBack(void) { fprintf(stderr, "[Atlas] cannot go back\n");
 int ATLAS_IsUserMusicIsPlaying(void) { return 0; }
 int ATLAS_CanUseSystemRateGameFunction(void) { return 1; }
 
-/* Builds without the Ixtarex shop, so its download link is empty. */
-int ATLAS_GetIxtarexShopDownloadLinkBufferSize(int isBeta) { return 1; }
+/* The Ixtarex shop's download link is GAME_SHOP_LINK, else empty; the beta shop has the same link. */
+static const char *shop_link(void)
+{
+    const char *link = getenv("GAME_SHOP_LINK");
+    return link ? link : "";
+}
+
+int ATLAS_GetIxtarexShopDownloadLinkBufferSize(int isBeta) { return (int)strlen(shop_link()) + 1; }
 void ATLAS_GetIxtarexShopDownloadLink(char *link, int bufferSize, int isBeta)
 {
     if (bufferSize > 0)
-        link[0] = '\0';
+        snprintf(link, bufferSize, "%s", shop_link());
 }
 
 int ATLAS_CrmRefreshConfigs(void)
@@ -102,23 +116,25 @@ int ATLAS_CrmRefreshConfigs(void)
     return 0;
 }
 
-/* A banner location shows a banner, any other pointcut an interstitial. */
+/* A banner location shows a banner, any other pointcut an interstitial; with GAME_NO_ADS nothing shows. */
 int ATLAS_CrmTriggerPointcut(const char *location, const char *p1n, const char *p1v, const char *p2n, const char *p2v, const char *p3n, const char *p3v)
 {
     char json[512];
     int action;
     if (!s_pointcut)
         return CALLBACK_IS_NULL;
+    if (setting("GAME_NO_ADS"))
+        return SUCCESS;
     action = strstr(location, "banner") ? CRM_ACTION_GLADS_BANNER : CRM_ACTION_GLADS_INTERSTITIAL;
     snprintf(json, sizeof json, "{\"ads_location\":\"%s\",\"pointcut_id\":\"%s\",\"crm_action_type\":%d}", location, location, action);
     s_pointcut(action, 1, json);
     return SUCCESS;
 }
 
-/* An ad is always available. */
+/* An ad is always available, unless GAME_NO_ADS says none is. */
 int ATLAS_CrmCheckActionAvailable(const char *location, const char *p1n, const char *p1v, const char *p2n, const char *p2v, const char *p3n, const char *p3v)
 {
-    return 1;
+    return !setting("GAME_NO_ADS");
 }
 
 int ATLAS_GLAds_OnBackPressed(void) { return 0; }
