@@ -1,4 +1,4 @@
-// Stands in for the atlas SDK's online services (Gaia): sign-in as the one local player, its data center, the version check, no assets, the game campaign config (GameCampaign.json beside this file) and the leaderboards, kept in a file in the data folder.
+// Stands in for the atlas SDK's online services (Gaia): sign-in as the one local player, its data center, the version check, the assets in the Iris folder beside this file, the game campaign config (GameCampaign.json in the data folder, else the one beside this file) and the leaderboards, kept in a file in the data folder.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -76,22 +76,47 @@ namespace atlas
             return status;
         }
 
+        /// <summary>
+        /// The GameCampaign.json of the data folder when it holds one, else the one shipped beside the program.
+        /// </summary>
         public static void GetGameCampaign(CallbackDelegate_Response cb)
         {
-            cb(0, File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "GameCampaign.json")));
+            string path = Path.Combine(Application.persistentDataPath, "GameCampaign.json");
+            if (!File.Exists(path))
+            {
+                path = Path.Combine(AppContext.BaseDirectory, "GameCampaign.json");
+            }
+            cb(0, File.ReadAllText(path));
         }
 
         /// <summary>
-        /// The stand-in serves no downloadable assets.
+        /// An asset's URL is the file:// URL of the file of that name in the Iris folder beside the program; error 1
+        /// for a name it doesn't hold.
         /// </summary>
         public static void IrisGetAssetURL(string assetName, CallbackDelegate_Response cb)
         {
-            cb(1, string.Empty);
+            string path = Path.Combine(AppContext.BaseDirectory, "Iris", assetName);
+            if (File.Exists(path))
+            {
+                cb(0, new Uri(path).AbsoluteUri);
+            }
+            else
+            {
+                cb(1, string.Empty);
+            }
         }
 
         public static void IrisGetAsset(string url, CallbackDelegate_Response cb)
         {
-            cb(1, string.Empty);
+            Uri uri;
+            if (Uri.TryCreate(url, UriKind.Absolute, out uri) && uri.IsFile && File.Exists(uri.LocalPath))
+            {
+                cb(0, File.ReadAllText(uri.LocalPath));
+            }
+            else
+            {
+                cb(1, string.Empty);
+            }
         }
 
         /// <summary>

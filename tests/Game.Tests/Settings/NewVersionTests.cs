@@ -1,11 +1,20 @@
 using System;
 using System.IO;
+using System.Runtime.InteropServices;
 using Xunit;
 
 namespace Tests.Settings
 {
     public class NewVersionTests : GameTest
     {
+        const string Message = "NEW VERSION\nA new version with new runners is out. Please update the game.";
+
+        // The native stand-in reads the process's own environment, which Environment.SetEnvironmentVariable leaves alone.
+        [DllImport("libc")]
+        static extern int setenv(string name, string value, int overwrite);
+        [DllImport("libc")]
+        static extern int unsetenv(string name);
+
         private void LaunchWithUpdateStatus(string status)
         {
             Environment.SetEnvironmentVariable("GAME_UPDATE_STATUS", status);
@@ -34,7 +43,7 @@ namespace Tests.Settings
         public void OptionalUpdateAsksAndYesOpensTheStore()
         {
             LaunchWithUpdateStatus("1");
-            Assert.Contains("NEW VERSION\nA new version is out. Update now?", Screen());
+            Assert.Contains(Message, Screen());
 
             Run("press DialogPopup.OnButtonConfirmPressed", "seconds 1");
             EnterAge("30");
@@ -48,13 +57,32 @@ namespace Tests.Settings
         public void RequiredUpdateBlocksTheGame()
         {
             LaunchWithUpdateStatus("2");
-            Assert.Contains("NEW VERSION\nThis version is too old. Please update the game to keep playing.", Screen());
+            Assert.Contains(Message, Screen());
 
             Run("press DialogPopup.OnButtonOKPress", "seconds 1", "key Escape", "seconds 1");
-            Assert.Contains("This version is too old.", Screen());
+            Assert.Contains(Message, Screen());
             Assert.Contains("[GartaNix] open store update", Errors.ToString());
             Assert.Contains("[Android] moveTaskToBack True", Errors.ToString());
             Assert.False(NewVersionScreen.IsFinished());
+        }
+
+        [Fact]
+        public void OfflineTheCachedMessageIsShownAgain()
+        {
+            LaunchWithUpdateStatus("1");
+            Assert.Contains("\"en\": \"A new version with new runners", File.ReadAllText(DataFile("updateMessage")));
+
+            string old = Environment.GetEnvironmentVariable("GAME_OFFLINE");
+            setenv("GAME_OFFLINE", "1", 1);
+            try
+            {
+                Launch();
+            }
+            finally
+            {
+                if (old == null) unsetenv("GAME_OFFLINE"); else setenv("GAME_OFFLINE", old, 1);
+            }
+            Assert.Contains(Message, Screen());
         }
     }
 }
