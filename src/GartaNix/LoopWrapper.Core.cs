@@ -898,11 +898,11 @@ namespace GartaNix
         }
 
         /// <summary>
-        /// This build is not made for the Ixtarex shop.
+        /// Whether this build is made for the Ixtarex shop, as the loop config says.
         /// </summary>
         public bool IsIxtarexShop()
         {
-            return false;
+            return GetLoopConfig().isIxtarexShop;
         }
 
         public string GetIxtarexShopDownloadLink(bool isBeta)
@@ -971,6 +971,7 @@ namespace GartaNix
     {
         public string version;
         public bool useAgeGate;
+        public bool isIxtarexShop;
     }
 
     public enum ErrorCode

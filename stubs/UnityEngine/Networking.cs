@@ -1,4 +1,4 @@
-// Stand-in for Unity's web requests: there is no network, so requests fail at once; WWW reads local files.
+// Stand-in for Unity's web requests: there is no network, so requests fail at once; WWW and UnityWebRequest.Get read local files.
 using System;
 using System.IO;
 
@@ -31,15 +31,23 @@ namespace UnityEngine.Networking
 {
     public class DownloadHandler
     {
-        public byte[] data { get { return new byte[0]; } }
-        public string text { get { return string.Empty; } }
+        public byte[] data { get; internal set; } = new byte[0];
+        public string text { get { return System.Text.Encoding.UTF8.GetString(data); } }
     }
 
     public class UnityWebRequest : IDisposable
     {
+        // The local file a Get of a file:// URL reads, else null.
+        string m_file;
+
         UnityWebRequest() { }
 
-        public static UnityWebRequest Get(string uri) { return new UnityWebRequest(); }
+        public static UnityWebRequest Get(string uri)
+        {
+            UnityWebRequest request = new UnityWebRequest();
+            if (uri.StartsWith("file://", StringComparison.Ordinal)) request.m_file = new Uri(uri).LocalPath;
+            return request;
+        }
         public static UnityWebRequest Post(string uri, WWWForm formData) { return new UnityWebRequest(); }
 
         public int timeout { get; set; }
@@ -49,10 +57,15 @@ namespace UnityEngine.Networking
         public long responseCode { get { return 0; } }
         public DownloadHandler downloadHandler { get; } = new DownloadHandler();
 
-        // Fails at once: no destination is reachable.
+        // Done at once: a local file is read, any other destination is unreachable.
         public AsyncOperation Send()
         {
             isDone = true;
+            if (m_file != null && File.Exists(m_file))
+            {
+                downloadHandler.data = File.ReadAllBytes(m_file);
+                return new AsyncOperation();
+            }
             isNetworkError = true;
             error = "Cannot connect to destination host";
             return new AsyncOperation();
