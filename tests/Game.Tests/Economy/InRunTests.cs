@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using UnityEngine;
 using Xunit;
 
@@ -21,6 +22,28 @@ namespace Tests.Economy
             RunUntil(() => TopMenu == MenuScene.MenuType.MENU_REVIVE);
             Run("seconds 1", "press MenuRevive." + button);
             RunUntil(() => TopMenu == MenuScene.MenuType.NONE);
+        }
+
+        [Fact]
+        public void WithAdsDisabledTheRocketIsRefusedWithTooFewMedalsAndPaidWithEnough()
+        {
+            string campaign = File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "GameCampaign.json"));
+            File.WriteAllText(DataFile("GameCampaign.json"), campaign.Insert(campaign.IndexOf('{') + 1, "\"disable_ads\": true,"));
+            ReturnAfterTutorial();
+            Run("press MenuMain.OnPlayPressed", "seconds 2");
+            Assert.Contains("\n300\n500\n", Screen());
+
+            GameSave.Instance.MedalAmount = 499;
+            Run("press PopupBooster.OnRocketButtonPress", "seconds 1");
+            Assert.Contains("NOT ENOUGH MEDALS", Screen());
+            Assert.Equal(499, GameSave.Instance.MedalAmount);
+
+            Run("press DialogPopup.OnButtonOKPress");
+            GameSave.Instance.MedalAmount = 500;
+            Run("press PopupBooster.OnRocketButtonPress");
+            Assert.Equal(0, GameSave.Instance.MedalAmount);
+            Assert.Equal(PopupBooster.BoosterType.HELICOPTER, PopupBooster.boosterResult);
+            NoExceptions();
         }
 
         [Fact]
