@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -25,11 +24,17 @@ namespace Tests.Economy
             RunUntil(() => TopMenu == MenuScene.MenuType.NONE);
         }
 
+        // The campaign config server's answer from the data folder: the shipped one with these values too.
+        void Campaign(string values)
+        {
+            string campaign = File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "GameCampaign.json"));
+            File.WriteAllText(DataFile("GameCampaign.json"), campaign.Insert(campaign.IndexOf('{') + 1, values));
+        }
+
         [Fact]
         public void WithAdsDisabledTheRocketIsRefusedWithTooFewMedalsAndPaidWithEnough()
         {
-            string campaign = File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "GameCampaign.json"));
-            File.WriteAllText(DataFile("GameCampaign.json"), campaign.Insert(campaign.IndexOf('{') + 1, "\"disable_ads\": true,"));
+            Campaign("\"disable_ads\": true,");
             ReturnAfterTutorial();
             Run("press MenuMain.OnPlayPressed", "seconds 2");
             Assert.Contains("\n300\n500\n", Screen());
@@ -65,14 +70,11 @@ namespace Tests.Economy
         [Fact]
         public void RevivesCostTheRemotePriceElseTheDefaultAndAMissionDoneShowsOnTheHudAndIsClaimedAfter()
         {
+            // A price for the second revive only; the first revive is by an ad.
+            Campaign("\"REVIVE_ENERGY_COST_2\": 300,");
             ReturnAfterTutorial();
             MiniMissionBase run500 = MiniMissionMgr.Instance.Missions[0];
             Assert.Equal("Run 500 m", run500.GetDescription());
-            // The campaign config delivered again as the SDK does, now with a price for the second revive only;
-            // the first revive is by an ad.
-            GartaNix.LoopWrapper wrapper = Singleton<GartaNix.LoopWrapper>.Instance;
-            string config = ((string)wrapper.GetType().GetField("m_gameCampaignConfig", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(wrapper)).Trim();
-            wrapper.GetType().GetMethod("OnGameCampaign", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, new object[] { 0, "{\"REVIVE_ENERGY_COST_2\": 300, " + config.Substring(1) });
             Run("press MenuMain.OnPlayPressed");
             Revive("OnWatchVideoButtonPress");
             foreach (int cost in new[] { 300, 1000 })
