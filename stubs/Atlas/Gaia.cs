@@ -108,10 +108,10 @@ namespace atlas
 
         public static void IrisGetAsset(string url, CallbackDelegate_Response cb)
         {
-            Uri uri;
-            if (Uri.TryCreate(url, UriKind.Absolute, out uri) && uri.IsFile && File.Exists(uri.LocalPath))
+            WWW download = new WWW(url);
+            if (download.error == null)
             {
-                cb(0, File.ReadAllText(uri.LocalPath));
+                cb(0, System.Text.Encoding.UTF8.GetString(download.bytes));
             }
             else
             {

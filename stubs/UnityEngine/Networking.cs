@@ -37,16 +37,14 @@ namespace UnityEngine.Networking
 
     public class UnityWebRequest : IDisposable
     {
-        // The local file a Get of a file:// URL reads, else null.
-        string m_file;
+        // The URL a Get reads when it is a file:// URL.
+        string m_url;
 
         UnityWebRequest() { }
 
         public static UnityWebRequest Get(string uri)
         {
-            UnityWebRequest request = new UnityWebRequest();
-            if (uri.StartsWith("file://", StringComparison.Ordinal)) request.m_file = new Uri(uri).LocalPath;
-            return request;
+            return new UnityWebRequest { m_url = uri };
         }
         public static UnityWebRequest Post(string uri, WWWForm formData) { return new UnityWebRequest(); }
 
@@ -61,9 +59,10 @@ namespace UnityEngine.Networking
         public AsyncOperation Send()
         {
             isDone = true;
-            if (m_file != null && File.Exists(m_file))
+            WWW local = m_url != null && m_url.StartsWith("file://", StringComparison.Ordinal) ? new WWW(m_url) : null;
+            if (local != null && local.error == null)
             {
-                downloadHandler.data = File.ReadAllBytes(m_file);
+                downloadHandler.data = local.bytes;
                 return new AsyncOperation();
             }
             isNetworkError = true;
