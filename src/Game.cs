@@ -1888,7 +1888,8 @@ public class Game : MonoBehaviour
     /// <summary>
     /// Rescue animation that uses unscaled time because the time scale drops to 0.1 and then 0. The
     /// rescued object flies to the player at 20 units per second, and the camera follow offset
-    /// shrinks over the last unit of distance.
+    /// shrinks over the last unit of distance. A player who dies before the friend arrives is not
+    /// rescued: the friend goes back to wait for a later cage and the death runs its course.
     /// </summary>
     private IEnumerator PushPlayer_Coroutine(string playerName, GameObject gameObject, Vector2 position)
     {
@@ -1912,6 +1913,16 @@ public class Game : MonoBehaviour
 
         while (true)
         {
+            if (!player.IsAlive() || player.IsReincarnating())
+            {
+                SoundMgr.Instance.UnloadSoundPack(string.Format("Player_{0}_Angry", playerName));
+                player.SetLockAttack(false);
+                gameCamera.SetFollowTargetOffset(followOffset);
+                gameObject.SetActive(false);
+                isInPlayerTransition = false;
+                yield break;
+            }
+
             float distance = Vector2.Distance(position, player.GetDisplayPosition());
             // Moves by 20 units per second of real time; once the remaining distance would drop to
             // 0 or below, the loop ends.

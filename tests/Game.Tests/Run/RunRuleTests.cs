@@ -180,5 +180,27 @@ namespace Tests.Runs
             Run("swipe right");
             Assert.True(player.IsDashing());
         }
+
+        [Fact]
+        public void APlayerWhoFallsIntoAHoleWhileAFriendFliesInGetsTheReviveMenuAndTheResult()
+        {
+            Run("press MenuMain.OnPlayPressed");
+            RunUntil(() => Game.Instance.GetNormalRunDistance() > 5f && Game.Instance.GetPlayerPosition().y < 0.1f);
+
+            // A cage broken far behind, as Cage hands its friend on; the player falls while the friend flies.
+            GameObject friend = Game.Instance.GetNextPlayerGameObject();
+            friend.SetActive(true);
+            Game.Instance.PushPlayer(friend, Game.Instance.GetPlayerPosition() - new Vector2(30f, 0f));
+            Run("frames 2");
+            Assert.True(Game.Instance.IsChangingPlayer());
+            ThePlayer.SetPosition(new Vector2(Game.Instance.GetPlayerPosition().x, -6f));
+
+            // The friend goes back to wait for a later cage; the revive menu's countdown runs out, as in a run left alone.
+            WaitForMenu(MenuScene.MenuType.MENU_REVIVE);
+            Assert.False(friend.activeSelf);
+            Assert.Same(friend, Game.Instance.GetNextPlayerGameObject());
+            WaitForMenu(MenuScene.MenuType.MENU_RESULT);
+            NoExceptions();
+        }
     }
 }
