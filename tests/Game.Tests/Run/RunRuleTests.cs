@@ -74,6 +74,35 @@ namespace Tests.Runs
         }
 
         [Fact]
+        public void TwoCagesAreNeverAliveAtOnce()
+        {
+            // A cage spawns when its left edge comes within 5 units of the screen's right and goes once its right
+            // edge is 10 units behind the screen's left (ObjectSpawner.CheckSpawn, CheckUnspawn), so the next cage
+            // must start more than the screen's width and 15 units after it ends.
+            float lifetime = Game.Instance.GetScreenRight() - Game.Instance.GetScreenLeft() + 15f;
+            Singleton<RunRecord>.Instance.Set(RecordElement.TRY_AGAIN_TIME, 3);
+            SectionSpawner.Instance.SetSyncMode(true);
+            for (int run = 0; run < 10; run++)
+            {
+                SectionSpawner.Instance.Reset();
+                ObjectSpawner.Instance.Reset();
+                SectionSpawner.Instance.SetSpawnOffset(10000f);
+                for (int i = 0; i < 30; i++)
+                {
+                    SectionSpawner.Instance.Run();
+                }
+                var cages = Field<System.Collections.IEnumerable>(ObjectSpawner.Instance, "preSpawnDataList").Cast<object>()
+                    .Where(d => (string)d.GetType().GetField("name").GetValue(d) == "Cage")
+                    .Select(d => new[] { "minBound", "maxBound" }.Select(b => ((Vector2)d.GetType().GetField(b).GetValue(d)).x).ToArray()).ToList();
+                Assert.True(cages.Count > 1);
+                for (int i = 1; i < cages.Count; i++)
+                {
+                    Assert.True(cages[i][0] - cages[i - 1][1] > lifetime, "cages at " + cages[i - 1][0] + " and " + cages[i][0]);
+                }
+            }
+        }
+
+        [Fact]
         public void TheSequenceAndRandomGeneratorsGiveTheirListedSections()
         {
             SectionGenerator intro = Generator("Intro");
