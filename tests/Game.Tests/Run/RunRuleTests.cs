@@ -211,6 +211,46 @@ namespace Tests.Runs
         }
 
         [Fact]
+        public void AFriendReachesAPlayerWhoKeepsJumpingAtTheTopSpeedOfTheDifficultyRows()
+        {
+            // The top speed offset of both dead-count bands, held as a run's last row holds it.
+            int top = 0;
+            foreach (int band in new[] { 0, 1 })
+            {
+                List<SegmentDifficultRow> rows;
+                BadassDatabase.Instance.QueryDifficultyByTime(out rows, band);
+                top = Math.Max(top, rows.Max(r => r.Speed));
+            }
+            Run("press MenuMain.OnPlayPressed");
+            RunUntil(() => Game.Instance.GetNormalRunDistance() > 5f && Game.Instance.GetPlayerPosition().y < 0.1f);
+
+            // Cage sections in a row; the player taps every 9 frames until a cage breaks.
+            SectionSpawner.Instance.SetOverrideSection("C_Medals", -1);
+            int frame = 0;
+            Action step = () =>
+            {
+                Assert.True(frame < 3000);
+                Game.Instance.SetPlayerSpeedOffset(top);
+                Run(frame++ % 9 == 6 ? "tap" : "frames 1");
+            };
+            while (!Game.Instance.IsChangingPlayer())
+            {
+                step();
+            }
+
+            // The friend flies in and takes over before the next cage comes and takes it too.
+            GameObject friend = Game.Instance.GetNextPlayerGameObject();
+            while (Game.Instance.IsChangingPlayer())
+            {
+                Assert.DoesNotContain(friend, ObjectSpawner.Instance.GetStaticLevelObjectList().Concat(ObjectSpawner.Instance.GetDynamicLevelObjectList())
+                    .OfType<Cage>().Select(c => Field<GameObject>(c, "playerGameObject")));
+                step();
+            }
+            Assert.Same(friend, ThePlayer.GetGameObject());
+            NoExceptions();
+        }
+
+        [Fact]
         public void APlayerWhoFallsIntoAHoleWhileAFriendFliesInGetsTheReviveMenuAndTheResult()
         {
             Run("press MenuMain.OnPlayPressed");
