@@ -244,7 +244,9 @@ namespace RALNELIO
 
 		/// <summary>
 		/// Finds the minimum dot product with dir. All points within EPSILON of it count as ties,
-		/// spanning id1..id2.
+		/// spanning id1..id2. Past 10 units from the origin the tolerance is a millionth of the
+		/// point's largest coordinate instead, 8 to 16 float steps there, so that the two ends of
+		/// an edge along dir still tie far out.
 		/// </summary>
 		public static float GetSupportingPointIndex (Vector2[] points, int numPoints, Vector2 dir, out int id1, out int id2)
 		{
@@ -253,10 +255,11 @@ namespace RALNELIO
 			id1 = id2 = 0;
 			for (int i = 1; i < numPoints; ++i) {
 				float d1 = Vector2.Dot (points [i], dir);
-				if (d1 < d - Constants.EPSILON) {
+				float e = Mathf.Max (Constants.EPSILON, Mathf.Max (Mathf.Abs (points [i].x), Mathf.Abs (points [i].y)) * 1e-6f);
+				if (d1 < d - e) {
 					d = d1;
 					id1 = id2 = i;
-				} else if (d1 < d + Constants.EPSILON) {
+				} else if (d1 < d + e) {
 					id2 = i;
 				}
 			}
