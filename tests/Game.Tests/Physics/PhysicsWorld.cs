@@ -1,3 +1,4 @@
+using System.Reflection;
 using RALNELIO;
 using UnityEngine;
 
@@ -36,6 +37,18 @@ namespace Tests.Physics
             Shape shape = world.GetShape();
             shape.SetupBox(-halfSize, halfSize);
             return Add(world, shape, position, isStatic, category, mask);
+        }
+
+        // A solid ground strip of the given length, from GroundSpawner's own points.
+        public static Body AddGround(World world, Vector2 position, int length)
+        {
+            BindingFlags flags = BindingFlags.Static | BindingFlags.NonPublic;
+            Shape shape = world.GetShape();
+            shape.SetupPoly((Vector2[])typeof(GroundSpawner).GetField("SolidCollisionPoints", flags).GetValue(null), 0.25f);
+            shape.UpdatePointWithOffsets((Vector2[])typeof(GroundSpawner).GetField("SolidCollisionPointRightOffsets", flags).GetValue(null), length - 1);
+            Body body = Add(world, shape, position, true, ENVIRONMENT, 62);
+            body.SetUseCCD(true);
+            return body;
         }
 
         public static void Run(World world, int steps)

@@ -85,6 +85,22 @@ namespace Tests.Physics
         }
 
         [Fact]
+        public void BodyAgainstTheSlopedSideOfAFarGroundFallsOn()
+        {
+            // A dead player in a hole at x 341.82 stopped here, its top corner on the next
+            // ground's side, which slopes in as it goes down.
+            World world = Create();
+            AddGround(world, new Vector2(342f, 0f), 20);
+            Shape box = world.GetShape();
+            box.SetupBox(new Vector2(-0.4f, 0f), new Vector2(0.4f, 1.8f));
+            Body player = Add(world, box, new Vector2(341.82f, -5.02f), false, PLAYER, ENVIRONMENT);
+            player.SetVelocity(new Vector2(0f, -5f));
+
+            Run(world, 30);
+            Assert.True(player.GetPosition().y < -10f);
+        }
+
+        [Fact]
         public void CategoryMaskAndShouldCollideDecideWhoLands()
         {
             World world = Create();
