@@ -224,7 +224,7 @@ namespace Tests.Runs
             Run("press MenuMain.OnPlayPressed");
             RunUntil(() => Game.Instance.GetNormalRunDistance() > 5f && Game.Instance.GetPlayerPosition().y < 0.1f);
 
-            // Cage sections in a row; the player taps every 9 frames until a cage breaks.
+            // Cage sections in a row; the player taps every 11 frames (a tap takes 3) until a cage breaks.
             SectionSpawner.Instance.SetOverrideSection("C_Medals", -1);
             int frame = 0;
             Action step = () =>
