@@ -142,7 +142,7 @@ public class Agent : Player
 
 		int catMask = 52;
 		
-		Vector2 startPoint = position + gunLineDetectOffset * direction;
+		Vector2 startPoint = position + new Vector2(gunLineDetectOffset.x * direction, gunLineDetectOffset.y);
 		Vector2 endPoint = startPoint + new Vector2(fireRange * direction, 0);
 		
 		if (Game.Instance.RayCast(startPoint, endPoint, catMask, ref info) &&
