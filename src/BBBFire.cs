@@ -229,7 +229,7 @@ public class BBBFire : Player
 		info.fraction = 1;
 		// Bit flags for the categories the ray may hit; only the first hit counts.
 		int categoryFlag = 52;
-		Vector2 rayStart = position + fireLineDetectOffset * direction;
+		Vector2 rayStart = position + new Vector2(fireLineDetectOffset.x * direction, fireLineDetectOffset.y);
 		Vector2 rayEnd = rayStart + new Vector2(detectRange * direction, 0);
 
 		if(Game.Instance.RayCast(rayStart, rayEnd, categoryFlag, ref info))
