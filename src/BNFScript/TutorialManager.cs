@@ -93,7 +93,7 @@ namespace BNFScript
 				_commandsList.AddRange(token);
 			}
 
-			currentCommand = 0;
+			currentCommand = _commandsList.Count > 0 ? 0 : -1;
 
 			// Load sets no step mode itself; it keeps the step-by-step default that Unload
 			// restores.
