@@ -131,8 +131,8 @@ public class BackgroundLoopLayerProcessor : BackgroundLayerProcessor
                 bo.transform = null;
                 bo.material = null;
                 bo.minLoopCount = bo.maxLoopCount = 1;
-                bo.minLength = float.Parse(words[index++]);
-                bo.maxLength = float.Parse(words[index++]);
+                bo.minLength = float.Parse(words[index++], System.Globalization.CultureInfo.InvariantCulture);
+                bo.maxLength = float.Parse(words[index++], System.Globalization.CultureInfo.InvariantCulture);
             }
 
             baseObjects[i] = bo;
