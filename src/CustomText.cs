@@ -53,11 +53,11 @@ public class CustomText : Text
             {
                 m_Text += words[i];
                 // The segment that overflows starts a new line and begins the next measurement
-                // from an empty text.
+                // from that segment.
                 if (this.preferredWidth >= this.rectTransform.rect.width)
                 {
                     result.Append('\n');
-                    m_Text = string.Empty;
+                    m_Text = words[i];
                 }
 
                 result.Append(words[i++]);
