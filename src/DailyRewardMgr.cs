@@ -124,7 +124,7 @@ public class DailyRewardMgr {
 	/// in week 1 reads row 7.
 	/// </summary>
 	public DailyRewardRow GetItemAt (int index){
-		if (index >= dailyRewards.Count)
+		if (index + currentWeek*5 >= dailyRewards.Count)
 			return null;
 		return dailyRewards [index + currentWeek*5];
 	}
