@@ -129,7 +129,7 @@ public class DiggerEnemy : Character
 		}
 		
 		// meetTime is assigned in InitObjectDef, so an offset added before that call is lost.
-		float offset = float.Parse(properties[0]);
+		float offset = float.Parse(properties[0], System.Globalization.CultureInfo.InvariantCulture);
 		meetTime += offset;
 	}
 
