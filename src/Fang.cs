@@ -212,7 +212,7 @@ public class Fang : Player
 		info.fraction = 1;
 		int mask = (int)BODY_TYPE.LEVEL_STATIC | (int)BODY_TYPE.SOLID | (int)BODY_TYPE.ENEMY;
 
-		Vector2 src = position + fireLineDetectOffset * direction;
+		Vector2 src = position + new Vector2(fireLineDetectOffset.x * direction, fireLineDetectOffset.y);
 		Vector2 dst = src + new Vector2(detectRange * direction, 0);
 		// The ray stops at the first static, solid or enemy body. A wall in front therefore hides
 		// enemies behind it, and a shot starts only if the first hit is in attackMask.
@@ -265,7 +265,7 @@ public class Fang : Player
 			dragon.End();
 		}
 
-		Vector2 offset = Vector2.right * DRAGON_OFFSET_X;
+		Vector2 offset = Vector2.right * DRAGON_OFFSET_X * direction;
 		dragon = ObjectSpawner.Instance.SpawnLevelObject("FangDragon", position + offset) as FangDragon;
 		dragon.SetDamage(100);
 		dragon.SetImpactSound(soundPack.impactWeaponHitObstacle);
