@@ -650,6 +650,7 @@ public class GameCamera : MonoBehaviour {
         Texture2D snapShot = new Texture2D(w, h, TextureFormat.RGB24, false);
         snapShot.ReadPixels(new Rect(0, 0, w, h), 0, 0);
         snapShot.Apply();
+        Destroy(snapShot);
 
         RenderTexture.active = null;
         mainCamera.targetTexture = null;
