@@ -165,7 +165,7 @@ public class GameInputManager {
         }
 
         // detect time threshold for tap gesture
-        if (tapPending && interval >= tapTime) {
+        if (tapPending && interval >= tapTime && dragDistance == 0.0f) {
             tapPending = false;
             SetGesture((int)EGesture.TAP, true);
         }
@@ -199,7 +199,7 @@ public class GameInputManager {
 
 		var touch = Input.GetTouch(0);
 		//cancel if last action is to touch any UI
-		if(EventSystem.current.IsPointerOverGameObject(touch.fingerId)){
+		if(!isDragging && EventSystem.current.IsPointerOverGameObject(touch.fingerId)){
 			return;
 		}
         Vector2 pos = touch.position;
