@@ -131,9 +131,8 @@ namespace GartaNix
 		public static int GetMinAge()
 		{
 			string country = Singleton<LoopWrapper>.Instance.GetCountryCode();
+			country = country.ToUpper();
 
-			// Unlike GetCoppaFlow, the country code is not upper-cased here, so lower-case codes
-			// fall back to 13.
 			if(coppaCountryEU.Contains(country) || coppaBlockedCountryEU.Contains(country))
 			{
 				return minAgeEU;
@@ -150,6 +149,7 @@ namespace GartaNix
 				uint age = Singleton<LoopWrapper>.Instance.GetAge();
 				uint ageFromBirthday = Singleton<LoopWrapper>.Instance.GetAgeFromBirthday();
 				string country = Singleton<LoopWrapper>.Instance.GetCountryCode();
+				country = country.ToUpper();
 				// A difference between the stored age and the age from the birthday means the
 				// player has had a birthday since it was saved.
 				if(age != ageFromBirthday)
@@ -171,6 +171,7 @@ namespace GartaNix
 		public static void SetAge(uint age)
 		{
 			string country = Singleton<LoopWrapper>.Instance.GetCountryCode();
+			country = country.ToUpper();
 			if ((coppaCountryUS.Contains(country) && age > 0 && age < minAge) || //COPPA rule
 				(coppaCountryEU.Contains(country) && age > 0 && age < minAgeEU)) //COPPA rule				
 			{ 
@@ -188,12 +189,14 @@ namespace GartaNix
 		public static bool isEUCountry()
 		{
 			string country = Singleton<LoopWrapper>.Instance.GetCountryCode();
+			country = country.ToUpper();
 			return coppaCountryEU.Contains(country);	
 		}
 
 		public static bool isUSCountry()
 		{
 			string country = Singleton<LoopWrapper>.Instance.GetCountryCode();
+			country = country.ToUpper();
 			return coppaCountryUS.Contains(country);	
 		}
 
