@@ -76,7 +76,7 @@ public class HangerEnemy : Character {
     }
 
     // The optional first section property shifts meetTime by a number of seconds.
-    float meetTimeOffsetTime = float.Parse(properties[0]);
+    float meetTimeOffsetTime = float.Parse(properties[0], System.Globalization.CultureInfo.InvariantCulture);
 
     meetTime += meetTimeOffsetTime;
   }
