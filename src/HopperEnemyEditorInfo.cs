@@ -1,3 +1,4 @@
+using System.Globalization;
 using UnityEngine;
 
 [ExecuteInEditMode]
@@ -17,12 +18,12 @@ public class HopperEnemyEditorInfo : LevelObjectEditorInfo
             return;
         }
 
-        meetTimeOffset = float.Parse(properties[0]);
+        meetTimeOffset = float.Parse(properties[0], CultureInfo.InvariantCulture);
     }
 
     public override void Save(out string[] properties)
     {
         properties = new string[1];
-        properties[0] = meetTimeOffset.ToString();
+        properties[0] = meetTimeOffset.ToString(CultureInfo.InvariantCulture);
     }
 }
