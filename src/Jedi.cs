@@ -97,6 +97,8 @@ public class Jedi : Player {
   }
 
   public override void Unspawn() {
+    if (jediOrb != null && jediOrb.transform.parent != ballNode)
+      jediOrb.transform.SetParent(ballNode);
     base.Unspawn();
 
     if (ballBody != null) {
@@ -207,7 +209,7 @@ public class Jedi : Player {
 
     RayCastInfo rci = new RayCastInfo();
     rci.fraction = 1;
-    Vector2 rayCastStart = position + handDetectOffset * direction;
+    Vector2 rayCastStart = position + new Vector2(handDetectOffset.x * direction, handDetectOffset.y);
     // Range is stretched by the distance run in half the throw time.
     float offsetDistance = body.GetVelocity().x * maxThrowTime / 2;
     float rayCastDistance = offsetDistance + maxBallDistance;
@@ -283,7 +285,7 @@ public class Jedi : Player {
     base.EndDash();
 
     if (dashType == 0) {
-      hasBall = true;
+      hasBall = jediOrb.transform.parent == ballNode;
       originalBodyShape.SetEnabled(true);
       dashBodyShape.SetEnabled(false);
       body.SetSensor(false);
