@@ -82,9 +82,9 @@ public class KillBill : Player
         if (dashType == 0)
         {
             // Three shadows start 3 units behind the hero, at heights -3.5, 0 and +3.5.
-            SpawnShadow(new Vector2(-3, -3.5f));
-            SpawnShadow(new Vector2(-3, 0));
-            SpawnShadow(new Vector2(-3, 3.5f));
+            SpawnShadow(new Vector2(-3 * direction, -3.5f));
+            SpawnShadow(new Vector2(-3 * direction, 0));
+            SpawnShadow(new Vector2(-3 * direction, 3.5f));
         }
         
     }
