@@ -17,7 +17,7 @@ public class LeaderBoardElement : UIElement {
     /// </summary>
     public void Display(LoopWrapper.LeaderboardEntry entry)
     {
-        string[] rs = entry.display_name.ToString().Split(' ');
+        string[] rs = entry.display_name.ToString().Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
         string name = string.Empty;
         if (rs.Length > 1)
             name = rs[0] + " " + rs[rs.Length - 1].Substring(0, 1) + ".";
