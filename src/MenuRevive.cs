@@ -279,6 +279,19 @@ public class MenuRevive : MenuScene
 
     private void OnAdsFinishCallback(bool isWaitingDelivery)
     {
+        if (isWaitingDelivery)
+        {
+            // The reward is still to come; the revive is skipped only if it never arrives.
+            StartCoroutine(SkipIfNoReward());
+            return;
+        }
+        FinishWatchVideo(false);
+    }
+
+    // Three seconds is the wrapper's default wait for a reward's delivery.
+    IEnumerator SkipIfNoReward()
+    {
+        yield return new WaitForSecondsRealtime(3f);
         FinishWatchVideo(false);
     }
 
