@@ -70,7 +70,7 @@ public static class NewVersionScreen {
             case NVSStatus.SHOW_POPUP_USE_OFFLINE_MESSAGE:
                 // On the Ixtarex shop a direct download URL is fetched first; pendingStatus
                 // remembers which popup variant to resume once it arrives.
-                if (directAPKURL.Equals(string.Empty) && Singleton<LoopWrapper>.Instance.IsIxtarexShop()) {
+                if (directAPKURL.Equals(string.Empty) && !directURLFailed && Singleton<LoopWrapper>.Instance.IsIxtarexShop()) {
                     pendingStatus = status;
                     status = NVSStatus.GET_DIRECT_URL_IXTAREX_SHOP;
                 }
@@ -118,13 +118,14 @@ public static class NewVersionScreen {
                 string queryURL = Singleton<LoopWrapper>.Instance.GetIxtarexShopDownloadLink(isBeta);
                 Debug.Log("[NVS] url: " + queryURL);
                 if (queryURL.Equals(string.Empty)) {
-                    DoneChecking();
+                    directURLFailed = true;
+                    status = pendingStatus;
                 }
                 else {
                     HTTPUtils.SendHttpGet(queryURL, delegate(HTTPUtils.HTTPResponse response) {
                         // A reply that succeeds but mentions "error" anywhere is treated as a
                         // failure.
-                        bool containError = response.data.ToLower().Contains("error");
+                        bool containError = response.isSuccess && response.data.ToLower().Contains("error");
                         if (response.isSuccess && !containError) {
                             // Splitting on each newline character separately tolerates both "\n"
                             // and "\r\n" replies, at the cost of empty entries.
@@ -141,14 +142,16 @@ public static class NewVersionScreen {
                             }
 
                             if (directAPKURL.Equals(string.Empty)) {
-                                DoneChecking();
+                                directURLFailed = true;
+                                status = pendingStatus;
                             }
                             else {
                                 status = pendingStatus;
                             }
                         }
                         else {
-                            DoneChecking();
+                            directURLFailed = true;
+                            status = pendingStatus;
                         }
                         Debug.Log("[NVS] response data: " + response.data + " with next status : " + status);
                     }, 5);
@@ -347,6 +350,7 @@ public static class NewVersionScreen {
 
     private static string directAPKURL = string.Empty;
     private static NVSStatus pendingStatus = NVSStatus.START;
+    private static bool directURLFailed = false;
 
     /// <summary>
     /// With isRequire the status is left unchanged, so the required prompt keeps blocking after the
