@@ -30,7 +30,8 @@ public class ObjectPool<T> where T : new()
     /// </summary>
     public void ReturnObject(T obj)
     {
-        // return an object to the stack
+        // clean the object and return it to the stack
+        CleanObject(obj);
         pool.Push(obj);
     }
 
