@@ -1312,6 +1312,7 @@ public class Player : Character {
                 StartJump(2);
             } else if (vel.y <= 0 && groundContact) {
                 CheckJumpDownExplosion();
+                bool wasFastFalling = isFastFalling;
                 if (!isFastFalling) {
                     // Long jumps get dust and landing sound; short hops a footstep.
                     if (jumpTime > 0.35f) {
@@ -1333,7 +1334,7 @@ public class Player : Character {
                 } else {
                     SetState(State.IDLE);
                 }
-                SetActionType(isFastFalling ? ActionType.SLAM_LAND : ActionType.LAND);
+                SetActionType(wasFastFalling ? ActionType.SLAM_LAND : ActionType.LAND);
             }
         } else if (state == State.DIE) {
             if (enableReincarnate) {
