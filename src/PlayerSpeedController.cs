@@ -60,6 +60,7 @@ public class PlayerSpeedController
         // Speeds at or below the cap apply at once and no recovery starts.
         if (speed <= MAX_RECOVER_SPEED)
         {
+            isRecovering = false;
             return;
         }
         recoverTargetSpeed = speed;
@@ -95,8 +96,8 @@ public class PlayerSpeedController
         else
         {
             curDist = Mathf.Max(curDist, dist);
-            // Outside recovery the offset is added even when it is the -2147483648 marker.
-            speed = baseSpeed + speedOffset;
+            // Outside recovery the offset is added unless it is the -2147483648 marker.
+            speed = speedOffset != -2147483648.0f ? baseSpeed + speedOffset : baseSpeed;
         }
     }
 
