@@ -101,7 +101,11 @@ public class PopupBooster : UIElement {
                 isRewardCallback = false;
                 UIManager.Instance.HideLoading();
                 if (!rewardName.Equals(string.Empty))
+                {
+                    rewardName = string.Empty;
                     DoIt();
+                    UIManager.Instance.CloseMissionList();
+                }
                 else
                     SetMode(EBoosterMode.Medal, -1);
             }
