@@ -66,6 +66,13 @@ public class PowerUp : LevelObject
 		// goes on instead.
 		if (lockToPlayer && Game.Instance.IsPlayerAlive())
 		{
+			if (burstTime > 0)
+			{
+				burstTime = 0;
+				body.SetGravityScale(0);
+				body.UnsetLimitY();
+				body.SetMask(RALNELIO.Category.CATEGORY_PLAYER);
+			}
 			Vector2 playerPos = Game.Instance.GetPlayerPosition();
 			Vector2 toPlayer = playerPos - position;
 			body.SetVelocity(toPlayer.normalized * lockPlayerSpeed);
