@@ -26,8 +26,8 @@ public class PushNotificationMgr : Singleton<PushNotificationMgr>
             var item = localPushNotificationData.items[i];
             var body = Localization.Instance.GetOriginalString(item.BodyTextID);
             var title = Localization.Instance.GetOriginalString("ABOUT_GAME_NAME");
-            // Stays -1 for a type with no rule or a reward that is not ready; the uint cast then
-            // turns it into a huge delay.
+            // Stays -1 for a type with no rule or a reward that is not ready; such items are
+            // not scheduled.
             double time = -1;
             switch (item.Type)
             {
@@ -56,6 +56,11 @@ public class PushNotificationMgr : Singleton<PushNotificationMgr>
                     body = string.Format(body, GameSave.Instance.GetCharacterUnlockedNum());
                     time = 604800d;
                     break;
+            }
+
+            if (time < 0)
+            {
+                continue;
             }
 
             GartaNix.LoopWrapper.Instance.SendLocalPN(
