@@ -73,6 +73,7 @@ namespace RALNELIO {
 			isSensor = false;
 			isEnabled = true;
 			gravityScale = 1f;
+			gravityDragCoeff = 0f;
 			linearDamping = 0f;
 			numShapes = 0;
 			// Category and mask both default to bit 0, so new bodies collide with each other.
