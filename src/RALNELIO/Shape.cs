@@ -211,12 +211,12 @@ namespace RALNELIO {
 		public void UpdateBox(Vector2 min, Vector2 max) {
 			numPoints = 4;
 
-			// points is repointed only when a new buffer is made; otherwise it keeps whatever
-			// array it already referred to.
+			// points is always repointed to the shape's own buffer, so a caller's array is never
+			// written.
 			if (allocPoints == null || allocPoints.Length < numPoints) {
 				allocPoints = new Vector2[numPoints];
-				points = allocPoints;
 			}
+			points = allocPoints;
 
 			if (transformPoints == null || transformPoints.Length <= numPoints) {
 				transformPoints = new Vector2[numPoints + 1];
@@ -238,8 +238,8 @@ namespace RALNELIO {
 
 			if (allocPoints == null || allocPoints.Length < numPoints) {
 				allocPoints = new Vector2[numPoints];
-				points = allocPoints;
 			}
+			points = allocPoints;
 
 			if (transformPoints == null || transformPoints.Length <= numPoints) {
 				transformPoints = new Vector2[numPoints + 1];
@@ -372,18 +372,23 @@ namespace RALNELIO {
 				return false;
 			}
 
-			// Corner circles
+			// Vertex-to-corner axes for the rounded vertices
 			if (radius > Constants.EPSILON) {
-				Vector2 center = (min + max) * 0.5f;
 				for (int i = 0; i < numPoints; i++) {
-					Vector2 vertex = transformPoints[i];
-					float x = (vertex.x < center.x) ? vertex.x - min.x : vertex.x - max.x;
-					float y = (vertex.y < center.y) ? vertex.y - min.y : vertex.y - max.y;
-					if (Mathf.Sqrt(x * x + y * y) < radius + Constants.EPSILON) {
-						return true;
+					for (int c = 0; c < 4; c++) {
+						Vector2 corner = new Vector2((c & 1) == 0 ? min.x : max.x, (c & 2) == 0 ? min.y : max.y);
+						Vector2 cornerAxis = corner - transformPoints[i];
+						if (cornerAxis == Vector2.zero) {
+							return true;
+						}
+						cornerAxis.Normalize();
+						Utility.GetProjectionPolygon(cornerAxis, transformPoints, numPoints, out m1, out M1);
+						Utility.GetProjectionBox(cornerAxis, min, max, out m2, out M2);
+						if (M2 < m1 - radius - Constants.EPSILON || M1 < m2 - radius - Constants.EPSILON) {
+							return false;
+						}
 					}
 				}
-				return false;
 			}
 
 			return true;
@@ -401,18 +406,28 @@ namespace RALNELIO {
 				}
 			}
 
-			// Every axis overlapped, but a hit is reported only if some vertex lies within the
-			// summed radii of the center.
+			// Every edge axis overlapped; the last axis runs from the center to the nearest vertex.
+			int nearest = -1;
+			float nearestSq = float.MaxValue;
 			for (int i = 0; i < numPoints; i++) {
-				Vector2 vertex = transformPoints[i];
-				float x = vertex.x - center.x;
-				float y = vertex.y - center.y;
-				if (Mathf.Sqrt(x * x + y * y) < radius + this.radius + Constants.EPSILON) {
-					return true;
+				float sq = (transformPoints[i] - center).sqrMagnitude;
+				if (sq < nearestSq) {
+					nearestSq = sq;
+					nearest = i;
 				}
 			}
-
-			return false;
+			if (nearest < 0) {
+				return false;
+			}
+			Vector2 vertexAxis = transformPoints[nearest] - center;
+			if (vertexAxis == Vector2.zero) {
+				return true;
+			}
+			vertexAxis.Normalize();
+			float vm1, vM1;
+			Utility.GetProjectionPolygon(vertexAxis, transformPoints, numPoints, out vm1, out vM1);
+			float vm2 = Vector2.Dot(vertexAxis, center);
+			return !(vm2 < vm1 - radius - this.radius - Constants.EPSILON || vM1 < vm2 - radius - this.radius - Constants.EPSILON);
 		}
 
 		public Vector2 GetEdgeDirection(int edgeIndex) {
