@@ -42,7 +42,7 @@ namespace RALNELIO
 			while (count != n) {
 				Vector2 temp = a [i];
 				j = i;
-				k = i + p;
+				k = (i >= p) ? i - p : i + n - p;
 
 				while (k != i) {
 					a [j] = a [k];
