@@ -73,13 +73,14 @@ public class RoboCop : Player
     public override void Unspawn()
     {
         base.Unspawn();
-        if (nozzleObjects != null)
+        if (nozzleObjects[0] != null)
         {
             ObjectSpawner.Instance.DestroyGameObject(nozzleObjects[0]);
             ObjectSpawner.Instance.DestroyGameObject(nozzleObjects[1]);
             // Cleared so a second unspawn does not destroy the flashes again; SetGameObject must
             // run before the next use.
-            nozzleObjects = null;
+            nozzleObjects[0] = null;
+            nozzleObjects[1] = null;
         }
         if (laserBeam != null)
         {
@@ -201,7 +202,7 @@ public class RoboCop : Player
         RayCastInfo resultInfo = new RayCastInfo();
         resultInfo.fraction = 1.0f;
         int detectMask = 52;
-        Vector2 startPos = position + gunLineDetectOffset * direction;
+        Vector2 startPos = position + new Vector2(gunLineDetectOffset.x * direction, gunLineDetectOffset.y);
         Vector2 endPos = startPos + new Vector2(fireRange * direction, 0);
         if (Game.Instance.RayCast(startPos, endPos, detectMask, ref resultInfo))
         {
