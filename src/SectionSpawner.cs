@@ -272,7 +272,7 @@ public class SectionSpawner : MonoBehaviour
     private IEnumerator ForceSpawn_Coroutine(string sectionName, Action endAction)
     {
         // Takes a ticket equal to the number of spawns requested before this one; waiting until
-        // spawnCount reaches it means the earlier spawns have finished.
+        // spawnCount passes it means the earlier spawns and this one have finished.
         int spawnId = spawnRegisterCount++;
 
         if (!isSpawning)
@@ -283,7 +283,7 @@ public class SectionSpawner : MonoBehaviour
         {
             spawnQueue.Enqueue(new SpawnQueueData(sectionName, null));
 
-            while (spawnCount < spawnId)
+            while (spawnCount <= spawnId)
             {
                 yield return null;
             }
