@@ -1,3 +1,4 @@
+using System.Globalization;
 using UnityEngine;
 
 /// <summary>
@@ -104,7 +105,7 @@ public class Spider : Character
 
         // The section property is added to the def's meetTime, not a replacement. For example, a
         // def value of 2 with property "-0.5" gives 1.5.
-        float meetTimeDelta = float.Parse(properties[MEET_TIME_INDEX]);
+        float meetTimeDelta = float.Parse(properties[MEET_TIME_INDEX], CultureInfo.InvariantCulture);
         this.meetTime += meetTimeDelta;
     }
 
