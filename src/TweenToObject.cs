@@ -58,9 +58,9 @@ public class TweenToObject : MonoBehaviour {
 				isStartTween = false;
 			}
 
-			// A zero m_timeTween still works: the first frame clamps time to 0 and stops, and 0/0
-			// gives NaN rather than throwing.
-			float percent = m_currentTime / m_timeTween;
+			// A zero m_timeTween still works: the first frame clamps time to 0 and stops, and the
+			// percent is taken as 1 so the object snaps to the target.
+			float percent = m_timeTween > 0 ? m_currentTime / m_timeTween : 1;
 			UpdateObject(percent);
 		}	
 	}
