@@ -1,3 +1,4 @@
+using System.Globalization;
 using UnityEngine;
 
 /// <summary>
@@ -142,12 +143,12 @@ public class UFOPatrolEnemy : Character
 		// When properties are present there must be at least three, or indexing fails.
 		if(properties == null || properties.Length < 1) return;
 
-		float randomTimeBias = float.Parse(properties[0]);
+		float randomTimeBias = float.Parse(properties[0], CultureInfo.InvariantCulture);
 		meetTime += randomTimeBias;
 
 		// These override the def values before PostInit recomputes destPos from them.
-		DestPosX = float.Parse(properties[1]);
-		DestPosY = float.Parse(properties[2]);
+		DestPosX = float.Parse(properties[1], CultureInfo.InvariantCulture);
+		DestPosY = float.Parse(properties[2], CultureInfo.InvariantCulture);
 	}
 
 	void SetState(State newState)
