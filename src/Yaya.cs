@@ -284,7 +284,7 @@ public class Yaya : Player
 		}
 		RALNELIO.RayCastInfo rayCastInfo = default(RALNELIO.RayCastInfo);
 		rayCastInfo.fraction = 1f;
-		Vector2 p = this.position + this.handDetectOffset * (float)this.direction;
+		Vector2 p = this.position + new Vector2(this.handDetectOffset.x * (float)this.direction, this.handDetectOffset.y);
 		// The ray is lengthened by the distance the hero covers in half the longest throw, so
 		// targets reached by running are still found.
 		float num = this.body.GetVelocity().x * this.maxThrowTime / 2f;
@@ -369,6 +369,13 @@ public class Yaya : Player
 
 	public override void Unspawn()
 	{
+		if (this.flyingBallId >= 0)
+		{
+			this.ballObjects[this.flyingBallId].transform.SetParent(this.handNodes[this.flyingBallId]);
+			this.ballObjects[this.flyingBallId].transform.localPosition = Vector3.zero;
+			this.ballObjects[this.flyingBallId].transform.localScale = Vector3.one;
+			this.flyingBallId = -1;
+		}
 		base.Unspawn();
 		for (int i = 0; i < 2; i++)
 		{
