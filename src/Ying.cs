@@ -153,7 +153,7 @@ public class Ying : Player
 		RALNELIO.RayCastInfo rayCastInfo = default(RALNELIO.RayCastInfo);
 		rayCastInfo.fraction = 1f;
 		int mask = 52;
-		Vector2 p = this.position + this.punchLineDetectOffset * (float)this.direction;
+		Vector2 p = this.position + new Vector2(this.punchLineDetectOffset.x * (float)this.direction, this.punchLineDetectOffset.y);
 		Vector2 p2 = p + new Vector2(this.detectRange * (float)this.direction, 0f);
 		// The ray uses a fixed mask, then needs the hit body to be in the attack mask. A character
 		// that is hit must also be alive, which keeps dead enemies from starting combos.
