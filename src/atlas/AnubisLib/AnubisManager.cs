@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Runtime.InteropServices;
 
 namespace atlas.AnubisLib
@@ -16,6 +17,7 @@ namespace atlas.AnubisLib
 		/// Callbacks.
 		/// </summary>
 		private static CallbackDelegate_AnubisAutoMatch s_autoMatchCallback;
+		private static readonly List<CallbackDelegate_AnubisAutoMatch> s_autoMatchCallbacks = new List<CallbackDelegate_AnubisAutoMatch>();
 
 		[DllImport("Atlas")]
 		private static extern int ATLAS_AnubisAutoMatch(string filters, string userName, int timeout, System.IntPtr fp);
@@ -32,9 +34,11 @@ namespace atlas.AnubisLib
 		public static int AnubisAutoMatch(string filters, string userName, int timeout, CallbackDelegate_AnubisAutoMatch cb)
 		{
 			// The delegate is stored in a static field so it survives until native code calls it
-			// back. A second AutoMatch replaces it, and the earlier delegate may then be collected
-			// while its pointer is still held natively.
+			// back. Every delegate handed to native code is also kept in a static list, so an
+			// earlier one stays alive while its pointer may still be held natively.
 			s_autoMatchCallback = cb;
+			if (cb != null && !s_autoMatchCallbacks.Exists(d => ReferenceEquals(d, cb)))
+				s_autoMatchCallbacks.Add(cb);
 			return ATLAS_AnubisAutoMatch(filters, userName, timeout, System.Runtime.InteropServices.Marshal.GetFunctionPointerForDelegate(s_autoMatchCallback));
 		}
 
