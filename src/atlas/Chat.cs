@@ -196,11 +196,13 @@ namespace atlas
 			return ATLAS_ChatSetAvatar(url);
 		}
 
+		private static CallbackDelegate_ChatRequest chatRequestCallback;
+
 		public static ResponseValue RegisterChatRequestCallback(CallbackDelegate_ChatRequest deleg)
 		{
-			// Unlike GLAds and CRM, the delegate is not kept in a field. The caller must hold a
-			// reference to it for as long as native code may call it, or the pointer dangles once
-			// the delegate is collected.
+			// The delegate is kept in a field so that it is not collected while native code may
+			// still call it through the pointer.
+			chatRequestCallback = deleg;
 			return ATLAS_RegisterChatRequestCallback(System.Runtime.InteropServices.Marshal.GetFunctionPointerForDelegate(deleg));
 		}
 
