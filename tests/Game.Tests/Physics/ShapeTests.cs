@@ -39,6 +39,16 @@ namespace Tests.Physics
             Assert.False(ball.CollideCircle(new Vector2(4.5f, 1f), 0.6f));
             Assert.True(box.CollideCircle(new Vector2(1.5f, 1.5f), 0.75f));
             Assert.False(box.CollideCircle(new Vector2(1.5f, 1.5f), 0.65f));
+
+            // Far from every vertex: a circle on the middle of a long edge, a capsule inside a rect.
+            Body ground = AddBox(world, new Vector2(0f, -5f), new Vector2(10f, 0.5f), true, ENVIRONMENT, 0);
+            Assert.True(ground.CollideCircle(new Vector2(0f, -4.2f), 0.5f));
+            Assert.False(ground.CollideCircle(new Vector2(0f, -3.9f), 0.5f));
+            Shape capsule = world.GetShape();
+            capsule.SetupCapsule(new Vector2(0f, 0.25f), new Vector2(0f, 1f), 0.25f);
+            Body player = Add(world, capsule, new Vector2(20f, 0f), true, PLAYER, 0);
+            Assert.True(player.CollideRect(new Vector2(18f, -2f), new Vector2(22f, 2f)));
+            Assert.False(player.CollideRect(new Vector2(20.3f, -2f), new Vector2(22f, 2f)));
         }
 
         [Fact]
