@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -106,6 +107,10 @@ namespace Tests.Runs
             RunUntil(() => Game.Instance.GetNormalRunDistance() > 20f);
             Run("tap", "frames 6", "tap", "frames 12", "swipe down");
             RunUntil(() => UnityHost.RootObjects.Any(root => root.GetComponentsInChildren<Transform>().Any(t => t.name == "ImpactBBB")), 1f);
+            const BindingFlags hidden = BindingFlags.NonPublic | BindingFlags.Instance;
+            object player = typeof(Game).GetField("player", hidden).GetValue(Game.Instance);
+            var actions = (AnimatorLayerController)typeof(Player).GetField("actionController", hidden).GetValue(player);
+            Assert.Equal("SLAM_LAND", Enum.GetName(typeof(Player).GetNestedType("ActionType", BindingFlags.NonPublic), actions.GetCurrentClipId()));
             RunUntil(() => Game.Instance.GetNormalRunDistance() > 100f, 10f);
             NoExceptions();
         }
