@@ -236,7 +236,7 @@ public class Commando : Player
 
         int mask = 52;
 
-        Vector2 rayStart = position + gunLineDetectOffset * direction;
+        Vector2 rayStart = position + new Vector2(gunLineDetectOffset.x * direction, gunLineDetectOffset.y);
         Vector2 rayEnd = rayStart + new Vector2(fireRange * direction, 0);
 
         // Counts only when the body the ray reports has a category bit in attackMask.
