@@ -115,7 +115,7 @@ public class BikerEnemy : Character
 		}
 
 		// put an offset to meet time at init, see it as extended gap
-		float offset = float.Parse(properties[0]);
+		float offset = float.Parse(properties[0], System.Globalization.CultureInfo.InvariantCulture);
 		// The section value adds to meetTime, so a positive value starts the charge earlier.
 		meetTime += offset;
 	}

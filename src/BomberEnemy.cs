@@ -101,7 +101,7 @@ public class BomberEnemy : Character
 
         // float.Parse throws on text that is not a number. A positive offset makes this instance
         // start chasing from farther away.
-        float offset = float.Parse(properties[0]);
+        float offset = float.Parse(properties[0], System.Globalization.CultureInfo.InvariantCulture);
 
         meetTime += offset;
     }

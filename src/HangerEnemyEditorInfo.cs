@@ -17,12 +17,12 @@ public class HangerEnemyEditorInfo : LevelObjectEditorInfo
             return;
         }
 
-        meetTimeOffset = float.Parse(properties[0]);
+        meetTimeOffset = float.Parse(properties[0], System.Globalization.CultureInfo.InvariantCulture);
     }
 
     public override void Save(out string[] properties)
     {
         properties = new string[1];
-        properties[0] = meetTimeOffset.ToString();
+        properties[0] = meetTimeOffset.ToString(System.Globalization.CultureInfo.InvariantCulture);
     }
 }

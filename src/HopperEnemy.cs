@@ -126,7 +126,7 @@ public class HopperEnemy : Character {
       return;
     }
 
-    float meetTimeOffsetTime = float.Parse(properties[0]);
+    float meetTimeOffsetTime = float.Parse(properties[0], System.Globalization.CultureInfo.InvariantCulture);
 
     meetTime += meetTimeOffsetTime;
   }

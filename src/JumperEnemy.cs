@@ -77,7 +77,7 @@ public class JumperEnemy : Character
 
         if (properties.Length > 1)
         {
-            var extraMeetTime = float.Parse(properties[1]);
+            var extraMeetTime = float.Parse(properties[1], System.Globalization.CultureInfo.InvariantCulture);
             // This adds to the value InitObjectDef already set, which works because Init runs
             // InitObjectDef before InitSectionProperties.
             meetTime += extraMeetTime;

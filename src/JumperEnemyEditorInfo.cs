@@ -28,7 +28,7 @@ public class JumperEnemyEditorInfo : LevelObjectEditorInfo
         direction = (Direction)int.Parse(properties[0]);
         if (properties.Length > 1)
         {
-            meetTimeOffset = float.Parse(properties[1]);
+            meetTimeOffset = float.Parse(properties[1], System.Globalization.CultureInfo.InvariantCulture);
         }
     }
 
@@ -39,6 +39,6 @@ public class JumperEnemyEditorInfo : LevelObjectEditorInfo
     {
         properties = new string[2];
         properties[0] = ((int)direction).ToString();
-        properties[1] = meetTimeOffset.ToString();
+        properties[1] = meetTimeOffset.ToString(System.Globalization.CultureInfo.InvariantCulture);
     }
 }

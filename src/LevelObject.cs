@@ -505,7 +505,7 @@ public class LevelObject
 
     protected float GetObjectPropertyAsFloat(string key)
     {
-        return float.Parse(properties[key]);
+        return float.Parse(properties[key], System.Globalization.CultureInfo.InvariantCulture);
     }
 
     protected Color GetObjectPropertyAsColor(string key)
@@ -514,13 +514,13 @@ public class LevelObject
 
         // Channels are given as 0–255 and divided into Unity's 0–1 range. Alpha is optional and
         // defaults to opaque.
-        float r = float.Parse(str[0]) / 255f;
-        float g = float.Parse(str[1]) / 255f;
-        float b = float.Parse(str[2]) / 255f;
+        float r = float.Parse(str[0], System.Globalization.CultureInfo.InvariantCulture) / 255f;
+        float g = float.Parse(str[1], System.Globalization.CultureInfo.InvariantCulture) / 255f;
+        float b = float.Parse(str[2], System.Globalization.CultureInfo.InvariantCulture) / 255f;
 
         if (str.Length > 3)
         {
-            float a = float.Parse(str[3]) / 255f;
+            float a = float.Parse(str[3], System.Globalization.CultureInfo.InvariantCulture) / 255f;
             return new Color(r,g,b,a);
         }
         else

@@ -114,7 +114,7 @@ public class MultiMonster : Character
         if (properties == null || properties.Length < 1)
             return;
 
-        float f = float.Parse(properties[0]);
+        float f = float.Parse(properties[0], System.Globalization.CultureInfo.InvariantCulture);
         // Extra meet time from section properties is added to the def value; the first property
         // must parse as a float.
         meetTime += f;

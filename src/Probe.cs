@@ -131,10 +131,10 @@ public class Probe : Character
 		{
 			return;
 		}
-		float eventTime = float.Parse(properties[0]);
+		float eventTime = float.Parse(properties[0], System.Globalization.CultureInfo.InvariantCulture);
 		meetTime = meetTime + eventTime;
-		DestPosX = float.Parse(properties[1]);
-		DestPosY = float.Parse(properties[2]);
+		DestPosX = float.Parse(properties[1], System.Globalization.CultureInfo.InvariantCulture);
+		DestPosY = float.Parse(properties[2], System.Globalization.CultureInfo.InvariantCulture);
 	}
 
 	private void SetState(State newState)

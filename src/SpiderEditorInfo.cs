@@ -15,7 +15,7 @@ public class SpiderEditorInfo : LevelObjectEditorInfo
 	{
 		if (properties != null && properties.Length > 0)
 		{
-			meetTimeOffset = float.Parse(properties[0]);
+			meetTimeOffset = float.Parse(properties[0], System.Globalization.CultureInfo.InvariantCulture);
 		}
 	}
 
@@ -23,7 +23,7 @@ public class SpiderEditorInfo : LevelObjectEditorInfo
 	{
 		properties = new string[1];
 		
-		properties[0] = meetTimeOffset.ToString();
+		properties[0] = meetTimeOffset.ToString(System.Globalization.CultureInfo.InvariantCulture);
 	}
 #endregion
 }

@@ -17,9 +17,9 @@ public class UFOPatrolEnemyEditorInfo : LevelObjectEditorInfo
 	{
 		if (properties != null && properties.Length > 0)
 		{
-			meetTimeOffset = float.Parse(properties[0]);
-			DestPosX = float.Parse(properties[1]);
-			DestPosY = float.Parse(properties[2]);
+			meetTimeOffset = float.Parse(properties[0], System.Globalization.CultureInfo.InvariantCulture);
+			DestPosX = float.Parse(properties[1], System.Globalization.CultureInfo.InvariantCulture);
+			DestPosY = float.Parse(properties[2], System.Globalization.CultureInfo.InvariantCulture);
 		}
 	}
 
@@ -27,9 +27,9 @@ public class UFOPatrolEnemyEditorInfo : LevelObjectEditorInfo
 	{
 		properties = new string[3];
 
-		properties[0] = meetTimeOffset.ToString();
-		properties[1] = DestPosX.ToString();
-		properties[2] = DestPosY.ToString();
+		properties[0] = meetTimeOffset.ToString(System.Globalization.CultureInfo.InvariantCulture);
+		properties[1] = DestPosX.ToString(System.Globalization.CultureInfo.InvariantCulture);
+		properties[2] = DestPosY.ToString(System.Globalization.CultureInfo.InvariantCulture);
 	}
 #endregion
 

@@ -12,9 +12,8 @@ public class SetMarkerCommand : Command {
 		// The position must be written as "x,y" with no spaces, because spaces split the line into
 		// separate words.
 		string[] pos = str[2].Split(',');
-		// float.Parse follows the current culture's decimal separator.
-		position.x = float.Parse(pos[0]);
-		position.y = float.Parse(pos[1]);
+		position.x = float.Parse(pos[0], System.Globalization.CultureInfo.InvariantCulture);
+		position.y = float.Parse(pos[1], System.Globalization.CultureInfo.InvariantCulture);
 	}
 	public override bool Run(float dt)
 	{

@@ -15,7 +15,7 @@ namespace BNFScript{
 		    var type = str[1];
 		    if(type.Equals("until"))
 		    {
-			    condition = new Time_WaitCondition(float.Parse(str[2]));
+			    condition = new Time_WaitCondition(float.Parse(str[2], System.Globalization.CultureInfo.InvariantCulture));
 		    }
 		    else if(type.Equals("action"))
 		    {
@@ -23,7 +23,7 @@ namespace BNFScript{
 		    }
 			else if(type.Equals("marker_range"))
 		    {
-				condition = new Marker_WaitCondition(str[2],float.Parse(str[3]));
+				condition = new Marker_WaitCondition(str[2],float.Parse(str[3], System.Globalization.CultureInfo.InvariantCulture));
 		    }
 	    }
 
