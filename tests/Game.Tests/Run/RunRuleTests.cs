@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Reflection;
 using UnityEngine;
@@ -270,6 +271,19 @@ namespace Tests.Runs
             Assert.Same(friend, Game.Instance.GetNextPlayerGameObject());
             WaitForMenu(MenuScene.MenuType.MENU_RESULT);
             NoExceptions();
+        }
+
+        [Fact]
+        public void AnAirStrikeLastsItsListedTimeOnAnIndonesianPhone()
+        {
+            CultureInfo old = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("id-ID");
+            try
+            {
+                LevelObject caller = ObjectSpawner.Instance.SpawnLevelObject("AirStrikeCaller", Game.Instance.GetPlayerPosition() + Vector2.right * 30f);
+                Assert.Equal(3.5f, Field<float>(caller, "boostTime"));
+            }
+            finally { CultureInfo.CurrentCulture = old; }
         }
     }
 }
