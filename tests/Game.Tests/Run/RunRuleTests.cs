@@ -285,5 +285,25 @@ namespace Tests.Runs
             }
             finally { CultureInfo.CurrentCulture = old; }
         }
+
+        [Fact]
+        public void ASlowSwipeRightIsNoJump()
+        {
+            Run("press MenuMain.OnPlayPressed");
+            RunUntil(() => Game.Instance.GetNormalRunDistance() > 5f && Game.Instance.GetPlayerPosition().y < 0.1f);
+            // 20 pixels a frame: the swipe's 0.65 cm comes only after the tap's 0.05 s.
+            Vector2 finger = new Vector2(540, 960);
+            float top = 0f;
+            UnityHost.SetTouches(new Touch { phase = TouchPhase.Began, position = finger });
+            for (int i = 0; i < 16; i++)
+            {
+                UnityHost.Step();
+                top = Mathf.Max(top, Game.Instance.GetPlayerPosition().y);
+                finger.x += 20;
+                if (i <= 6)
+                    UnityHost.SetTouches(new Touch { phase = i < 6 ? TouchPhase.Moved : TouchPhase.Ended, position = finger });
+            }
+            Assert.True(top < 0.1f);
+        }
     }
 }
