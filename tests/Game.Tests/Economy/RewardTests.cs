@@ -38,6 +38,19 @@ namespace Tests.Economy
         }
 
         [Fact]
+        public void ACampaignListOfSevenRowsShowsASecondWeekOfTwo()
+        {
+            var rows = new DailyRewardInfo[7];
+            for (int i = 0; i < rows.Length; i++) rows[i] = new DailyRewardInfo { type = "Medal", amount = 100 * (i + 1) };
+            DailyRewardMgr.Instance.UpdateDailyReward(rows);
+            for (int i = 0; i < 5; i++) DailyRewardMgr.Instance.GotReward();
+
+            Run("press MenuMain.OnDailyRewardPressed", "seconds 1");
+            Assert.Contains("[MENU_DAILY_REWARD]", Screen());
+            NoExceptions();
+        }
+
+        [Fact]
         public void TheDaysGoInWeeksOfFiveAndWrapToTheLastWeek()
         {
             DailyRewardMgr rewards = DailyRewardMgr.Instance;
