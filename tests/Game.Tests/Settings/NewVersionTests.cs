@@ -85,6 +85,31 @@ namespace Tests.Settings
                 if (old == null) unsetenv("GAME_OFFLINE"); else setenv("GAME_OFFLINE", old, 1);
             }
             Assert.Contains(Message, Screen());
+
+            // On the Ixtarex shop too, when its download link can't be fetched.
+            string source = Path.Combine(AppContext.BaseDirectory, "Resources"), resources = DataFile("Resources");
+            foreach (string file in Directory.GetFiles(source, "*", SearchOption.AllDirectories))
+            {
+                string copy = Path.Combine(resources, Path.GetRelativePath(source, file));
+                Directory.CreateDirectory(Path.GetDirectoryName(copy));
+                File.Copy(file, copy);
+            }
+            File.WriteAllText(Path.Combine(resources, "GartaNix", "LoopConfig.json"), "{\"version\":\"1.0.0\",\"useAgeGate\":true,\"isIxtarexShop\":true}");
+            Environment.SetEnvironmentVariable("GAME_RESOURCES", resources);
+            setenv("GAME_OFFLINE", "1", 1);
+            setenv("GAME_SHOP_LINK", "file:///no/shop.txt", 1);
+            try
+            {
+                Launch();
+                Run("seconds 2");
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("GAME_RESOURCES", null);
+                unsetenv("GAME_SHOP_LINK");
+                if (old == null) unsetenv("GAME_OFFLINE"); else setenv("GAME_OFFLINE", old, 1);
+            }
+            Assert.Contains(Message, Screen());
         }
     }
 }
