@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Reflection;
 using UnityEngine;
@@ -270,6 +271,39 @@ namespace Tests.Runs
             Assert.Same(friend, Game.Instance.GetNextPlayerGameObject());
             WaitForMenu(MenuScene.MenuType.MENU_RESULT);
             NoExceptions();
+        }
+
+        [Fact]
+        public void AnAirStrikeLastsItsListedTimeOnAnIndonesianPhone()
+        {
+            CultureInfo old = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("id-ID");
+            try
+            {
+                LevelObject caller = ObjectSpawner.Instance.SpawnLevelObject("AirStrikeCaller", Game.Instance.GetPlayerPosition() + Vector2.right * 30f);
+                Assert.Equal(3.5f, Field<float>(caller, "boostTime"));
+            }
+            finally { CultureInfo.CurrentCulture = old; }
+        }
+
+        [Fact]
+        public void ASlowSwipeRightIsNoJump()
+        {
+            Run("press MenuMain.OnPlayPressed");
+            RunUntil(() => Game.Instance.GetNormalRunDistance() > 5f && Game.Instance.GetPlayerPosition().y < 0.1f);
+            // 20 pixels a frame: the swipe's 0.65 cm comes only after the tap's 0.05 s.
+            Vector2 finger = new Vector2(540, 960);
+            float top = 0f;
+            UnityHost.SetTouches(new Touch { phase = TouchPhase.Began, position = finger });
+            for (int i = 0; i < 16; i++)
+            {
+                UnityHost.Step();
+                top = Mathf.Max(top, Game.Instance.GetPlayerPosition().y);
+                finger.x += 20;
+                if (i <= 6)
+                    UnityHost.SetTouches(new Touch { phase = i < 6 ? TouchPhase.Moved : TouchPhase.Ended, position = finger });
+            }
+            Assert.True(top < 0.1f);
         }
     }
 }
