@@ -395,7 +395,7 @@ namespace RALNELIO {
         // https://dyn4j.org/2010/04/gjk-distance-closest-points/
         private void ProcessContact(Shape shapeA, Shape shapeB)
         {
-            Vector2[] max_dist = Utility.polyMD;
+            Vector2[] md = Utility.polyMD;
             //
             Body bodyA = shapeA.GetBody();
             Body bodyB = shapeB.GetBody();
@@ -440,10 +440,10 @@ namespace RALNELIO {
             }
             //
             // Create Minkowski hull(MD)
-            int n = Utility.GetMinkowskiDifference(shapeAPoints, shapeANumPoints, shapeBPoints, shapeBNumPoints, max_dist);
+            int n = Utility.GetMinkowskiDifference(shapeAPoints, shapeANumPoints, shapeBPoints, shapeBNumPoints, md);
             //
             // Find distance between hull(MD) and origin
-            bool isSeparated = true;
+            bool isOriginInside = true;
             float max = -1;
             Vector2 p = Vector2.zero;
             //
@@ -451,14 +451,14 @@ namespace RALNELIO {
             // A single hull point means the shapes reduce to points; the distance is that point's
             // length, and it is treated as touching or overlapping.
             if (n == 1) {
-                isSeparated = false;
-                p = max_dist[0];
+                isOriginInside = false;
+                p = md[0];
                 max = p.magnitude;
             }
             else if (n == 2) {
-                isSeparated = false;
-                Vector2 p1 = max_dist[0];
-                Vector2 p2 = max_dist[1];
+                isOriginInside = false;
+                Vector2 p1 = md[0];
+                Vector2 p2 = md[1];
                 Vector2 edge = p2 - p1;
                 float d = edge.magnitude;
                 float cross = Vector2.Dot(-p1, edge);
@@ -489,12 +489,12 @@ namespace RALNELIO {
                 Vector2 p2 = Vector2.zero;
                 float d = 0;
                 int i;
-                // Positive signed distance from every edge means the origin is outside the hull;
-                // the smallest such distance and its edge are kept, and the first non-positive
-                // edge marks overlap.
+                // Positive signed distance from every edge means the origin is inside the hull, so
+                // the shapes overlap; the smallest such distance and its edge are kept, and the
+                // first non-positive edge means the origin is outside.
                 for (i = 0; i < n; i++) {
-                    p1 = max_dist[i];
-                    p2 = max_dist[i + 1];
+                    p1 = md[i];
+                    p2 = md[i + 1];
                     d = Vector2.Distance(p1, p2);
                     //
                     float temp = (p1.x * p2.y - p1.y * p2.x) / d;
@@ -505,17 +505,17 @@ namespace RALNELIO {
                         }
                     }
                     else {
-                        isSeparated = false;
+                        isOriginInside = false;
                         bIndex = i;
                         break;
                     }
                 }
                 //
-                if (isSeparated) {
+                if (isOriginInside) {
                     aIndex = bIndex;
                     bIndex = bIndex + 1;
-                    p1 = max_dist[aIndex];
-                    p2 = max_dist[bIndex];
+                    p1 = md[aIndex];
+                    p2 = md[bIndex];
                     //
                     Vector2 edge = (p2 - p1);
                     float cross = Vector2.Dot(-p1, edge);
@@ -574,8 +574,8 @@ namespace RALNELIO {
                                     i++;
                                 }
                             }
-                            p1 = max_dist[i];
-                            p2 = max_dist[i + 1];
+                            p1 = md[i];
+                            p2 = md[i + 1];
                             d = Vector2.Distance(p1, p2);
                             edge = (p2 - p1);
                             cross = Vector2.Dot(-p1, edge);
@@ -635,7 +635,7 @@ namespace RALNELIO {
                 // Collide when touching
                 collisionOrder = 2;
             }
-            else if (isSeparated) {
+            else if (isOriginInside) {
                 collisionOrder = 1;
             }
             else if (max < totalRadius) {
@@ -649,23 +649,23 @@ namespace RALNELIO {
             //
             Vector2 normal = Vector2.zero;
             // Equal indices mean a vertex is closest; its direction from the origin is the normal,
-            // flipped when the shapes overlap, and at near-zero distance the hull's vertex normal
+            // flipped when the shapes are apart, and at near-zero distance the hull's vertex normal
             // is used because the direction is not defined.
             if (aIndex == bIndex) {
                 if (max > Constants.EPSILON) {
-                    if (isSeparated) {
-                        normal = max_dist[aIndex].normalized;
+                    if (isOriginInside) {
+                        normal = md[aIndex].normalized;
                     }
                     else {
-                        normal = -max_dist[aIndex].normalized;
+                        normal = -md[aIndex].normalized;
                     }
                 }
                 else {
-                    normal = Utility.GetPolygonVertexNormal(max_dist, n, aIndex);
+                    normal = Utility.GetPolygonVertexNormal(md, n, aIndex);
                 }
             }
             else {
-                normal = Utility.GetPolygonEdgeNormal(max_dist, n, aIndex);
+                normal = Utility.GetPolygonEdgeNormal(md, n, aIndex);
             }
             //
             Vector2 relativeVelocity = bodyB.GetVelocity() - bodyA.GetVelocity();
@@ -681,7 +681,7 @@ namespace RALNELIO {
                 }
                 float minimumTimeOfImpact;
                 // Make sure we cast against radius only, otherwise this would generate no results sometimes!
-                if (Utility.RayCastPolygon(max_dist, n, totalRadius, Vector2.zero, castDisplacement, out minimumTimeOfImpact, out normal)) {
+                if (Utility.RayCastPolygon(md, n, totalRadius, Vector2.zero, castDisplacement, out minimumTimeOfImpact, out normal)) {
                     // For example, a time step of 0.02 and a time of impact of 0.25 give 0.005,
                     // unless MIN_TIME_STEP is larger.
                     timeStep = Mathf.Max(timeStep * minimumTimeOfImpact, Constants.MIN_TIME_STEP);
