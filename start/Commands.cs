@@ -8,7 +8,7 @@ using UnityEngine.UI;
 
 namespace Start
 {
-    // The commands of the start (DESIGN.md "The start"), also used by the tests.
+    // The commands of the start (README, "Start"), also used by the tests.
     public static class Commands
     {
         // Returns false when the start should end.

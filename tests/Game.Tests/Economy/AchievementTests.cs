@@ -3,7 +3,7 @@ using Xunit;
 
 namespace Tests.Economy
 {
-    // J10 and J11: achievements and mini missions claimed on the achievement screen, and the rate prompt.
+    // Achievements and mini missions claimed on the achievement screen, and the rate prompt.
     public class AchievementTests : MainMenuTest
     {
         [Fact]

@@ -2,7 +2,7 @@ using Xunit;
 
 namespace Tests.Economy
 {
-    // J5: the main menu's carousel and the three ways to unlock a character.
+    // The main menu's carousel and the three ways to unlock a character.
     public class CharacterTests : MainMenuTest
     {
         static void Show(string name)

@@ -5,7 +5,7 @@ using Xunit;
 
 namespace Tests.Economy
 {
-    // J5 and J11 as a run meets them: the chosen character plays, missions progress and show on the HUD.
+    // As a run meets them: the chosen character plays, missions progress and show on the HUD.
     public class InRunTests : MainMenuTest
     {
         // The same player in a new process, with the first tutorial behind them.

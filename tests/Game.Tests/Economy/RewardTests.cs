@@ -4,7 +4,7 @@ using Xunit;
 
 namespace Tests.Economy
 {
-    // J6: the daily reward, the free reward and the ad-reward energy of the main menu.
+    // The daily reward, the free reward and the ad-reward energy of the main menu.
     public class RewardTests : MainMenuTest
     {
         // As a later start finds it once the saved time has passed.
