@@ -181,9 +181,9 @@ public static class NewVersionScreen {
     /// </summary>
     private static NVSStatus CheckOfflineData() {
         if (!Singleton<LoopWrapper>.Instance.IsOnline) {
-            int oui = LoadVersionUpdateStatus();
-            if (oui != 0) {
-                versionUpdateStatus = (PandoraUpdateStatus)oui;
+            int updateStatus = LoadVersionUpdateStatus();
+            if (updateStatus != 0) {
+                versionUpdateStatus = (PandoraUpdateStatus)updateStatus;
 
                 string nvsMsg = LoadCacheMessage();
                 if (!string.IsNullOrEmpty(nvsMsg)) {
@@ -205,12 +205,12 @@ public static class NewVersionScreen {
         // Returning GET_STATUS keeps polling every frame until the service is initialized.
         if ( Singleton<LoopWrapper>.Instance.IsGaiaInit()) {
 
-            int oui = Singleton<LoopWrapper>.Instance.GetVersionUpdateStatus();
-            Utility.Log("[Game] GetVersionUpdateStatus = " + oui);
-            versionUpdateStatus = (PandoraUpdateStatus)oui;
+            int updateStatus = Singleton<LoopWrapper>.Instance.GetVersionUpdateStatus();
+            Utility.Log("[Game] GetVersionUpdateStatus = " + updateStatus);
+            versionUpdateStatus = (PandoraUpdateStatus)updateStatus;
 
             // Saved before the prompt is shown so a later offline launch can still prompt.
-            SaveVersionUpdateStatus(oui);
+            SaveVersionUpdateStatus(updateStatus);
 
             if (versionUpdateStatus != PandoraUpdateStatus.NONE) {
                 UIManager.Instance.ShowLoading();
@@ -258,14 +258,13 @@ public static class NewVersionScreen {
             return (int)PandoraUpdateStatus.NONE;
         }
 
-        string oui = Singleton<LoopWrapper>.Instance.LoadFileUnSafe("versionUpdateStatus");
-        if (string.IsNullOrEmpty(oui)) {
+        string savedStatus = Singleton<LoopWrapper>.Instance.LoadFileUnSafe("versionUpdateStatus");
+        if (string.IsNullOrEmpty(savedStatus)) {
             return (int)PandoraUpdateStatus.NONE;
         }
         else {
             // int.Parse throws if the stored text is not a number.
-            int updateStatus = int.Parse(oui);
-            return updateStatus;
+            return int.Parse(savedStatus);
         }
     }
 
