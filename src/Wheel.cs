@@ -101,7 +101,7 @@ public class Wheel : Character
 		this.radius = this.body.GetShape(0).GetRadius();
 		// Mass is taken as a disc's area times density, e.g. radius 1 and density 2 give about
 		// 6.28.
-		this.mass = 3.14159274f * this.radius * this.radius * this.density;
+		this.mass = Mathf.PI * this.radius * this.radius * this.density;
 		this.body.SetMass(this.mass);
 		Transform displayNode = this.GetDisplayNode();
 		if (displayNode != null)
@@ -186,13 +186,13 @@ public class Wheel : Character
 				// speed 10 is 3 s, so at speed 4 it is held 12 units further out. Its start point
 				// then does not depend on when it appears. A player already past it gives a gap of
 				// 0.
-				float num = Mathf.Max(this.placePosX - playerPosition.x, 0f);
+				float moveDistance = Mathf.Max(this.placePosX - playerPosition.x, 0f);
 				float playerTargetSpeed = Game.Instance.GetPlayerTargetSpeed();
 				// A player target speed of zero would make this divide by zero.
-				float num2 = num / playerTargetSpeed;
-				float num3 = this.placePosX + num2 * this.speed;
-				this.SetPosition(new Vector2(num3, this.position.y));
-				if (num3 + this.leftOffset <= screenRight)
+				float time = moveDistance / playerTargetSpeed;
+				float shouldPosX = this.placePosX + time * this.speed;
+				this.SetPosition(new Vector2(shouldPosX, this.position.y));
+				if (shouldPosX + this.leftOffset <= screenRight)
 				{
 					this.StartRoll();
 				}
@@ -280,8 +280,8 @@ public class Wheel : Character
 					player.SetAngry();
 					if (GraphicProfiler.GetGameOption(GraphicProfiler.GameOption.GAME_EFFECT_LEVEL) > 0)
 					{
-						GameObject gameObject = ObjectSpawner.Instance.SpawnGameObject("DestroyedParticles", null);
-						gameObject.transform.localPosition = this.position;
+						GameObject particles = ObjectSpawner.Instance.SpawnGameObject("DestroyedParticles", null);
+						particles.transform.localPosition = this.position;
 					}
 					SoundMgr.Instance.PlaySFX_CharacterShared(SoundDefine.CHARACTER_SHARED.SHIELD_HIT_OBSTACLE);
 				}
