@@ -73,8 +73,8 @@ public class WheelStatic : LevelObject
 					player.SetAngry();
 					if (GraphicProfiler.GetGameOption(GraphicProfiler.GameOption.GAME_EFFECT_LEVEL) > 0)
 					{
-						GameObject gameObject = ObjectSpawner.Instance.SpawnGameObject("DestroyedParticles", null);
-						gameObject.transform.localPosition = this.position;
+						GameObject particles = ObjectSpawner.Instance.SpawnGameObject("DestroyedParticles", null);
+						particles.transform.localPosition = this.position;
 					}
 					this.MarkUnspawn();
 					SoundMgr.Instance.PlaySFX_CharacterShared(SoundDefine.CHARACTER_SHARED.SHIELD_HIT_OBSTACLE);
