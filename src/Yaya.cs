@@ -91,10 +91,10 @@ public class Yaya : Player
 	public static void CageInit(GameObject gameObject)
 	{
 		Transform transform = gameObject.transform;
-		Transform transform2 = GameUtility.RecursiveFindChild(transform, "HandPointLeft");
-		transform2.GetChild(0).GetComponent<Animator>().SetTrigger("Hide");
-		transform2 = GameUtility.RecursiveFindChild(transform, "HandPointRight");
-		transform2.GetChild(0).GetComponent<Animator>().SetTrigger("Hide");
+		Transform node = GameUtility.RecursiveFindChild(transform, "HandPointLeft");
+		node.GetChild(0).GetComponent<Animator>().SetTrigger("Hide");
+		node = GameUtility.RecursiveFindChild(transform, "HandPointRight");
+		node.GetChild(0).GetComponent<Animator>().SetTrigger("Hide");
 	}
 
 	public override void GetRescued()
@@ -135,7 +135,7 @@ public class Yaya : Player
 	protected override void SetActionType(Player.ActionType type, bool force = false)
 	{
 		base.SetActionType(type, force);
-		bool flag = this.isBallHandActive;
+		bool oldState = this.isBallHandActive;
 		// Balls are hidden while caged, dead, UFO-locked or reviving. The triggers fire only when
 		// that visibility changes, so the same trigger is not sent again every time.
 		if (type == Player.ActionType.CAGE_LOCK || type == Player.ActionType.DEATH || type == Player.ActionType.UFO_LOCK || type == Player.ActionType.REVIVE)
@@ -146,7 +146,7 @@ public class Yaya : Player
 		{
 			this.isBallHandActive = true;
 		}
-		if (this.isBallHandActive != flag)
+		if (this.isBallHandActive != oldState)
 		{
 			if (this.isBallHandActive)
 			{
@@ -243,19 +243,19 @@ public class Yaya : Player
 				// The ball's progress p runs from 0 to 1. Its x offset is sin(pi·p)·distance, so
 				// it goes out to full distance at p = 0.5 and comes back to the hand. y eases
 				// along a smoothstep from the release height to hand height.
-				float num = this.ballMoveTimer / this.ballMoveTime;
-				float num2 = this.ballDistance * Mathf.Sin(num * 3.14159274f);
-				Vector2 vector = this.handDetectOffset;
+				float ratio = this.ballMoveTimer / this.ballMoveTime;
+				float ox = this.ballDistance * Mathf.Sin(ratio * Mathf.PI);
+				Vector2 localHandPos = this.handDetectOffset;
 				// Only x is mirrored by facing direction; the height offset stays the same.
-				vector.x *= (float)this.direction;
-				vector += this.position;
+				localHandPos.x *= (float)this.direction;
+				localHandPos += this.position;
 				this.ballOldPos = this.ballCurrentPos;
-				float t = num * num * (3f - 2f * num);
-				this.ballCurrentPos = new Vector2(vector.x + num2 * (float)this.direction, Mathf.Lerp(this.ballStartPos.y, vector.y, t));
+				float t = ratio * ratio * (3f - 2f * ratio);
+				this.ballCurrentPos = new Vector2(localHandPos.x + ox * (float)this.direction, Mathf.Lerp(this.ballStartPos.y, localHandPos.y, t));
 				this.ballBodies[this.flyingBallId].SetPosition(this.ballCurrentPos);
 				// The velocity is set to the derivative of the path, so contacts see the ball's
 				// true motion while it is positioned by hand each step.
-				this.ballBodies[this.flyingBallId].SetVelocityX(Mathf.Cos(num * 3.14159274f) * (float)this.direction * this.ballDistance * 3.14159274f / this.ballMoveTime);
+				this.ballBodies[this.flyingBallId].SetVelocityX(Mathf.Cos(ratio * Mathf.PI) * (float)this.direction * this.ballDistance * Mathf.PI / this.ballMoveTime);
 				this.ballBodies[this.flyingBallId].SetVelocityY((this.ballCurrentPos.y - this.ballOldPos.y) / dt);
 			}
 		}
@@ -287,9 +287,9 @@ public class Yaya : Player
 		Vector2 p = this.position + new Vector2(this.handDetectOffset.x * (float)this.direction, this.handDetectOffset.y);
 		// The ray is lengthened by the distance the hero covers in half the longest throw, so
 		// targets reached by running are still found.
-		float num = this.body.GetVelocity().x * this.maxThrowTime / 2f;
-		float num2 = num + this.maxBallDistance;
-		Vector2 p2 = p + new Vector2(num2 * (float)this.direction, 0f);
+		float offsetDistance = this.body.GetVelocity().x * this.maxThrowTime / 2f;
+		float rayCastDistance = offsetDistance + this.maxBallDistance;
+		Vector2 p2 = p + new Vector2(rayCastDistance * (float)this.direction, 0f);
 		if (Game.Instance.RayCast(p, p2, this.attackMask, ref rayCastInfo))
 		{
 			// A nearer hit makes a shorter throw, never below the minimum distance, plus a fixed
