@@ -91,21 +91,21 @@ public class Alien : StaticEnemy
 
         if (!string.IsNullOrEmpty(deadFXName))
         {
-            GameObject gameObject = ObjectSpawner.Instance.SpawnGameObject(deadFXName, null);
-            gameObject.transform.localPosition = position;
+            GameObject deadFX = ObjectSpawner.Instance.SpawnGameObject(deadFXName, null);
+            deadFX.transform.localPosition = position;
             // Mirrors the effect on x when the enemy faces the other way.
-            gameObject.transform.localScale = (direction == 1) ? Vector3.one : new Vector3(-1, 1, 1);
+            deadFX.transform.localScale = (direction == 1) ? Vector3.one : new Vector3(-1, 1, 1);
         }
 
         // Blood spray is skipped entirely at the lowest effect level.
         if (GraphicProfiler.GetGameOption(GraphicProfiler.GameOption.GAME_EFFECT_LEVEL) > 0)
         {
-            GameObject gameObject3 = ObjectSpawner.Instance.SpawnGameObject("AlienDeathBlood", null);
+            GameObject bloodObj = ObjectSpawner.Instance.SpawnGameObject("AlienDeathBlood", null);
             // The spray points away from the hit normal and starts half a unit from the body
             // centre, e.g. normal (1,0) gives offset (-0.5,0).
             Vector2 offset = - hitNormal;
-            gameObject3.transform.localPosition = position + GetCenterOffset() + offset * 0.5f;
-            gameObject3.transform.localRotation = Quaternion.FromToRotation(Vector2.up, offset) ;
+            bloodObj.transform.localPosition = position + GetCenterOffset() + offset * 0.5f;
+            bloodObj.transform.localRotation = Quaternion.FromToRotation(Vector2.up, offset) ;
         }
         return true;
     }
