@@ -58,13 +58,13 @@ public class SpriteCaptureRenderer : MonoBehaviour
 	{
 		if (this.grab)
 		{
-			int num = this.id / this.numCols;
-			int num2 = this.id % this.numCols;
+			int row = this.id / this.numCols;
+			int column = this.id % this.numCols;
 			// Frames beyond the last row are dropped silently.
-			if (num < this.numRows)
+			if (row < this.numRows)
 			{
 				// Texture rows count from the bottom, so row 0 is placed at the top of the sheet.
-				this.image.ReadPixels(new Rect(0f, 0f, (float)this.frameWidth, (float)this.frameHeight), this.frameWidth * num2, this.textureHeight - this.frameHeight * num - this.frameHeight);
+				this.image.ReadPixels(new Rect(0f, 0f, (float)this.frameWidth, (float)this.frameHeight), this.frameWidth * column, this.textureHeight - this.frameHeight * row - this.frameHeight);
 				this.image.Apply();
 			}
 			this.grab = false;
