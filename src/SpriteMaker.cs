@@ -57,7 +57,7 @@ public class SpriteMaker : MonoBehaviour
 	{
 		// Waits a few Update calls after sampling before grabbing, so the sampled pose has been
 		// rendered.
-		this.delayFrame = 3;
+		this.delayFrame = sampleDelayFrame;
 		this.frameCount += 1f;
 		if (this.frameCount >= (float)this.numFrames)
 		{
@@ -96,14 +96,14 @@ public class SpriteMaker : MonoBehaviour
 			{
 				// With an end cap the last frame lands exactly on the end; e.g. 8 frames give
 				// fractions 0, 1/7 … 7/7.
-				float num = this.frameCount / ((float)(this.hasEndCap ? (this.numFrames - 1) : this.numFrames));
+				float fraction = this.frameCount / ((float)(this.hasEndCap ? (this.numFrames - 1) : this.numFrames));
                 AnimationClip animationClip = this.clips[this.curAnimation];
                 float length = animationClip.length;
                 float frameRate = animationClip.frameRate;
-                int num2 = Mathf.RoundToInt(length * frameRate);
+                int clipEndFrame = Mathf.RoundToInt(length * frameRate);
                 // An endFrame of -1 means the clip's own last frame, from length × frameRate
                 // rounded.
-                float time = (float)this.startFrame + ((float)((this.endFrame == -1) ? num2 : this.endFrame) - (float)this.startFrame) * num;
+                float time = (float)this.startFrame + ((float)((this.endFrame == -1) ? clipEndFrame : this.endFrame) - (float)this.startFrame) * fraction;
                 time /= frameRate;
                 animationClip.SampleAnimation(this.displayObject, time);
 				this.spriteRenderer.Grab(this.frameId);
