@@ -63,12 +63,12 @@ public class EnemyRewardData
     public void GetReward(List<RewardResult> list)
     {
         // The roll is 0 to 99, so the band that reaches the top must end at 100.
-        int num = Random.Range(0, 100);
+        int roll = Random.Range(0, 100);
         list.Clear();
         for (int i = 0, size = data.Count; i < size; i++)
         {
             EnemyMedalReward emr = data[i];
-            if (num >= emr.PercentStart && num < emr.PercentEnd)
+            if (roll >= emr.PercentStart && roll < emr.PercentEnd)
             {
                 list.Add(new RewardResult(emr.Type, emr.GetAmount()));
             }
