@@ -48,10 +48,10 @@ public class BackgroundLayerDiscreteMulti : BackgroundLayerProcessor
     {
         Rect newBound = new Rect(pos - size / 2f, size);
 
-        bool cont = false;
-        while (!cont)
+        bool isClear = false;
+        while (!isClear)
         {
-            cont = true;
+            isClear = true;
             foreach (BackgroundLayerDiscrete other in Layers)
             {
                 if (layer == other)
@@ -62,7 +62,7 @@ public class BackgroundLayerDiscreteMulti : BackgroundLayerProcessor
                 if (newBound.Overlaps(bound))
                 {
                     newBound = new Rect(new Vector2(bound.center.x + newBound.width/2f + bound.width/2f + 1, pos.y) - size / 2f, size);
-                    cont = false;
+                    isClear = false;
                     break;
                 }
             }
