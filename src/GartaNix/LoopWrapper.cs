@@ -446,10 +446,10 @@ namespace GartaNix
         {
             // Seeded from the current millisecond (0 to 999), so at most 1000 different names can
             // come out. Two calls within the same millisecond give the same name.
-            System.Random fakeName = new System.Random(DateTime.Now.Millisecond);
+            System.Random random = new System.Random(DateTime.Now.Millisecond);
             // Next(1, 99999) returns 1 to 99998, padded to five digits, for example 42 becomes
             // "Player00042".
-            return "Player" + fakeName.Next(1, 99999).ToString("00000");
+            return "Player" + random.Next(1, 99999).ToString("00000");
         }
 
         public float BestScore
