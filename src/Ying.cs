@@ -116,20 +116,20 @@ public class Ying : Player
 		{
 			return;
 		}
-		bool flag = false;
+		bool shouldPunch = false;
 		// A ray hit starts a combo of three punches, this one plus two more. The remaining punches
 		// are thrown even if the target has gone.
 		if (this.comboCount > 0)
 		{
-			flag = true;
+			shouldPunch = true;
 			this.comboCount--;
 		}
 		else if (this.HasEnemiesInRange())
 		{
-			flag = true;
+			shouldPunch = true;
 			this.comboCount = 2;
 		}
-		if (flag)
+		if (shouldPunch)
 		{
 			this.SetAttackName((this.nextPunchId != 0) ? "PunchLeft" : "PunchRight", true);
 			// Flipping between 0 and 1 makes each punch use the other hand from the last.
