@@ -142,7 +142,7 @@ public class Ying : Player
 		Vector2 vector = (Vector2)(this.handNodes[id].position - base.transform.position);
 		vector += this.position;
 		// Random height jitter of ±0.5 so repeated punches do not overlap exactly.
-		vector.y += UnityEngine.Random.Range(-0.5f, 0.5f);
+		vector.y += UnityEngine.Random.Range(-PUNCH_OFFSET_RANGE_Y, PUNCH_OFFSET_RANGE_Y);
 		YingPunch yingPunch = ObjectSpawner.Instance.SpawnLevelObject((id != 0) ? "YingPunchLeft" : "YingPunchRight", vector) as YingPunch;
 		yingPunch.SetDamage(this.GetFinalDamage(this.attackDamage));
 		yingPunch.SetDirection(Vector2.right);
@@ -175,8 +175,8 @@ public class Ying : Player
 			if (this.blurImageTimer <= 0f)
 			{
 				// One after-image at the hero's own position every 0.2 s of the dash.
-				this.SpawnAfterImage(this.displayPosition + 0f * Vector2.right);
-				this.blurImageTimer = 0.2f;
+				this.SpawnAfterImage(this.displayPosition + BLUR_IMAGE_OFFSET_X * Vector2.right);
+				this.blurImageTimer = BLUR_IMAGE_TIME;
 			}
 			this.afterImageTimer -= dt;
 			if (this.afterImageTimer <= 0f)
@@ -184,10 +184,10 @@ public class Ying : Player
 				Vector2 vector = this.displayPosition;
 				// Extra after-images land 1.5 to 3.5 units above or below the hero, switching side
 				// each time, and 1 to 3.25 units ahead.
-				vector.y += UnityEngine.Random.Range(1.5f, 3.5f) * (float)this.afterImageDir;
-				vector.x += UnityEngine.Random.Range(1f, 3.25f);
+				vector.y += UnityEngine.Random.Range(AFTER_IMAGE_MIN_RANGE_Y, AFTER_IMAGE_MAX_RANGE_Y) * (float)this.afterImageDir;
+				vector.x += UnityEngine.Random.Range(AFTER_IMAGE_MIN_OFFSET_X, AFTER_IMAGE_MAX_OFFSET_X);
 				this.SpawnAfterImage(vector);
-				this.afterImageTimer = UnityEngine.Random.Range(0.1f, 0.1f);
+				this.afterImageTimer = UnityEngine.Random.Range(AFTER_IMAGE_MIN_TIME, AFTER_IMAGE_MAX_TIME);
 				this.afterImageDir = -this.afterImageDir;
 			}
 		}
