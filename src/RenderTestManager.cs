@@ -273,14 +273,14 @@ public class RenderTestManager : MonoBehaviour {
     /// entries, and any beyond that are ignored. Example: x = 0 returns a[0].
     /// </summary>
     float GetPolyFitingValue(float[] a, float x) {
-        float somme = a[0];
-        float xc = 1.0f;
+        float sum = a[0];
+        float xPower = 1.0f;
 
         for (int i = 1; i < 19; ++i) {
-            xc = xc * x;
-            somme = somme + a[i] * xc;
+            xPower = xPower * x;
+            sum = sum + a[i] * xPower;
         }
-        return somme;
+        return sum;
     }
 
     void UpdateSunPosition() {
