@@ -99,8 +99,8 @@ public class MissionCompletedPopup : UIElement
         {
             if (m_missionStack.Count > 0)
             {
-                MissionDisplayContent stack = m_missionStack.Dequeue();
-                Display(stack.MissionDescription, stack.MissionIcon);
+                MissionDisplayContent content = m_missionStack.Dequeue();
+                Display(content.MissionDescription, content.MissionIcon);
             }
         } else if (m_state == State.DISPLAY)
         {
