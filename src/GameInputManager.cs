@@ -234,8 +234,8 @@ public class GameInputManager {
     }
 
     public void ResetGestures() {
-        int num = (int)EGesture.COUNT;
-        for (int i = 0; i < num; i++) {
+        int gestureCount = (int)EGesture.COUNT;
+        for (int i = 0; i < gestureCount; i++) {
             gestureStatus[i] = false;
         }
     }
