@@ -152,8 +152,8 @@ public class BoosterItem : MonoBehaviour
         // Fraction of time remaining, 1 when full; totalActiveTime of zero would divide by zero.
         float percent = (activeTime / totalActiveTime);
 
-        float angel = percent * 2 * Mathf.PI;
-        Vector2 posHead = new Vector2(Mathf.Sin(angel), Mathf.Cos(angel));
+        float angle = percent * 2 * Mathf.PI;
+        Vector2 posHead = new Vector2(Mathf.Sin(angle), Mathf.Cos(angle));
         // The ring head sits midway between the inner and outer radius; angle 0 points straight
         // up.
         posHead = posHead.normalized * (Inner + Outer) / 2f;

@@ -59,8 +59,8 @@ public class BoosterTimer : MonoBehaviour {
 
             float percent = Game.Instance.GetPlayerDashPercentage();
 
-            float angel = percent * 2 * Mathf.PI;
-            Vector2 posHead = new Vector2(Mathf.Sin(angel), Mathf.Cos(angel));
+            float angle = percent * 2 * Mathf.PI;
+            Vector2 posHead = new Vector2(Mathf.Sin(angle), Mathf.Cos(angle));
             posHead = posHead.normalized * (Inner + Outer) / 2f;
 
             Mat.SetFloat("_Percent", (percent));
