@@ -66,8 +66,8 @@ public class MenuCharacter : MenuScene
             var CharacterImage1 = CharacterImageList.Find(item => item.Name == AvailibleCharacter[i]);
 
             var Name = AvailibleCharacter[i];
-            Sprite Ima = CharacterImage1.Icon;
-            newICon.GetComponent<CharacterSelectIcon>().Init(Name, Ima);
+            Sprite icon = CharacterImage1.Icon;
+            newICon.GetComponent<CharacterSelectIcon>().Init(Name, icon);
             newICon.GetComponent<CharacterSelectIcon>().SetMenuParent(this);
         }
     }
