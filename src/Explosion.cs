@@ -102,8 +102,8 @@ public class Explosion : LevelObject
 		else
 		{
 			body.SetCategory(64);
-			body.SetMask((int) COLLISION_CATEGORIES.CATEGORY_PLAYER);
-			applyDamageMask = (int) COLLISION_CATEGORIES.CATEGORY_PLAYER;
+			body.SetMask(COLLISION_CATEGORIES.CATEGORY_PLAYER);
+			applyDamageMask = COLLISION_CATEGORIES.CATEGORY_PLAYER;
 		}
 	}
 	
@@ -143,7 +143,7 @@ public class Explosion : LevelObject
 	private void CollisionCheck(RALNELIO.CollisionInfo info)
 	{
 		int categories = info.other.GetCategory();
-		bool playEnemyFX = ((categories & (int) COLLISION_CATEGORIES.CATEGORY_ENEMY) != 0);
+		bool playEnemyFX = ((categories & COLLISION_CATEGORIES.CATEGORY_ENEMY) != 0);
 		if((categories & applyDamageMask) != 0)
 		{
 			Character enemy = info.other.GetUserData() as Character;
