@@ -124,9 +124,9 @@ public class DailyRewardMgr {
 	/// in week 1 reads row 7.
 	/// </summary>
 	public DailyRewardRow GetItemAt (int index){
-		if (index + currentWeek*5 >= dailyRewards.Count)
+		if (index + currentWeek*MAX_DAILY_REWARD >= dailyRewards.Count)
 			return null;
-		return dailyRewards [index + currentWeek*5];
+		return dailyRewards [index + currentWeek*MAX_DAILY_REWARD];
 	}
 
 	public void ResetAll ()
