@@ -54,7 +54,7 @@ public class MenuDailyReward : MenuScene
 
 			// Five slots; slot 4 is the special last-day item, which InstantiateRewardItems keeps
 			// at the end of the list.
-			for (int i = 0; i < 5; ++i)
+			for (int i = 0; i < DailyRewardMgr.MAX_DAILY_REWARD; ++i)
 			{
 				DailyRewardRow item = DailyRewardMgr.Instance.GetItemAt(i);
 				if (item != null)
