@@ -2715,7 +2715,7 @@ public class Game : MonoBehaviour
             // Fireworks appear between 40% and 90% of the screen width, 12 to 18 units high, at
             // 0.2 to 0.3 s intervals. A restart stops them early.
             firework.transform.localPosition = new Vector2(Mathf.Lerp(screenLeft, screenRight, screenRatio), Random.Range(FIREWORK_MIN_HEIGHT, FIREWORK_MAX_HEIGHT));
-            yield return new WaitForSeconds(Random.Range(0.2f, 0.3f));
+            yield return new WaitForSeconds(Random.Range(FIREWORK_MIN_WAIT_TIME, FIREWORK_MAX_WAIT_TIME));
 
             if (needRestart)
             {
