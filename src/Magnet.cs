@@ -11,7 +11,7 @@ public class Magnet : PowerUp
         base.InitObjectDef(objectDef);
         var def = objectDef as MagnetDef;
         // The lock speed is fixed at 20 and is not read from the def.
-        this.medalLockSpeed = 20;
+        this.medalLockSpeed = Game.MAGNET_MEDAL_LOCK_SPEED;
         this.medalLockRadius = def.medalLockRadius;
         this.medalLockTime = def.medalLockTime;
     }
