@@ -204,7 +204,7 @@ public class LevelObject
     /// <summary>
     /// Only one arrow per object is allowed; later calls do nothing while one exists.
     /// </summary>
-    protected void SpawnNoticeArrow(string prefabName, float maxDisplayDistance = 35f)
+    protected void SpawnNoticeArrow(string prefabName, float maxDisplayDistance = Game.NOTICE_ARROW_MAX_DISTANCE)
     {
         if (arrow != null)
         {
