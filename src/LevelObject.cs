@@ -531,8 +531,7 @@ public class LevelObject
     
     protected string[] GetObjectPropertyAsStringArray(string key)
     {
-        var str = properties[key].Split(',');
-        return str;
+        return properties[key].Split(',');
     }
 
     protected virtual void InitObjectDef(ObjectDef objectDef)
