@@ -97,7 +97,7 @@ public class DiggerEnemy : Character
 		
 		// The body starts disabled, with mask 0 and no gravity, so it neither collides nor falls
 		// while underground.
-		body.SetCategory((int) COLLISION_CATEGORIES.CATEGORY_ENEMY);
+		body.SetCategory(COLLISION_CATEGORIES.CATEGORY_ENEMY);
 		body.SetStatic(false);
 		body.SetMass(1f);
         body.SetMask(0);
@@ -271,7 +271,7 @@ public class DiggerEnemy : Character
 	{
 		base.CollisionCheck (info);
 
-		if (info.other.GetCategory() == (int) COLLISION_CATEGORIES.CATEGORY_PLAYER) {
+		if (info.other.GetCategory() == COLLISION_CATEGORIES.CATEGORY_PLAYER) {
 			Player player = info.other.GetUserData () as Player;
 			if (player != null) {
 				// An invincible player destroys the digger; otherwise a living player is killed.

@@ -10,16 +10,16 @@ public class ElectricRod : LevelObject
 	protected override void SetupBody()
 	{
 		base.SetupBody();
-		body.SetCategory((int) COLLISION_CATEGORIES.CATEGORY_STOMPER);
+		body.SetCategory(COLLISION_CATEGORIES.CATEGORY_STOMPER);
 		body.SetStatic(true);
 		body.SetSensor(true);
-		body.SetMask((int) COLLISION_CATEGORIES.CATEGORY_PLAYER);
+		body.SetMask(COLLISION_CATEGORIES.CATEGORY_PLAYER);
 		body.SetCollisionNotifyCallback(CollisionCheck);
 	}
 
 	protected void CollisionCheck(RALNELIO.CollisionInfo info)
 	{
-		if(info.other.GetCategory() == (int) COLLISION_CATEGORIES.CATEGORY_PLAYER)
+		if(info.other.GetCategory() == COLLISION_CATEGORIES.CATEGORY_PLAYER)
 		{
 			Player player = info.other.GetUserData() as Player;
 			if(player != null)

@@ -29,10 +29,10 @@ public class FallingPlatform : LevelObject
 	{
 		base.SetupBody();
 
-		body.SetCategory((int)BODY_TYPE.SOLID);
+		body.SetCategory(BODY_TYPE.SOLID);
 		body.SetStatic(false);
 		body.SetGravityScale(0);
-		body.SetMask((int)BODY_TYPE.ENEMY | (int)BODY_TYPE.PLAYER);
+		body.SetMask(BODY_TYPE.ENEMY | BODY_TYPE.PLAYER);
 
 		body.SetCollisionNotifyCallback(CollisionCheck);
 	}

@@ -210,7 +210,7 @@ public class Fang : Player
 	{
 		RALNELIO.RayCastInfo info = new RALNELIO.RayCastInfo();
 		info.fraction = 1;
-		int mask = (int)BODY_TYPE.LEVEL_STATIC | (int)BODY_TYPE.SOLID | (int)BODY_TYPE.ENEMY;
+		int mask = BODY_TYPE.LEVEL_STATIC | BODY_TYPE.SOLID | BODY_TYPE.ENEMY;
 
 		Vector2 src = position + new Vector2(fireLineDetectOffset.x * direction, fireLineDetectOffset.y);
 		Vector2 dst = src + new Vector2(detectRange * direction, 0);

@@ -36,11 +36,11 @@ public class FangDragon : LevelObject
 	{
 		base.SetupBody();
 
-		body.SetCategory((int)BODY_TYPE.PLAYER_WEAPON);
+		body.SetCategory(BODY_TYPE.PLAYER_WEAPON);
 		body.SetStatic(false);
 		body.SetSensor(true);
 		body.SetGravityScale(0);
-		body.SetMask((int)BODY_TYPE.LEVEL_STATIC | (int)BODY_TYPE.SOLID | (int)BODY_TYPE.SOLID_DESTRUCTIBLE | (int)BODY_TYPE.ENEMY);
+		body.SetMask(BODY_TYPE.LEVEL_STATIC | BODY_TYPE.SOLID | BODY_TYPE.SOLID_DESTRUCTIBLE | BODY_TYPE.ENEMY);
 
 		body.SetCollisionNotifyCallback(CollisionCheck);
 	}
@@ -70,14 +70,14 @@ public class FangDragon : LevelObject
 
 		int otherCategory = info.other.GetCategory();
 
-		if ((otherCategory & ((int)BODY_TYPE.SOLID | (int)BODY_TYPE.SOLID_DESTRUCTIBLE)) != 0)
+		if ((otherCategory & (BODY_TYPE.SOLID | BODY_TYPE.SOLID_DESTRUCTIBLE)) != 0)
 		{
 			SoundMgr.Instance.PlaySFX(impactSound, SoundDefine.GroupName.WeaponHitObstacle);
 			LevelObject obj = info.other.GetUserData() as LevelObject;
 			// Any solid or destructible body touched here must carry a LevelObject as user data.
 			obj.GetHit(damage, info);
 		}
-		else if (otherCategory == (int)BODY_TYPE.ENEMY)
+		else if (otherCategory == BODY_TYPE.ENEMY)
 		{
 			Character obj = info.other.GetUserData() as Character;
 			if (obj != null)

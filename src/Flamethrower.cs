@@ -90,8 +90,8 @@ public class Flamethrower : LevelObject
 			shape.SetupCircle(Vector2.zero, COLLISION_RADIUS);
 			body.AddShape(shape);
 
-			body.SetCategory((int)BODY_TYPE.LEVEL_STATIC);
-			body.SetMask((int)BODY_TYPE.ENEMY);
+			body.SetCategory(BODY_TYPE.LEVEL_STATIC);
+			body.SetMask(BODY_TYPE.ENEMY);
 			body.SetStatic(false);
 			body.SetGravityScale(0);
 			body.SetSensor(true);

@@ -220,7 +220,7 @@ public class GunBullet : LevelObject
                 SoundMgr.Instance.PlaySFX(impactSound, SoundDefine.GroupName.WeaponHitObstacle, false, false);
             Hit();
         }
-        else if (c == (int)CollisionCategories.MONSTER)
+        else if (c == CollisionCategories.MONSTER)
         {
             Character obj = info.other.GetUserData() as Character;
             if (obj != null)

@@ -155,7 +155,7 @@ public class StaticEnemy : Character
 	{
 		base.SetupBody();
 
-		body.SetCategory((int) RALNELIO.Category.ENEMY);
+		body.SetCategory(RALNELIO.Category.ENEMY);
 		body.SetStatic(false);
 		body.SetMass(1.0f);
 		body.SetMask(
@@ -452,7 +452,7 @@ public class StaticEnemy : Character
 		base.CollisionCheck(info);
         // Any contact with the player kills this enemy, whether the player is invincible or not;
         // invincibility only adds the angry reaction and the shield sound.
-        if (state != State.DEAD && info.other.GetCategory() == (int) RALNELIO.Category.PLAYER)
+        if (state != State.DEAD && info.other.GetCategory() == RALNELIO.Category.PLAYER)
         {
 			Player player = info.other.GetUserData() as Player;
 

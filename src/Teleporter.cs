@@ -29,7 +29,7 @@ public class Teleporter : LevelObject
 	{
 		base.SetupBody();
 
-		body.SetCategory((int) RALNELIO.Category.SENSOR);
+		body.SetCategory(RALNELIO.Category.SENSOR);
 		body.SetMask(RALNELIO.CollisionMask.PLAYER);
 		body.SetSensor(true);
 
@@ -67,7 +67,7 @@ public class Teleporter : LevelObject
 			return;
 		}
 
-		if (info.other.GetCategory() == (int) RALNELIO.Category.PLAYER)
+		if (info.other.GetCategory() == RALNELIO.Category.PLAYER)
 		{
 			Player player = info.other.GetUserData() as Player;
 

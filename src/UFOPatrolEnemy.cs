@@ -81,7 +81,7 @@ public class UFOPatrolEnemy : Character
 	{
 		base.SetupBody();
 
-		body.SetCategory((int) RALNELIO.Category.ENEMY);
+		body.SetCategory(RALNELIO.Category.ENEMY);
 		body.SetStatic(false);
 		body.SetMass(1.0f);
 		body.SetGravityScale(0);
@@ -304,7 +304,7 @@ public class UFOPatrolEnemy : Character
 		base.CollisionCheck (info);
 		// Any contact with the player destroys the UFO; invincibility only adds the angry
 		// reaction.
-		if (info.other.GetCategory () == (int)RALNELIO.Category.PLAYER) {
+		if (info.other.GetCategory () == RALNELIO.Category.PLAYER) {
 			Player player = info.other.GetUserData () as Player;
 			if (player != null) {
 				if (player.IsInvincible ()) {

@@ -23,10 +23,10 @@ public class YingPunch : LevelObject
 		base.SetupBody();
 		// Only player projectile category with a mask of characters and enemies, so it never
 		// reports contacts with level geometry.
-		body.SetCategory((int)RALNELIO.Category.PLAYER_PROJECTILE);
-		body.SetMask((int)(RALNELIO.Category.CHARACTER |
-						   RALNELIO.Category.ENEMY |
-						   RALNELIO.Category.SPINNING_ENEMY));
+		body.SetCategory(RALNELIO.Category.PLAYER_PROJECTILE);
+		body.SetMask(RALNELIO.Category.CHARACTER |
+					 RALNELIO.Category.ENEMY |
+					 RALNELIO.Category.SPINNING_ENEMY);
 		body.SetStatic(false);
 		body.SetSensor(true);
 		body.SetGravityScale(0.0f);
@@ -70,12 +70,12 @@ public class YingPunch : LevelObject
 		int category = info.other.GetCategory();
 		// Enemy categories are tested as bit flags, so a body carrying several flags still counts
 		// as an enemy.
-		if ((category & ((int)RALNELIO.Category.ENEMY | (int)RALNELIO.Category.SPINNING_ENEMY)) != 0) 
+		if ((category & (RALNELIO.Category.ENEMY | RALNELIO.Category.SPINNING_ENEMY)) != 0) 
 		{
 			LevelObject other = info.other.GetUserData() as LevelObject;
 			other.GetHit(damage, info);
 		}
-		else if (category == (int)RALNELIO.Category.CHARACTER) 
+		else if (category == RALNELIO.Category.CHARACTER) 
 		{
 			Character other = info.other.GetUserData() as Character;
 			if (other != null) 
