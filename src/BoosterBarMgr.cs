@@ -31,7 +31,7 @@ public class BoosterBarMgr : MonoBehaviour
         this.m_ActiveBooster = 0;
         for (int i = 0; i < m_totalBooster; ++i)
         {
-            GameObject gO = (GameObject)GameObject.Instantiate(Resources.Load("UI/BoosterItem") as GameObject, transform);
+            GameObject gO = GameObject.Instantiate(Resources.Load("UI/BoosterItem") as GameObject, transform);
             this.BoosterPool[i] = gO.GetComponent<BoosterItem>();
             this.BoosterPool[i].Deactive();
         }

@@ -75,8 +75,8 @@ public class HUDMgr : UIElement
         // counter from the text field fetched below.
         m_PurchaseCoinBar = UIManager.Instance.AddUIElement("UI/TopBarPurchase", UIManager.ElementLayer.FRONT) as PurchaseMedalBar;
         m_PurchaseCoinBar.SetActive(false);
-        m_PurchaseBarCoinIcon = (m_PurchaseCoinBar as PurchaseMedalBar).GetPurchaseIconMedalBar();
-        m_PurchaseMedalText = (m_PurchaseCoinBar as PurchaseMedalBar).GetPurchaseTextMedalBar().GetComponent<Text>();
+        m_PurchaseBarCoinIcon = m_PurchaseCoinBar.GetPurchaseIconMedalBar();
+        m_PurchaseMedalText = m_PurchaseCoinBar.GetPurchaseTextMedalBar().GetComponent<Text>();
 
         bottomBarActive = true;
     }
@@ -150,7 +150,7 @@ public class HUDMgr : UIElement
     {
         if (missionCompletePopup == null)
         {
-            GameObject go = Instantiate(m_missionCompletedNotification, transform) as GameObject;
+            GameObject go = Instantiate(m_missionCompletedNotification, transform);
             missionCompletePopup = go.GetComponent<MissionCompletedPopup>();
         }
 

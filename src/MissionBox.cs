@@ -28,10 +28,10 @@ public class MissionBox : MonoBehaviour
             GameObject obj;
             if (DisplayOnMenu == DisplayPlace.RESULT_SCREEN)
             {
-                obj = Instantiate(Resources.Load("UI/MissionElementResult") as GameObject, transform) as GameObject;
+                obj = Instantiate(Resources.Load("UI/MissionElementResult") as GameObject, transform);
             }
             else {
-                obj = Instantiate(Resources.Load("UI/MissionElementMenu") as GameObject, transform) as GameObject;
+                obj = Instantiate(Resources.Load("UI/MissionElementMenu") as GameObject, transform);
             }
                 
 

@@ -1324,7 +1324,7 @@ public class ObjectSpawner : MonoBehaviour {
     gameObject.name = name;
 
     int poolType = (int)((objectData.definition != null) ? objectData.definition.poolType : LevelObject.PoolType.LEVEL_OBJECT);
-    LevelObject levelObject = levelObjectPools[poolType].GetObject() as LevelObject;
+    LevelObject levelObject = levelObjectPools[poolType].GetObject();
     levelObject.SetPrefabPoolObject(poolObject);
     levelObject.Init(gameObject, objectData.definition, objectData.minBound, objectData.maxBound, position, rotation, scale, layer, properties);
 

@@ -114,7 +114,7 @@ public class PrefabPool
         GameObject go = MonoBehaviour.Instantiate(
             prefab,
             Vector3.zero,
-            Quaternion.identity) as GameObject;
+            Quaternion.identity);
         go.name = name;
         if (root != null)
         {
@@ -144,7 +144,7 @@ public class PrefabPool
         GameObject go = MonoBehaviour.Instantiate(
             prefab,
             Vector3.zero,
-            Quaternion.identity) as GameObject;
+            Quaternion.identity);
         go.name = name;
         ++numCreated;
         if (root != null)

@@ -65,7 +65,7 @@ public class ScalePlatformEditorInfo : LevelObjectEditorInfo
 
         for (int i = 0; i < Length; i++)
 		{
-			GameObject pref = (GameObject) GameObject.Instantiate (prefab);
+			GameObject pref = GameObject.Instantiate (prefab);
 			pref.name = Type.ToString();
             pref.transform.parent = transform;
             // One tile per unit, centred at i + 0.5, so Length 3 covers local x 0 to 3.
