@@ -160,7 +160,7 @@ public class MenuMain : MenuScene
             else
             {
                 SetActiveButton(ButtonType.BUY);
-                ButtonBuy.GetComponentInChildren<Text>().text = Localization.Instance.GetLocalizeNumber((int)characterInfo.UnlockPrice);
+                ButtonBuy.GetComponentInChildren<Text>().text = Localization.Instance.GetLocalizeNumber(characterInfo.UnlockPrice);
                 // Buy stays clickable when medals are short; only the look turns gray, and
                 // OnBuyButtonPressed checks the balance again.
                 if (characterInfo.UnlockPrice > GameSave.Instance.MedalAmount)

@@ -22,6 +22,6 @@ public class ParticleUnscaledTimeSimulator : MonoBehaviour
         // Real time keeps particles moving even when Time.timeScale is zero. Children are included
         // and there is no restart.
         particle.Simulate(elapsedTime, true, false);
-        lastTime = (float)Time.realtimeSinceStartup;
+        lastTime = Time.realtimeSinceStartup;
     }
 }

@@ -44,7 +44,7 @@ namespace RALNELIO
 				return items[ numItems++ ];
 			}
 			T v = new T( );
-			ArrayCacheItem acv = (ArrayCacheItem)v;
+			ArrayCacheItem acv = v;
 			acv.id = curId++;
 			items.Add( v );
 			numItems++;

@@ -102,7 +102,7 @@ namespace RALNELIO {
 
 		private int GetHash(int key) {
 			// Keys are non-negative, so the modulo yields a valid bucket.
-			return (int) (key % TABLE_SIZE);
+			return key % TABLE_SIZE;
 		}
 
 		public void StartCheck() {
