@@ -123,8 +123,7 @@ public class SaveMgr : Singleton<SaveMgr>
     {
         if(saveDict != null && saveDict.ContainsKey(key))
         {
-            int value = int.Parse(saveDict[key]);
-            return value;
+            return int.Parse(saveDict[key]);
         }
         // A missing key returns -1, so -1 cannot be told apart from a stored -1.
         return -1;
@@ -143,8 +142,7 @@ public class SaveMgr : Singleton<SaveMgr>
     {
         if (saveDict != null && saveDict.ContainsKey(key))
         {
-            float value = float.Parse(saveDict[key]);
-            return value;
+            return float.Parse(saveDict[key]);
         }
         return -1f;
     }
