@@ -111,7 +111,6 @@ public class LinkManager<T> where T : class // Developer must preserve reference
     public LinkedListNode<LinkedListNode<T>> CreateRoot()
     {
         LinkedListNode<T> rootValue = new LinkedListNode<T>(null);
-        LinkedListNode<LinkedListNode<T>> newRoot = list.AddLast(rootValue);
-        return newRoot;
+        return list.AddLast(rootValue);
     }
 }

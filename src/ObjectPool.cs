@@ -21,8 +21,7 @@ public class ObjectPool<T> where T : new()
         }
 
         // there are no unused objects, create a new one
-        T obj = CreateObject();
-        return obj;
+        return CreateObject();
     }
 
     /// <summary>

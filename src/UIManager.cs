@@ -158,8 +158,7 @@ public class UIManager : MonoBehaviour
 
 	private GameObject GetPrefab(string path)
 	{
-        GameObject o = Resources.Load<GameObject>(path);
-        return o;
+        return Resources.Load<GameObject>(path);
 	}
 
 	public void SetAllowScreenSleep(bool value)
