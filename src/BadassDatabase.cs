@@ -263,8 +263,7 @@ public class BadassDatabase
     {
         TextAsset txt;
         txt = Resources.Load(MISSIONS) as TextAsset;
-        string txtout = txt.text;
-        MiniMissionRowItems rowItems = JsonUtility.FromJson<MiniMissionRowItems>(txtout);
+        MiniMissionRowItems rowItems = JsonUtility.FromJson<MiniMissionRowItems>(txt.text);
         foreach (MiniMissionRowItem item in rowItems.values)
         {
             // Same ID rule as achievements: three leading characters are skipped, and the rest
@@ -283,8 +282,7 @@ public class BadassDatabase
 	{
         TextAsset txt;
         txt = Resources.Load(ENEMY_REWARDS) as TextAsset;
-        string txtout = txt.text;
-        EnemyMedalRewardItems rowItems = JsonUtility.FromJson<EnemyMedalRewardItems>(txtout);
+        EnemyMedalRewardItems rowItems = JsonUtility.FromJson<EnemyMedalRewardItems>(txt.text);
 
         foreach (EnemyMedalRewardItem item in rowItems.values)
         {
@@ -321,8 +319,7 @@ public class BadassDatabase
 
         TextAsset txt;
         txt = Resources.Load(SEGMENTS) as TextAsset;
-        string txtout = txt.text;
-        SegmentItems rowItems = JsonUtility.FromJson<SegmentItems>(txtout);
+        SegmentItems rowItems = JsonUtility.FromJson<SegmentItems>(txt.text);
         foreach (SegmentItem item in rowItems.values)
         {
             if (item.Challenge.Equals("Challenge") || item.Challenge.Contains("Special"))
@@ -352,8 +349,7 @@ public class BadassDatabase
         rows = new List<SegmentDifficultRow>();
         TextAsset txt;
         txt = Resources.Load(resourcePath) as TextAsset;
-        string txtout = txt.text;
-        SegmentDifficultRowItems rowsIt = JsonUtility.FromJson<SegmentDifficultRowItems>(txtout);
+        SegmentDifficultRowItems rowsIt = JsonUtility.FromJson<SegmentDifficultRowItems>(txt.text);
         foreach (SegmentDifficultRowItem item in rowsIt.values) {
             rows.Add(new SegmentDifficultRow(item.Time, item.Difficulty, item.Speed, item.Cage, item.Portal));
         }
@@ -368,8 +364,7 @@ public class BadassDatabase
 
         TextAsset txt;
         txt = Resources.Load(DEAD_EXPERIENCE) as TextAsset;
-        string txtout = txt.text;
-        UserExpDeadRowItems deadIt = JsonUtility.FromJson<UserExpDeadRowItems>(txtout);
+        UserExpDeadRowItems deadIt = JsonUtility.FromJson<UserExpDeadRowItems>(txt.text);
         foreach (UserExpDeadRowItem item in deadIt.values) {
             dead.Add(new UserExpDeadRow(item.NumOfDead, item.Scenario));
         }
@@ -387,9 +382,8 @@ public class BadassDatabase
 
         TextAsset txt;
         txt = Resources.Load(GROUP_SEGMENTS) as TextAsset;
-        string txtout = txt.text;
 
-        SegmentTypeSelectorItems loopIt = JsonUtility.FromJson<SegmentTypeSelectorItems>(txtout);
+        SegmentTypeSelectorItems loopIt = JsonUtility.FromJson<SegmentTypeSelectorItems>(txt.text);
         foreach (SegmentTypeSelectorItem item in loopIt.values)                 
         {
             List<int> averageLength = new List<int>();
@@ -422,9 +416,8 @@ public class BadassDatabase
     {
         TextAsset txt;
         txt = Resources.Load(PROBABILITY) as TextAsset;
-        string txtout = txt.text;
 
-        RescueProbabilitys loopProbability = JsonUtility.FromJson<RescueProbabilitys>(txtout);
+        RescueProbabilitys loopProbability = JsonUtility.FromJson<RescueProbabilitys>(txt.text);
         foreach (RescueProbability item in loopProbability.values)
         {
             probability.Add(item.Probability);
@@ -451,9 +444,8 @@ public class BadassDatabase
     {
         TextAsset txt;
         txt = Resources.Load(GAME_SETTINGS) as TextAsset;
-        string txtout = txt.text;
 
-        GameSettingItems gameSettings = JsonUtility.FromJson<GameSettingItems>(txtout);
+        GameSettingItems gameSettings = JsonUtility.FromJson<GameSettingItems>(txt.text);
         foreach (GameSettingItem gameSetting in gameSettings.values)
         {
             // A duplicate ID throws, including one already in values from an earlier call.
@@ -465,9 +457,8 @@ public class BadassDatabase
     {
         TextAsset txt;
         txt = Resources.Load(DAILY_REWARDS) as TextAsset;
-        string txtout = txt.text;
 
-        DailyRewardRowItems rewardItems = JsonUtility.FromJson<DailyRewardRowItems>(txtout);
+        DailyRewardRowItems rewardItems = JsonUtility.FromJson<DailyRewardRowItems>(txt.text);
         foreach (DailyRewardRowItem item in rewardItems.values)
         {
             dailyRewards.Add(new DailyRewardRow(item.Type, item.AdditionInfo, item.Amount));
