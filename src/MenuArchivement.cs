@@ -48,7 +48,6 @@ public class MenuArchivement : MenuScene
     {
         if (Achis == null)
         {
-            var NumberArchievement = Singleton<AchievementMgr>.Instance.AchievementData.Count;
             Achis = new List<AchievementItem>();
 
             // The display list is updated only before the first build; later refreshes reuse

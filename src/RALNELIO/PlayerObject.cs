@@ -10,7 +10,6 @@ namespace RALNELIO {
 
 		public PlayerObject(Transform transform) {
 			this.transform = transform;
-			Vector2 position = transform.position;
 		}
 
 		public void SetPosition(Vector2 position) {
