@@ -70,7 +70,8 @@ public static class NewVersionScreen {
             case NVSStatus.SHOW_POPUP_USE_OFFLINE_MESSAGE:
                 // On the Ixtarex shop a direct download URL is fetched first; pendingStatus
                 // remembers which popup variant to resume once it arrives.
-                if (directAPKURL.Equals(string.Empty) && !directURLFailed && Singleton<LoopWrapper>.Instance.IsIxtarexShop()) {
+                if (directAPKURL.Equals(string.Empty) && !directURLRequested && Singleton<LoopWrapper>.Instance.IsIxtarexShop()) {
+                    directURLRequested = true;
                     pendingStatus = status;
                     status = NVSStatus.GET_DIRECT_URL_IXTAREX_SHOP;
                 }
@@ -118,7 +119,6 @@ public static class NewVersionScreen {
                 string queryURL = Singleton<LoopWrapper>.Instance.GetIxtarexShopDownloadLink(isBeta);
                 Debug.Log("[NVS] url: " + queryURL);
                 if (queryURL.Equals(string.Empty)) {
-                    directURLFailed = true;
                     status = pendingStatus;
                 }
                 else {
@@ -140,19 +140,9 @@ public static class NewVersionScreen {
                                     break;
                                 }
                             }
-
-                            if (directAPKURL.Equals(string.Empty)) {
-                                directURLFailed = true;
-                                status = pendingStatus;
-                            }
-                            else {
-                                status = pendingStatus;
-                            }
                         }
-                        else {
-                            directURLFailed = true;
-                            status = pendingStatus;
-                        }
+                        // With or without a direct URL, the popup comes next.
+                        status = pendingStatus;
                         Debug.Log("[NVS] response data: " + response.data + " with next status : " + status);
                     }, 5);
 
@@ -349,7 +339,7 @@ public static class NewVersionScreen {
 
     private static string directAPKURL = string.Empty;
     private static NVSStatus pendingStatus = NVSStatus.START;
-    private static bool directURLFailed = false;
+    private static bool directURLRequested = false;
 
     /// <summary>
     /// With isRequire the status is left unchanged, so the required prompt keeps blocking after the

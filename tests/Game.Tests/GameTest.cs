@@ -68,7 +68,7 @@ namespace Tests
             }
             Set(typeof(GartaNix.LoopWrapper).Assembly.GetType("GartaNix.Coppa"), "coppaStatus", 0);
             Set(typeof(NewVersionScreen), "status", NewVersionScreen.NVSStatus.START);
-            Set(typeof(NewVersionScreen), "directURLFailed", false);
+            Set(typeof(NewVersionScreen), "directURLRequested", false);
             Set(typeof(MenuMain), "shouldcheckOpenRewardAtLaunch", true);
             Set(typeof(MenuMain), "isTriggerLaunchAd", false);
             Set(typeof(MenuDailyReward), "DailyRewardItemTemplate", null);
