@@ -172,15 +172,15 @@ public class RenderTestManager : MonoBehaviour {
         float phi = Mathf.Asin(axis.z);
         float xyPhi = Mathf.Atan2(axis.y, axis.x);
 
+        // Convert the night colors to linear space.
+        RGBGammaToLinear(nightColorGamma, nightColor);
+        RGBGammaToLinear(nightAmbientGamma, nightAmbient);
+
         // For a unit vector, cos(asin(z)) * cos(atan2(y, x)) equals axis.x, about -0.586 here.
         z = Mathf.Cos(phi) * Mathf.Cos(xyPhi);
         // Luminance at the lowest point of the arc. UpdateSunPosition raises the sun colour to at
         // least this level.
         nightBrightness = GetBrightnessClamp(nightColor) * Mathf.Abs(z);
-
-        // Convert the night colors to linear space.
-        RGBGammaToLinear(nightColorGamma, nightColor);
-        RGBGammaToLinear(nightAmbientGamma, nightAmbient);
 
         // Get the line of solar color values
         int reso = Mathf.FloorToInt(sunColorTex.width);

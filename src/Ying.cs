@@ -145,7 +145,7 @@ public class Ying : Player
 		vector.y += UnityEngine.Random.Range(-PUNCH_OFFSET_RANGE_Y, PUNCH_OFFSET_RANGE_Y);
 		YingPunch yingPunch = ObjectSpawner.Instance.SpawnLevelObject((id != 0) ? "YingPunchLeft" : "YingPunchRight", vector) as YingPunch;
 		yingPunch.SetDamage(this.GetFinalDamage(this.attackDamage));
-		yingPunch.SetDirection(Vector2.right);
+		yingPunch.SetDirection(Vector2.right * (float)this.direction);
 	}
 
 	private bool HasEnemiesInRange()

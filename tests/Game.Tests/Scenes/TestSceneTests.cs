@@ -79,6 +79,18 @@ namespace Tests.Scenes
             Vector4 high = Shader.GetGlobalVector("lightColor");
             Assert.True(high.x > low.x && high.y > low.y && high.z > low.z);
             Assert.True(GameObject.Find("Sun").transform.position.y > 9f);
+
+            // Through the night the light is kept at least as bright as at the arc's lowest point.
+            UnityHost.Run(319);
+            float dusk = NightBrightness();
+            UnityHost.Run(161);
+            Assert.True(dusk >= NightBrightness() * 0.999f);
+        }
+
+        private static float NightBrightness()
+        {
+            Vector4 color = Shader.GetGlobalVector("lightColor");
+            return RenderTestManager.GetBrightnessClamp(new[] { color.x, color.y, color.z }) * Mathf.Abs(Shader.GetGlobalVector("lightDir").x);
         }
 
         [Fact]
